@@ -423,7 +423,7 @@ namespace Galdalio.elleRia.BookView
         public static bool ReadBook(string bookFileName)
         {
             if (System.IO.Path.GetExtension(bookFileName).ToLower() == ".txt")
-                if (!EBK3.TxtPageProvider.Read(bookFileName))
+                if (!TxtPageProvider.Read(bookFileName))
                 {
                     Deployment.Current.Dispatcher.BeginInvoke(delegate()
                         {

@@ -19,7 +19,7 @@ namespace Galdalio.elleRia.BookView
         public static Encoding GetEncoding(Stream stream)
         {
             //默认中文编码  
-            Encoding myGB = new HtmlAgilityPack.Gb2312Encoding();
+            Encoding myGB = new GB2312.GB2312Encoding();
             // Falls back to GB2312 when the stream has no UTF-16 byte order mark and its first 100
             // bytes do not pass the UTF-8 check.
             return GetEncoding(stream, myGB);

@@ -7,14 +7,12 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using Microsoft.Phone.Controls;
 using Microsoft.Phone.Shell;
-using SyraVio.WindowsPhone.ViewModels;
+using Galdalio.elleRia.ViewModel;
 using System.Threading;
 using System.Net.NetworkInformation;
 using System.Xml.Linq;
 using Galdalio.elleRia.EBK3;
 using System.Windows.Media.Animation;
-using Galdalio.elleRia.BookShelf;
-using Microsoft.Phone.Applications.Common;
 
 namespace Galdalio.elleRia.BookView
 {
