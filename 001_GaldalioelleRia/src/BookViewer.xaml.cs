@@ -50,8 +50,8 @@ namespace Galdalio.elleRia
         /// </summary>
         private static readonly object padlock = new object();
         private static object _lock = new object();
-        private ViewerDisplayMode viewerDisplayMode = ViewerDisplayMode.AutoSize;
-        private ViewerTouchMode viewerTouchMode = ViewerTouchMode.MouseAndTouch;
+        private ViewerDisplayMode viewerDisplayMode = ViewerDisplayMode.Normal;
+        private ViewerTouchMode viewerTouchMode = ViewerTouchMode.Reading;
         bool isNextPage = true;
         Point ptPinchStart;
         private ScrollViewer scrollViewer;
@@ -162,7 +162,7 @@ namespace Galdalio.elleRia
 
             if (pageprovider == null)
                 return;
-            if (CurrentTheme.PageTransition == TransitionWay.Move)
+            if (CurrentTheme.PageTransition == TransitionWay.左右滑动)
             {
                 // Move mode: only the middle slot is filled here; the neighbour slots are filled
                 // by LoadNext on a background thread that queues the work back onto the UI thread.
@@ -185,7 +185,7 @@ namespace Galdalio.elleRia
                     isMark(null);
                 }
             }
-            else if (CurrentTheme.PageTransition == TransitionWay.Crawl)
+            else if (CurrentTheme.PageTransition == TransitionWay.上下滑动)
             {
                 // Crawl mode starts a fresh list with one page; top, foot and current page info
                 // all point to that page until LoadNext2 adds neighbours.
@@ -482,12 +482,12 @@ namespace Galdalio.elleRia
         /// </summary>
         public void SetUpNextPage()
         {
-            if (CurrentTheme.PageTransition == TransitionWay.Move)
+            if (CurrentTheme.PageTransition == TransitionWay.左右滑动)
             {
                 PageInfo info = (dic[1].Child as StackPanel).Tag as PageInfo;
                 dic[2].Child = pageprovider.GetPage(info.EndIndex, info.EndChapterIndex);
             }
-            else if (CurrentTheme.PageTransition == TransitionWay.Crawl)
+            else if (CurrentTheme.PageTransition == TransitionWay.上下滑动)
             {
                 FrameworkElement fe = pageprovider.GetPage(FootPageinfo.EndIndex,FootPageinfo.EndChapterIndex);
                 if (fe != null)
@@ -530,7 +530,7 @@ namespace Galdalio.elleRia
         /// </summary>
         public void SetUpNextPage2()
         {
-           if (CurrentTheme.PageTransition == TransitionWay.Crawl)
+           if (CurrentTheme.PageTransition == TransitionWay.上下滑动)
             {
                 InitListBox();
                 scrollViewer = null;
@@ -573,12 +573,12 @@ namespace Galdalio.elleRia
         /// </summary>
         public void SetUpPrevPage()
         {
-            if (CurrentTheme.PageTransition == TransitionWay.Move)
+            if (CurrentTheme.PageTransition == TransitionWay.左右滑动)
             {
                 PageInfo info = (dic[1].Child as StackPanel).Tag as PageInfo;
                 dic[0].Child = pageprovider.GetPrevPage(info.StartIndex, info.ChapterIndex);
             }
-            else if (CurrentTheme.PageTransition == TransitionWay.Crawl)
+            else if (CurrentTheme.PageTransition == TransitionWay.上下滑动)
             {
                 FrameworkElement fe = pageprovider.GetPrevPage(TopPageinfo.StartIndex, TopPageinfo.ChapterIndex);
                 if (fe != null)
@@ -646,12 +646,12 @@ namespace Galdalio.elleRia
         //仿多看专用(无第二次加载)
         public void SetUpPrevPage2()
         {
-            if (CurrentTheme.PageTransition == TransitionWay.Move)
+            if (CurrentTheme.PageTransition == TransitionWay.左右滑动)
             {
                 PageInfo info = (dic[1].Child as StackPanel).Tag as PageInfo;
                 dic[0].Child = pageprovider.GetPrevPage(info.StartIndex, info.ChapterIndex);
             }
-            else if (CurrentTheme.PageTransition == TransitionWay.Crawl)
+            else if (CurrentTheme.PageTransition == TransitionWay.上下滑动)
             {
                 FrameworkElement fe = pageprovider.GetPrevPage(TopPageinfo.StartIndex, TopPageinfo.ChapterIndex);
                 if (fe != null)
@@ -675,12 +675,12 @@ namespace Galdalio.elleRia
         /// </summary>
         public void SetUpNextPageJump()
         {
-            if (CurrentTheme.PageTransition == TransitionWay.Move)
+            if (CurrentTheme.PageTransition == TransitionWay.左右滑动)
             {
                 PageInfo info = (dic[1].Child as StackPanel).Tag as PageInfo;
                 dic[2].Child = pageprovider.GetPage(info.EndIndex, info.EndChapterIndex);
             }
-            else if (CurrentTheme.PageTransition == TransitionWay.Crawl)
+            else if (CurrentTheme.PageTransition == TransitionWay.上下滑动)
             {
                 FrameworkElement fe = pageprovider.GetPage(FootPageinfo.EndIndex, FootPageinfo.EndChapterIndex);
                 if (fe != null)
@@ -695,12 +695,12 @@ namespace Galdalio.elleRia
         /// </summary>
         public void SetUpPrevPageJump()
         {
-            if (CurrentTheme.PageTransition == TransitionWay.Move)
+            if (CurrentTheme.PageTransition == TransitionWay.左右滑动)
             {
                 PageInfo info = (dic[1].Child as StackPanel).Tag as PageInfo;
                 dic[0].Child = pageprovider.GetPrevPage(info.StartIndex, info.ChapterIndex);
             }
-            else if (CurrentTheme.PageTransition == TransitionWay.Crawl)
+            else if (CurrentTheme.PageTransition == TransitionWay.上下滑动)
             {
                 FrameworkElement fe = pageprovider.GetPrevPage(TopPageinfo.StartIndex, TopPageinfo.ChapterIndex);
                 if (fe != null)
@@ -719,6 +719,35 @@ namespace Galdalio.elleRia
             }
         }
 
+        /// <summary>
+        /// 上下滑动 mode: scrolls the list one page forward or back, and the page now on screen
+        /// becomes the current page. Reaching either end of the list builds one more page there.
+        /// </summary>
+        public void Move(bool next)
+        {
+            if (list == null || list.Items.Count == 0)
+                return;
+            if (scrollViewer == null)
+            {
+                scrollViewer = FindChildOfType<ScrollViewer>(list);
+            }
+            int index = (int)scrollViewer.VerticalOffset + (next ? 1 : -1);
+            if (index < 0 || index >= list.Items.Count)
+                return;
+            scrollViewer.ScrollToVerticalOffset(index);
+            CurrentPageInfo = (list.Items[index] as StackPanel).Tag as PageInfo;
+            txtPercentage.Text = CurrentPageInfo.Progress;
+            isMark(CurrentPageInfo);
+            if (next && index == list.Items.Count - 1)
+            {
+                SetUpNextPage();
+            }
+            else if (!next && index == 0)
+            {
+                SetUpPrevPage();
+            }
+        }
+
         #endregion 
         #region 手势处理
 
@@ -726,11 +755,11 @@ namespace Galdalio.elleRia
         /// Move mode only: a press on the left half (x below 240 of 480) aims at the previous page,
         /// the right half at the next. Each gesture resets the flick and direction flags.
         /// </summary>
-        private void gestureListener_GestureBegin(object sender, GestureEventArgs e)
+        private void gestureListener_GestureBegin(object sender, Microsoft.Phone.Controls.GestureEventArgs e)
         {
-            if (CurrentTheme.PageTransition == TransitionWay.Move) 
+            if (CurrentTheme.PageTransition == TransitionWay.左右滑动) 
             {
-                gestureAllowed = viewerTouchMode == ViewerTouchMode.MouseAndTouch;
+                gestureAllowed = viewerTouchMode == ViewerTouchMode.Reading;
                 if (!gestureAllowed)
                 {
                     return;
@@ -756,7 +785,7 @@ namespace Galdalio.elleRia
         /// first; if that returns false the tap does not turn a page. Any failure resets the saved
         /// position to the start of the book.
         /// </summary>
-        private void gestureListener_Tap(object sender, GestureEventArgs e)
+        private void gestureListener_Tap(object sender, Microsoft.Phone.Controls.GestureEventArgs e)
         {
             try
             {
@@ -771,7 +800,7 @@ namespace Galdalio.elleRia
                         b = this.del();
                     }
                 }
-                gestureAllowed = viewerTouchMode == ViewerTouchMode.MouseAndTouch;
+                gestureAllowed = viewerTouchMode == ViewerTouchMode.Reading;
                 if (!gestureAllowed)
                 {
                     return;
@@ -781,7 +810,7 @@ namespace Galdalio.elleRia
                 {
                     return;
                 }
-                if (CurrentTheme.PageTransition == TransitionWay.Move)
+                if (CurrentTheme.PageTransition == TransitionWay.左右滑动)
                 {
                     Point ptTappedPosRelativeToLayoutRoot = e.GetPosition(this);
                     // Left half turns back, right half turns forward.
@@ -816,14 +845,14 @@ namespace Galdalio.elleRia
         {
             try
             {
-                gestureAllowed = viewerTouchMode == ViewerTouchMode.MouseAndTouch;
+                gestureAllowed = viewerTouchMode == ViewerTouchMode.Reading;
                 if (!gestureAllowed)
                 {
                     return;
                 }
-                if (CurrentTheme.PageTransition == TransitionWay.Move)
+                if (CurrentTheme.PageTransition == TransitionWay.左右滑动)
                 {
-                    if (viewerTouchMode != ViewerTouchMode.Zoom)
+                    if (viewerTouchMode != ViewerTouchMode.Pinching)
                     {
                         if ((e.Angle < 45.0 || e.Angle > 315.0))
                         {
@@ -841,9 +870,9 @@ namespace Galdalio.elleRia
                         }
                     }
                 }
-                else if (CurrentTheme.PageTransition == TransitionWay.Crawl)
+                else if (CurrentTheme.PageTransition == TransitionWay.上下滑动)
                 {
-                    if (viewerTouchMode != ViewerTouchMode.Zoom)
+                    if (viewerTouchMode != ViewerTouchMode.Pinching)
                     {
                         if (e.Angle > 30 && e.Angle < 150)
                         {
@@ -867,7 +896,7 @@ namespace Galdalio.elleRia
             }
         }
 
-        private void gestureListener_GestureCompleted(object sender, GestureEventArgs e)
+        private void gestureListener_GestureCompleted(object sender, Microsoft.Phone.Controls.GestureEventArgs e)
         {
             // Turns gestures on again after every gesture, including one started while touch was
             // off.
@@ -879,12 +908,12 @@ namespace Galdalio.elleRia
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void gestureListener_Hold(object sender, GestureEventArgs e)
+        private void gestureListener_Hold(object sender, Microsoft.Phone.Controls.GestureEventArgs e)
         {
             // Hold does nothing beyond marking the event handled.
             if (!gestureAllowed)
                 return;
-            if (viewerTouchMode == ViewerTouchMode.MouseAndTouch && e.OriginalSource is TextBlock)
+            if (viewerTouchMode == ViewerTouchMode.Reading && e.OriginalSource is TextBlock)
             {
                 var tb = e.OriginalSource as TextBlock;
                 WordInfo txt = tb.Tag as WordInfo;
@@ -909,7 +938,7 @@ namespace Galdalio.elleRia
         /// </summary>
         public void SaveInfo()
         {
-            if (CurrentTheme.PageTransition == TransitionWay.Move)
+            if (CurrentTheme.PageTransition == TransitionWay.左右滑动)
             {
                 if (dic[1].Child != null)
                 {
@@ -986,7 +1015,7 @@ namespace Galdalio.elleRia
             pageprovider.SetFont(new FontFamily(bookinfo.PaginationFontFamily), CurrentBookInfo.FontSize);
             pageprovider.SetPageSize(new Size(480, 710));
             pageprovider.LoadFont();
-            if (CurrentTheme.PageTransition == TransitionWay.Move)
+            if (CurrentTheme.PageTransition == TransitionWay.左右滑动)
             {
                 CurrentPageInfo = (dic[1].Child as StackPanel).Tag as PageInfo;
                 dic[1].Child = pageprovider.GetPage(CurrentPageInfo.StartIndex, CurrentPageInfo.ChapterIndex);
@@ -1035,7 +1064,7 @@ namespace Galdalio.elleRia
             }
             else
             {
-                viewerTouchMode = ViewerTouchMode.MouseAndTouch;
+                viewerTouchMode = ViewerTouchMode.Reading;
             }
 
         }
@@ -1049,7 +1078,7 @@ namespace Galdalio.elleRia
             pageprovider.SetPageSize(new Size(450, 600));
             pageprovider.SetTheme(theme);
             FrameworkElement fe;
-            if (CurrentTheme.PageTransition == TransitionWay.Move)
+            if (CurrentTheme.PageTransition == TransitionWay.左右滑动)
             {
                 if (dic[1].Child != null)
                 {
@@ -1085,7 +1114,7 @@ namespace Galdalio.elleRia
             pageprovider.LoadFont();
             pageprovider.SetTheme(theme);
             SetForground(theme);
-            if (CurrentTheme.PageTransition == TransitionWay.Move)
+            if (CurrentTheme.PageTransition == TransitionWay.左右滑动)
             {
                 if (dic[1].Child != null)
                 {
@@ -1099,7 +1128,7 @@ namespace Galdalio.elleRia
             }
             CurrentTheme = theme;
 
-            if (theme.PageTransition == TransitionWay.Move)
+            if (theme.PageTransition == TransitionWay.左右滑动)
             {
 
                 dic[1].Child = pageprovider.GetPage(CurrentPageInfo.StartIndex, CurrentPageInfo.ChapterIndex);
@@ -1129,7 +1158,7 @@ namespace Galdalio.elleRia
         /// <returns>当前页码相对于整本书籍的索引</returns>
         public int GetCurrentIndex(out int TotalIndex)
         {
-            if (CurrentTheme.PageTransition == TransitionWay.Move)
+            if (CurrentTheme.PageTransition == TransitionWay.左右滑动)
             {
                 if (dic[1].Child != null)//Move
                 {
@@ -1188,7 +1217,7 @@ namespace Galdalio.elleRia
                
             }
 
-            if (CurrentTheme.PageTransition == TransitionWay.Move)
+            if (CurrentTheme.PageTransition == TransitionWay.左右滑动)
             {
                 dic[1].Child = pageprovider.GetPage(offset, ci);
                 PageInfo info = (dic[1].Child as StackPanel).Tag as PageInfo;
@@ -1198,7 +1227,7 @@ namespace Galdalio.elleRia
                 thread.IsBackground = true;
                 thread.Start();
             }
-            else if (CurrentTheme.PageTransition == TransitionWay.Crawl)
+            else if (CurrentTheme.PageTransition == TransitionWay.上下滑动)
             {
                 InitListBox();
                 scrollViewer = null;
@@ -1250,7 +1279,7 @@ namespace Galdalio.elleRia
         //保存当前页数信息
         public void SetCurrentChapterIndex()
         {
-            if (CurrentTheme.PageTransition == TransitionWay.Move)
+            if (CurrentTheme.PageTransition == TransitionWay.左右滑动)
             {
                 if (dic[1].Child != null)//Move
                 {
@@ -1294,7 +1323,7 @@ namespace Galdalio.elleRia
             {
                 del();
                 this.Forbidden(false);
-                if (CurrentTheme.PageTransition == TransitionWay.Move)
+                if (CurrentTheme.PageTransition == TransitionWay.左右滑动)
                 {
                     if (dic[1].Child != null)//Move
                     {

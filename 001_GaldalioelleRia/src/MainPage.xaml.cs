@@ -37,7 +37,7 @@ namespace Galdalio.elleRia
         private ApplicationBarIconButton btnAppbarToType = null;
         private DownloadBook db = new DownloadBook();
         private ApplicationBar bar = new ApplicationBar { Opacity = 0.7 };
-        private BookType TypeTobook;
+        private Book TypeTobook;
         /// <summary>
         /// Holds the category last opened from the type list, so a delete in view 2 can refilter
         /// it. -2 is never a real category id.

@@ -33,6 +33,10 @@ namespace Galdalio.elleRia.BookView
         /// Values are implicit, so inserting a member earlier renumbers Popuping and breaks any
         /// stored integer values.
         /// </summary>
-        Popuping
+        Popuping,
+        /// <summary>
+        /// 禁止触摸状态
+        /// </summary>
+        None
     }
 }

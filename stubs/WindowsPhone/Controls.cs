@@ -421,9 +421,16 @@ namespace System.Windows.Controls
     {
         public Uri NavigateUri { get; set; }
     }
-    public class CheckBox : ButtonBase
+    public class ToggleButton : ButtonBase
     {
         public bool? IsChecked { get; set; }
+    }
+
+    public class CheckBox : ToggleButton { }
+
+    public class RadioButton : ToggleButton
+    {
+        public string GroupName { get; set; }
     }
 }
 

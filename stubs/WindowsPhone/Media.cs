@@ -30,6 +30,7 @@ namespace System.Windows.Media
         public static Color Transparent => Color.FromArgb(0, 255, 255, 255);
         public static Color Gray => Color.FromArgb(255, 128, 128, 128);
         public static Color Red => Color.FromArgb(255, 255, 0, 0);
+        public static Color Blue => Color.FromArgb(255, 0, 0, 255);
     }
 
     public class Brush : DependencyObject

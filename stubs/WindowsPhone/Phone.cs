@@ -359,6 +359,37 @@ namespace Microsoft.Phone.Controls
 
     public class TransitionFrame : PhoneApplicationFrame { }
 
+    /// <summary>Shows the selected item; setting SelectedIndex raises SelectionChanged.</summary>
+    public class Pivot : ItemsControl
+    {
+        private int selectedIndex = -1;
+        public object Title { get; set; }
+        public event SelectionChangedEventHandler SelectionChanged;
+
+        public int SelectedIndex
+        {
+            get { return selectedIndex < 0 && Items.Count > 0 ? 0 : selectedIndex; }
+            set
+            {
+                object old = SelectedItem;
+                if (value == SelectedIndex && selectedIndex >= 0) return;
+                selectedIndex = value;
+                SelectionChanged?.Invoke(this, new SelectionChangedEventArgs(new[] { old }, new[] { SelectedItem }));
+            }
+        }
+
+        public object SelectedItem
+        {
+            get { return SelectedIndex >= 0 && SelectedIndex < Items.Count ? Items[SelectedIndex] : null; }
+            set { SelectedIndex = Items.IndexOf(value); }
+        }
+    }
+
+    public class PivotItem : ContentControl
+    {
+        public object Header { get; set; }
+    }
+
     public class NotifyEventArgs : EventArgs
     {
         public NotifyEventArgs(string value) { Value = value; }
@@ -603,6 +634,8 @@ namespace Microsoft.Phone.Tasks
     public class PhotoChooserTask
     {
         internal static PhotoChooserTask Open;
+        public int PixelHeight { get; set; }
+        public int PixelWidth { get; set; }
         public event EventHandler<PhotoResult> Completed;
         public void Show()
         {

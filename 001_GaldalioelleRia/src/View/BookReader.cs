@@ -229,7 +229,7 @@ namespace Galdalio.elleRia.View
             imgBrush.Opacity = CurrentBookInfo.Brightness / 100.0;
             VisualEffect.Background = imgBrush;
             VisualEffect.Child = fe;
-            if (CurrentTheme.PageTransition == TransitionWay.PageCurl)
+            if (CurrentTheme.PageTransition == TransitionWay.左右滑动)
             {
                 image1.Visibility = System.Windows.Visibility.Visible;
                 image2.Visibility = System.Windows.Visibility.Collapsed;
@@ -279,7 +279,7 @@ namespace Galdalio.elleRia.View
                 canvas.Children.Add(tb);
 
                 canvas.Tag = item;
-                canvas.Tap += new EventHandler<GestureEventArgs>(c_Tap);
+                canvas.Tap += new EventHandler<System.Windows.Input.GestureEventArgs>(c_Tap);
                 AllTheme.Children.Add(canvas);
             }
         }
@@ -289,7 +289,7 @@ namespace Galdalio.elleRia.View
         /// exactly one tile looks selected. The tapped theme is previewed and saved through the
         /// theme service, but CurrentTheme changes only when the popup closes.
         /// </summary>
-        void c_Tap(object sender, GestureEventArgs e)
+        void c_Tap(object sender, System.Windows.Input.GestureEventArgs e)
         {
             Canvas sl = sender as Canvas;
             ImageBrush imgBrush3 = new ImageBrush();
@@ -312,7 +312,7 @@ namespace Galdalio.elleRia.View
             imgBrush.Opacity = CurrentBookInfo.Brightness / 100.0;
             VisualEffect.Background = imgBrush;
             VisualEffect.Child = (fe);
-            if (chChangeColor.PageTransition == TransitionWay.PageCurl)
+            if (chChangeColor.PageTransition == TransitionWay.左右滑动)
             {
                 image1.Visibility = System.Windows.Visibility.Visible;
                 image2.Visibility = System.Windows.Visibility.Collapsed;

@@ -44,8 +44,8 @@ namespace Galdalio.elleRia.View
         };
         List<MyTransition> myTransition = new List<MyTransition>()
         {
-            new MyTransition(){TransitionValue=TransitionWay.slide},
-            new MyTransition(){TransitionValue=TransitionWay.updown},    
+            new MyTransition(){TransitionValue=TransitionWay.左右滑动},
+            new MyTransition(){TransitionValue=TransitionWay.上下滑动},    
         };
         bool b = false;
 
@@ -183,11 +183,11 @@ namespace Galdalio.elleRia.View
                 newTheme.ThemeType = false;
                 if (textBlockTransition.Text.ToString() == "上下滑动")
                 {
-                    newTheme.PageTransition = TransitionWay.updown;
+                    newTheme.PageTransition = TransitionWay.上下滑动;
                 }
                 else
                 {
-                    newTheme.PageTransition = TransitionWay.slide;
+                    newTheme.PageTransition = TransitionWay.左右滑动;
                 }
                 newTheme.Foreground = newColor;
                 // New themes always start at font size 25, whatever the source theme used.
@@ -349,11 +349,11 @@ namespace Galdalio.elleRia.View
                             newTheme.ThemeType = false;
                             if (textBlockTransition.Text.ToString() == "上下滑动")
                             {
-                                newTheme.PageTransition = TransitionWay.updown;
+                                newTheme.PageTransition = TransitionWay.上下滑动;
                             }
                             else
                             {
-                                newTheme.PageTransition = TransitionWay.slide;
+                                newTheme.PageTransition = TransitionWay.左右滑动;
                             }
                             newTheme.Foreground = newColor;
                             newTheme.FontSize = 25;
@@ -430,11 +430,11 @@ namespace Galdalio.elleRia.View
             newTheme.Foreground = newColor;
             if (textBlockTransition.Text.ToString() == "上下滑动")
             {
-                newTheme.PageTransition = TransitionWay.updown;
+                newTheme.PageTransition = TransitionWay.上下滑动;
             }
             else
             {
-                newTheme.PageTransition = TransitionWay.slide;
+                newTheme.PageTransition = TransitionWay.左右滑动;
             }
             newTheme.FontSize = currentTheme.FontSize;
             SaveImage();

@@ -30,7 +30,7 @@ namespace Galdalio.elleRia.View
             base.OnNavigatedTo(e);
         }
 
-        private void StackPanel_Tap(object sender, GestureEventArgs e)
+        private void StackPanel_Tap(object sender, System.Windows.Input.GestureEventArgs e)
         {
             Grid stackPanel = (Grid)sender;
             // The theme name, bound to the Tag, is passed unescaped in the query string to the
