@@ -434,6 +434,8 @@ namespace Galdalio.elleRia
         // 绑定分类信息
         private void BindBookType()
         {
+            // 绑定全部图书
+            this.BindAllBoosk();
             // 所有类型
             BookTypeService bookTypeService = new BookTypeService();
             List<BookType> getbookTypes = new List<BookType>(bookTypeService.GetAllBookType());    // 查询所有类型

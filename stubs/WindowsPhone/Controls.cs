@@ -211,6 +211,7 @@ namespace System.Windows.Controls
         public TextWrapping TextWrapping { get; set; }
         public TextAlignment TextAlignment { get; set; }
         public int SelectionStart { get; set; }
+        public int SelectionLength { get; set; }
         public Input.InputScope InputScope { get; set; }
         public event TextChangedEventHandler TextChanged;
         public void SelectAll() { }

@@ -122,7 +122,6 @@ namespace System.Windows.Media.Imaging
         public BitmapImage(Uri uriSource) { UriSource = uriSource; }
         public Uri UriSource { get; set; }
         public BitmapCreateOptions CreateOptions { get; set; }
-        public override string ToString() => UriSource?.OriginalString ?? "(image)";
     }
 
     public class WriteableBitmap : BitmapSource

@@ -86,7 +86,7 @@ namespace System.Windows
 
     public static class MessageBox
     {
-        /// <summary>The answer that the next message boxes get; the host sets it.</summary>
+        /// <summary>The answer that the next OK/Cancel message box gets; the host sets it.</summary>
         public static MessageBoxResult Answer { get; set; } = MessageBoxResult.OK;
 
         public static MessageBoxResult Show(string messageBoxText) => Show(messageBoxText, "", MessageBoxButton.OK);
@@ -96,7 +96,9 @@ namespace System.Windows
             PhoneScreen.Say("message box: " + (string.IsNullOrEmpty(caption) ? "" : caption + " ") + messageBoxText
                 + (button == MessageBoxButton.OKCancel ? " [ok/cancel]" : " [ok]"));
             if (button == MessageBoxButton.OK) return MessageBoxResult.OK;
-            return Answer;
+            var answer = Answer;
+            Answer = MessageBoxResult.OK;
+            return answer;
         }
     }
 
@@ -303,6 +305,9 @@ namespace Microsoft.Phone.Controls
 
         /// <summary>The back stack as URIs, oldest first, for tombstoning.</summary>
         internal IEnumerable<Uri> Journal => backStack.Select(b => b.Source);
+
+        /// <summary>Back to the page that was on top when the application was tombstoned.</summary>
+        internal void Resume(Uri source) => Go(source, NavigationMode.Back, new JournalEntry(source, null));
 
         internal void RestoreJournal(IEnumerable<Uri> uris)
         {

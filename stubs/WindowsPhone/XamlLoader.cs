@@ -291,6 +291,7 @@ namespace System.Windows.Markup
         /// <summary>Converts a XAML text to the type a property takes.</summary>
         private static object Convert(object value, Type type, Context context)
         {
+            if (type == typeof(string) && value != null && !(value is string)) return value.ToString();
             if (!(value is string s) || type == typeof(string) || type == typeof(object)) return value;
             type = Nullable.GetUnderlyingType(type) ?? type;
             var inv = CultureInfo.InvariantCulture;
