@@ -136,7 +136,7 @@ namespace PhoneHost
                 Guard(() => dispatcher.RunPending());
                 if (dispatcher.IsIdle && DateTime.Now >= until)
                 {
-                    dispatcher.WaitForWork(40);
+                    dispatcher.WaitForWork(100);
                     if (dispatcher.IsIdle) return;
                 }
                 else dispatcher.WaitForWork(10);
