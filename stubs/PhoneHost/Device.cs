@@ -61,6 +61,7 @@ namespace PhoneHost
             if (tiles != null)
                 foreach (var tile in JsonSerializer.Deserialize<string[][]>(tiles))
                     ShellTile.Tiles.Add(new ShellTile { NavigationUri = new Uri(tile[0], UriKind.Relative), Title = tile[1] });
+            IsolatedStorageFile.GetUserStoreForApplication().CreateDirectory("Shared/ShellContent"); // the phone makes this folder for tile images
             Assembly appAssembly = Assembly.Load("Galdalio.elleRia");
             XNamespace none = "";
             string firstPage;
@@ -274,6 +275,7 @@ namespace PhoneHost
             {
                 if (button is Control c && !c.IsEnabled) return args[0] + " is disabled";
                 button.RaiseClick();
+                if (button.HasTapHandler) button.RaiseTap(new System.Windows.Input.GestureEventArgs { Position = point });
             }
             else if (GestureService.Find(target) != null) GestureService.Find(target).RaiseTap(point);
             else

@@ -268,18 +268,23 @@ namespace Microsoft.Phone.Controls
         /// <summary>Raised when the back key leaves the first page: the application closes.</summary>
         internal event EventHandler Exited;
 
+        /// <summary>The navigation asked for last: asking for another while one is pending stops that one, as on the phone.</summary>
+        private object request;
+
         public bool Navigate(Uri source)
         {
-            Dispatcher.BeginInvoke(() => Go(source, NavigationMode.New, null));
+            object asked = request = new object();
+            Dispatcher.BeginInvoke(() => { if (request == asked) Go(source, NavigationMode.New, null); });
             return true;
         }
 
         public void GoBack()
         {
             if (!CanGoBack) throw new InvalidOperationException("No entries in back stack");
+            object asked = request = new object();
             Dispatcher.BeginInvoke(() =>
             {
-                if (!CanGoBack) return;
+                if (request != asked || !CanGoBack) return;
                 var entry = backStack[backStack.Count - 1];
                 Go(entry.Source, NavigationMode.Back, entry);
             });
