@@ -117,6 +117,7 @@ namespace Galdalio.elleRia
             // On reactivation, restores the temporary objects that Application_Deactivated stored
             // in State.
             LoadSettings(true);
+            BookList.InitData();
         }
 
         // Code to execute when the application is deactivated (sent to background)

@@ -22,11 +22,11 @@ namespace Galdalio.elleRia.View
         /// </summary>
         protected override void OnNavigatedTo(System.Windows.Navigation.NavigationEventArgs e)
         {
-            // Coming back here from the reader goes to the main page, but the code below still
-            // runs on this pass.
+            // Coming back here from the reader goes to the main page.
             if(e.NavigationMode==System.Windows.Navigation.NavigationMode.Back)
             {
                 this.NavigationService.Navigate(new Uri("/MainPage.xaml", UriKind.Relative));
+                return;
             }
                 try
                 {
