@@ -430,11 +430,15 @@ namespace Microsoft.Phone.Controls
         internal List<KeyValuePair<string, string>> Links { get; } = new List<KeyValuePair<string, string>>();
         internal string Title = "";
 
+        /// <summary>The pages navigated to, for the page's history.go(-1).</summary>
+        private readonly List<Uri> history = new List<Uri>();
+
         public void Navigate(Uri uri)
         {
             var navigating = new NavigatingEventArgs(uri);
             Navigating?.Invoke(this, navigating);
             if (navigating.Cancel) return;
+            if (history.Count == 0 || history[history.Count - 1] != uri) history.Add(uri);
             Source = uri;
             var client = new System.Net.WebClient { Encoding = System.Text.Encoding.UTF8 };
             client.DownloadStringCompleted += (s, e) =>
@@ -451,17 +455,22 @@ namespace Microsoft.Phone.Controls
                 Title = title.Success ? title.Groups[1].Value : "";
                 foreach (System.Text.RegularExpressions.Match m in notify.Matches(e.Result))
                     Links.Add(new KeyValuePair<string, string>(System.Net.WebUtility.HtmlDecode(System.Text.RegularExpressions.Regex.Replace(m.Groups[2].Value, "<[^>]+>", "")),
-                        System.Text.RegularExpressions.Regex.Unescape(m.Groups[1].Value)));
+                        System.Text.RegularExpressions.Regex.Unescape(System.Net.WebUtility.HtmlDecode(m.Groups[1].Value))));
                 Navigated?.Invoke(this, new NavigationEventArgs(null, uri));
                 LoadCompleted?.Invoke(this, new NavigationEventArgs(null, uri));
             };
             client.DownloadStringAsync(uri);
         }
 
-        /// <summary>The page's script is not run; "location.reload()" loads the page again.</summary>
+        /// <summary>The page's script is not run; "location.reload()" loads the page again, "history.go(-1)" the one before.</summary>
         public object InvokeScript(string scriptName, params string[] args)
         {
             if (args.Length > 0 && args[0].Contains("location.reload()") && Source != null) Navigate(Source);
+            if (args.Length > 0 && args[0].Contains("history.go(-1)") && history.Count > 1)
+            {
+                history.RemoveAt(history.Count - 1);
+                Navigate(history[history.Count - 1]);
+            }
             return null;
         }
 
