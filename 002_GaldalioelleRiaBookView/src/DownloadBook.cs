@@ -56,29 +56,29 @@ namespace Galdalio.elleRia.BookView
                             appSetting.Add("WomanUrl", CommonHelper.WomanUrl);
 
                             CommonHelper.ManUrl = mJsonDownloadREQ.Data.Items[2].Url.ToString();
-                            if (appSetting.Contains("ManUrl "))
-                                appSetting.Remove("ManUrl ");
-                            appSetting.Add("ManUrl ", CommonHelper.ManUrl);
+                            if (appSetting.Contains("ManUrl"))
+                                appSetting.Remove("ManUrl");
+                            appSetting.Add("ManUrl", CommonHelper.ManUrl);
 
                             CommonHelper.ClassificationUrl = mJsonDownloadREQ.Data.Items[3].Url.ToString();
-                            if (appSetting.Contains("ClassificationUrl "))
-                                appSetting.Remove("ClassificationUrl ");
-                            appSetting.Add("ClassificationUrl ", CommonHelper.ClassificationUrl);
+                            if (appSetting.Contains("ClassificationUrl"))
+                                appSetting.Remove("ClassificationUrl");
+                            appSetting.Add("ClassificationUrl", CommonHelper.ClassificationUrl);
 
                             CommonHelper.RankingUrl = mJsonDownloadREQ.Data.Items[4].Url.ToString();
-                            if (appSetting.Contains("RankingUrl "))
-                                appSetting.Remove("RankingUrl ");
-                            appSetting.Add("RankingUrl ", CommonHelper.RankingUrl);
+                            if (appSetting.Contains("RankingUrl"))
+                                appSetting.Remove("RankingUrl");
+                            appSetting.Add("RankingUrl", CommonHelper.RankingUrl);
 
                             CommonHelper.IndividualUrl = mJsonDownloadREQ.Data.Items[5].Url.ToString();
-                            if (appSetting.Contains("IndividualUrl "))
-                                appSetting.Remove("IndividualUrl ");
-                            appSetting.Add("IndividualUrl ", CommonHelper.IndividualUrl);
+                            if (appSetting.Contains("IndividualUrl"))
+                                appSetting.Remove("IndividualUrl");
+                            appSetting.Add("IndividualUrl", CommonHelper.IndividualUrl);
 
                             CommonHelper.searchUrl = mJsonDownloadREQ.Data.Items[6].Url.ToString();
-                            if (appSetting.Contains("searchUrl "))
-                                appSetting.Remove("searchUrl ");
-                            appSetting.Add("searchUrl ", CommonHelper.searchUrl);
+                            if (appSetting.Contains("searchUrl"))
+                                appSetting.Remove("searchUrl");
+                            appSetting.Add("searchUrl", CommonHelper.searchUrl);
 
                         }
 
