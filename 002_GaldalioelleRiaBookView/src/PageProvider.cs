@@ -1404,10 +1404,13 @@ namespace Galdalio.elleRia.BookView
                     this.queue.Clear();
                     return;
                 }
-                if (queue.Count > 0)
+                lock (queue)
                 {
-                    Pro(true);
-                    down(queue.Dequeue(), Pro);
+                    if (queue.Count > 0)
+                    {
+                        Pro(true);
+                        down(queue.Dequeue(), Pro);
+                    }
                 }
             }
         }

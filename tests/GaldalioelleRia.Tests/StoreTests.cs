@@ -22,6 +22,21 @@ namespace GaldalioelleRia.Tests
 
         private static int Count(Server server, string part) => server.Requests.Count(r => r.Contains(part));
 
+        /// <summary>The file once the application has written it to the end (downloads run on the application's threads).</summary>
+        private static byte[] File(string name, int length)
+        {
+            byte[] bytes = null;
+            for (int i = 0; i < 200 && (bytes == null || bytes.Length < length); i++, Thread.Sleep(50))
+            {
+                using var store = System.IO.IsolatedStorage.IsolatedStorageFile.GetUserStoreForApplication();
+                if (!store.FileExists(name)) continue;
+                using var stream = store.OpenFile(name, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.ReadWrite);
+                bytes = new byte[stream.Length];
+                stream.ReadExactly(bytes);
+            }
+            return bytes;
+        }
+
         [Fact]
         public void StoreSectionsSearchAndPersonalCentreWithBackRefreshAndHome()
         {
@@ -46,6 +61,198 @@ namespace GaldalioelleRia.Tests
             phone.Do("quit");
             Assert.Equal(App + "search.php?key=1S1", Device.SavedSettings()["searchUrl"]);
             Assert.Equal(App + "book.php?key=4B4", Device.SavedSettings()["ManUrl"]);
+        }
+
+        [Fact]
+        public void AccountAutoRegisterLoginModifyPasswordsCheckCodeLogoutAndRegister()
+        {
+            using var server = new Server();
+            server.Start();
+            var phone = InStore(server, "homeTilePeople");
+            Assert.Equal("u100001", Device.SavedSettings()["LoginName"]);
+            Assert.Contains("用户名或密码错误。", phone.Do("link 1"));
+            phone.Do("link 0");
+            Assert.Contains("link 0: 注销", phone.Until("link 0: 注销"));
+            Assert.Equal("reader01", Device.SavedSettings()["LoginName"]);
+            Assert.Contains("资料修改成功。", phone.Do("link 1"));
+            Assert.Contains("密码修改成功。", phone.Do("link 2"));
+            Assert.Equal(("爱读书", "654321"), (server.GetAccount("reader01").NickName, server.GetAccount("reader01").Password));
+            Assert.Contains("密码已发送到您绑定的手机。", phone.Do("link 4"));
+            Assert.Contains("验证码正确。", phone.Do("link 5"));
+            Assert.Contains("验证码错误。", phone.Do("link 6"));
+
+            phone.Do("link 0");
+            Assert.False(server.GetAccount("reader01").LoggedIn);
+            phone.Do("appbar 个人中心");
+            phone.Until("link 2: 注册 reader02");
+            Assert.Contains("注册成功。", phone.Do("link 2"));
+            Assert.True(server.GetAccount("reader02").LoggedIn);
+            phone.Do("appbar 个人中心");
+            Assert.Contains("用户名已存在。", phone.Do("link 2"));
+        }
+
+        [Fact]
+        public void RechargeIsAnsweredUnpaidAndLeavesTheBalance()
+        {
+            using var server = new Server();
+            server.Start();
+            var phone = InStore(server, "homeTilePeople");
+            phone.Do("link 0");
+            phone.Until("link 3: 充值卡充值10元");
+            phone.Do("link 3");
+            for (int i = 0; i < 100 && server.Recharges.Count == 0; i++) Thread.Sleep(50);
+            Assert.Contains("Money=10", server.Recharges.Single());
+            Assert.Equal(0, server.GetAccount("reader01").Balance);
+        }
+
+        [Fact]
+        public void CollectIsRefusedWhileLoggedOutAndKeptOnTheAccountOnceLoggedIn()
+        {
+            using var server = new Server();
+            server.Start();
+            var phone = InStore(server);
+            Assert.Contains("请先登录后再进行收藏。", phone.Do("link 2"));
+            Assert.Equal(0, Count(server, "collect.php"));
+            phone.Do("appbar 个人中心");
+            phone.Until("link 0: 登录 reader01");
+            phone.Do("link 0");
+            phone.Until("link 0: 注销");
+            phone.Do("appbar 畅销榜");
+            phone.Until("link 2: 收藏");
+            Assert.Contains("收藏成功。", phone.Do("link 2"));
+            Assert.Equal(2000001, server.GetAccount("reader01").Collected.Single());
+        }
+
+        [Fact]
+        public void FreeBookIsDownloadedWholeToTheShelf()
+        {
+            using var server = new Server();
+            server.Start();
+            var phone = InStore(server);
+            Assert.Contains("toast: 提示：当前书籍正在下载。", phone.Do("link 0"));
+            byte[] book = Catalog.Find(2000001).Book();
+            Assert.Equal(book, File("《青石巷的春天》.ebk3", book.Length));
+            phone.Do("back");
+            Assert.Contains("  0: image | 《青石巷的春天》", phone.Do("tap homeTileBookshelf"));
+            phone.Do("tap itemsControl 0");
+            Assert.Contains("这是《青石巷的春天》的第1章", phone.Until("这是《青石巷的春天》的第1章"));
+        }
+
+        [Fact]
+        public void ChargedBookAsksOrChargesSilentlyUnpaidLeadsToRechargeAndLoginIsAskedFor()
+        {
+            using var server = new Server();
+            server.Start();
+            var phone = InStore(server);
+            server.GiveBalance("u100001", 300);
+            phone.Do("answer cancel");
+            Assert.Contains("《远山来信》需要200阅点，您的余额为300阅点，确定下载吗？ [ok/cancel]", phone.Do("link 3"));
+            Assert.Equal(0, Count(server, "/r/download?type=1&bid=2000002"));
+            phone.Do("link 3");
+            Assert.NotNull(File("《远山来信》.ebk3", Catalog.Find(2000002).Book().Length));
+            Assert.DoesNotContain("message box", phone.Do("link 6"));
+            Assert.NotNull(File("《星河旅店》.ebk3", Catalog.Find(2000003).Book().Length));
+            Assert.Equal(new[] { 2000002, 2000003 }, server.GetAccount("u100001").Owned);
+            Assert.Equal(0, server.GetAccount("u100001").Balance);
+
+            Assert.Contains("您的余额不足，《千灯夜渡》需要5000阅点，请先充值。 [ok]", phone.Do("link 9"));
+            Assert.Contains("\"充值中心\"", phone.Until("\"充值中心\""));
+            phone.Do("appbar 畅销榜");
+            phone.Until("link 12:");
+            Assert.Contains("《听雨楼》需要登录后才能阅读，请先登录。 [ok]", phone.Do("link 12"));
+            Assert.Equal(0, Count(server, "bid=2000005&price"));
+        }
+
+        [Fact]
+        public void DownloadShowsItsProgressOnTheShelfIsPausedAndResumesWhereItStopped()
+        {
+            using var server = new Server();
+            using var held = new ManualResetEventSlim();
+            server.Log = line => { if (line.Contains("/r/download?type=1")) held.Wait(5000); };
+            server.Start();
+            var phone = InStore(server);
+            Storage.Write("《青石巷的春天》.jpg", Catalog.Cover);
+            phone.Do("link 0");
+            phone.Do("back");
+            Assert.Contains("0: image | 《青石巷的春天》 | 开始 已完成0%", phone.Do("tap homeTileBookshelf"));
+            Assert.Contains("0: image | 《青石巷的春天》 | 暂停 已完成0%", phone.Do("menu itemsControl 0 暂停"));
+            held.Set();
+            byte[] book = Catalog.Find(2000001).Book();
+            Storage.Write("《青石巷的春天》.ebk3", book.Take(1000).ToArray());
+
+            phone.Do("menu itemsControl 0 继续下载");
+            Assert.Equal(book, File("《青石巷的春天》.ebk3", book.Length));
+            Assert.Contains("0: image | 《青石巷的春天》\n", phone.Until("0: image | 《青石巷的春天》\n"));
+        }
+
+        [Fact]
+        public void OnlineReadingFetchesTheHeadAndFirstChapterThenTheNextChapterWhileReading()
+        {
+            using var server = new Server();
+            server.Start();
+            var phone = InStore(server);
+            phone.Do("link 16");
+            Assert.Contains("这是《白鹭洲》的第1章", phone.Until("这是《白鹭洲》的第1章"));
+            Assert.Equal(1, Count(server, "/r/download?type=3&bid=2000006"));
+            string screen = "";
+            for (int i = 0; i < 6 && !screen.Contains("这是《白鹭洲》的第2章"); i++)
+                screen = phone.Do("tap bookViewer 400 100");
+            Assert.Contains("这是《白鹭洲》的第2章", screen);
+            Assert.Equal(1, Count(server, "key=4C2000006&feeUnit=10&cp=2"));
+            Assert.Contains("> message box: 提示： 喜欢本书就加入书架吧。", phone.Do("back"));
+            phone.Do("back");
+            Assert.Contains("0: image | 《白鹭洲》", phone.Do("tap homeTileBookshelf"));
+        }
+
+        [Fact]
+        public void SerialSampleBookFetchesTheChaptersItDoesNotShipWhileItIsRead()
+        {
+            using var server = new Server();
+            server.Start();
+            var phone = Device.AtHome(server);
+            phone.Do("tap homeTileBookshelf");
+            phone.Do("tap itemsControl 0");
+            phone.Do("appbar 目录");
+            phone.Do("tap chaptersListBox 25");
+            string screen = phone.Until("这是《近身保镖》的第26章");
+            for (int i = 0; i < 6 && !screen.Contains("这是《近身保镖》的第27章"); i++)
+                screen = phone.Do("tap bookViewer 400 100");
+            Assert.Contains("这是《近身保镖》的第27章", screen);
+            Assert.Equal(1, Count(server, "/r/download?type=2&bid=1012717&cp=27"));
+        }
+
+        [Fact]
+        public void UpdateTileCountsTheSerialBookWithNewChaptersAndTheUpdatePageListsAndChecksIt()
+        {
+            using var server = new Server();
+            server.Start();
+            var phone = Device.AtHome(server);
+            Assert.Contains("[homeTileUpdate] 0 | 更新", phone.Do("wait 1"));
+            phone.Do("tap homeTileBookshelf");
+            phone.Do("tap itemsControl 0");
+            phone.Until("这是《近身保镖》的第1章");
+            phone.Do("back");
+            phone.Do("quit");
+            phone.Do("start");
+            Assert.Contains("[homeTileUpdate] 1 | 更新", phone.Until("[homeTileUpdate] 1 | 更新"));
+            Assert.Contains("[itemsControl] list:\n  0: 《近身保镖》\napp bar: [全部更新]", phone.Do("tap homeTileUpdate"));
+            phone.Do("appbar 全部更新");
+            Assert.Contains("toast: 提示：更新了1本书。", phone.Until("更新了1本书"));
+        }
+
+        [Fact]
+        public void FeedbackWithoutTextIsRefusedAndSentTextGetsTheServersAnswer()
+        {
+            using var server = new Server();
+            server.Start();
+            var phone = Device.AtHome(server);
+            phone.Do("tap HelpCenter");
+            phone.Do("tap FeedBack");
+            Assert.Contains("toast: 提示：请输入反馈内容。", phone.Do("appbar 发送"));
+            phone.Do("type txtContent 书架很好用");
+            phone.Do("type QQ 12345");
+            Assert.Contains("toast: 提示：您的反馈发送成功。", phone.Do("appbar 发送") + phone.Until("您的反馈发送成功"));
+            Assert.Equal(("书架很好用", "12345", "建议输入您的手机号或Email"), (server.Feedbacks.Single().Content, server.Feedbacks.Single().QQ, server.Feedbacks.Single().Contact));
         }
     }
 }
