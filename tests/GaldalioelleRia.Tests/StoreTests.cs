@@ -10,7 +10,7 @@ namespace GaldalioelleRia.Tests
     {
         private const string App = "http://app.bookcloud.example/zybook/u/p/";
 
-        /// <summary>The home page with the store's first section open; the phone auto-registered as u100001.</summary>
+        /// <summary>A store page opened from its home tile; the phone auto-registered as u100001.</summary>
         private static Phone InStore(Server server, string tile = "homeTileSellwell")
         {
             var phone = Device.AtHome(server);
@@ -37,14 +37,25 @@ namespace GaldalioelleRia.Tests
             return bytes;
         }
 
+        /// <summary>Turns pages forward until the text shows (a chapter not on the phone yet is fetched first).</summary>
+        private static string PageTo(Phone phone, string text)
+        {
+            string screen = phone.Do("screen");
+            for (int i = 0; i < 6 && !screen.Contains(text); i++)
+            {
+                phone.Do("tap bookViewer 400 100");
+                screen = phone.Until(text, 1);
+            }
+            return screen;
+        }
+
         [Fact]
         public void StoreSectionsSearchAndPersonalCentreWithBackRefreshAndHome()
         {
             using var server = new Server();
             server.Start();
             var phone = InStore(server, "homeTileNv");
-            Assert.Contains("\"女生频道\"", phone.Do("screen"));
-            Assert.Contains("link 0: 下载《青石巷的春天》 林晚舟（免费）", phone.Do("screen"));
+            Assert.Contains("\"女生频道\"\n  link 0: 下载《青石巷的春天》 林晚舟（免费）", phone.Do("screen"));
             phone.Do("appbar 搜索");
             Assert.Contains("\"搜索\"", phone.Until("\"搜索\""));
             phone.Do("appbar 个人中心");
@@ -194,10 +205,7 @@ namespace GaldalioelleRia.Tests
             phone.Do("link 16");
             Assert.Contains("这是《白鹭洲》的第1章", phone.Until("这是《白鹭洲》的第1章"));
             Assert.Equal(1, Count(server, "/r/download?type=3&bid=2000006"));
-            string screen = "";
-            for (int i = 0; i < 6 && !screen.Contains("这是《白鹭洲》的第2章"); i++)
-                screen = phone.Do("tap bookViewer 400 100");
-            Assert.Contains("这是《白鹭洲》的第2章", screen);
+            Assert.Contains("这是《白鹭洲》的第2章", PageTo(phone, "这是《白鹭洲》的第2章"));
             Assert.Equal(1, Count(server, "key=4C2000006&feeUnit=10&cp=2"));
             Assert.Contains("> message box: 提示： 喜欢本书就加入书架吧。", phone.Do("back"));
             phone.Do("back");
@@ -214,10 +222,8 @@ namespace GaldalioelleRia.Tests
             phone.Do("tap itemsControl 0");
             phone.Do("appbar 目录");
             phone.Do("tap chaptersListBox 25");
-            string screen = phone.Until("这是《近身保镖》的第26章");
-            for (int i = 0; i < 6 && !screen.Contains("这是《近身保镖》的第27章"); i++)
-                screen = phone.Do("tap bookViewer 400 100");
-            Assert.Contains("这是《近身保镖》的第27章", screen);
+            phone.Until("这是《近身保镖》的第26章");
+            Assert.Contains("这是《近身保镖》的第27章", PageTo(phone, "这是《近身保镖》的第27章"));
             Assert.Equal(1, Count(server, "/r/download?type=2&bid=1012717&cp=27"));
         }
 
@@ -251,7 +257,8 @@ namespace GaldalioelleRia.Tests
             Assert.Contains("toast: 提示：请输入反馈内容。", phone.Do("appbar 发送"));
             phone.Do("type txtContent 书架很好用");
             phone.Do("type QQ 12345");
-            Assert.Contains("toast: 提示：您的反馈发送成功。", phone.Do("appbar 发送") + phone.Until("您的反馈发送成功"));
+            phone.Do("appbar 发送");
+            Assert.Contains("toast: 提示：您的反馈发送成功。", phone.Until("您的反馈发送成功"));
             Assert.Equal(("书架很好用", "12345", "建议输入您的手机号或Email"), (server.Feedbacks.Single().Content, server.Feedbacks.Single().QQ, server.Feedbacks.Single().Contact));
         }
     }
