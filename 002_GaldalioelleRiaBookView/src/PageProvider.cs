@@ -1392,6 +1392,8 @@ namespace Galdalio.elleRia.BookView
         /// </summary>
         private void DownNext2()
         {
+            // Check starts one thread per chapter read, so several can reach the queue at once.
+            lock (queue)
             if (queue.Count < 1)
             {
 
@@ -1404,13 +1406,10 @@ namespace Galdalio.elleRia.BookView
                     this.queue.Clear();
                     return;
                 }
-                lock (queue)
+                if (queue.Count > 0)
                 {
-                    if (queue.Count > 0)
-                    {
-                        Pro(true);
-                        down(queue.Dequeue(), Pro);
-                    }
+                    Pro(true);
+                    down(queue.Dequeue(), Pro);
                 }
             }
         }
