@@ -232,19 +232,18 @@ namespace Galdalio.elleRia.BookView
                 if (CurrentTxt.EndsWith("\r\n"))
                 {
                     // The chapter's trailing line break is moved to the front, so every chapter
-                    // begins with a paragraph head and its first line gets the indent. With "\r\n"
-                    // the length is unchanged. A lone "\n" or "\r" adds one character, and no
-                    // trailing break adds two. BuildChapters does not account for these extra
-                    // characters.
+                    // begins with a paragraph head and its first line gets the indent. With "\r\n",
+                    // "\n" or "\r" the length is unchanged; no trailing break adds two, which
+                    // BuildChapters does not account for.
                     CurrentTxt = "\r\n" + CurrentTxt.Substring(0, CurrentTxt.Length - 2);
                 }
                 else if (CurrentTxt.EndsWith("\n"))
                 {
-                    CurrentTxt = "\r\n" + CurrentTxt.Substring(0, CurrentTxt.Length - 1);
+                    CurrentTxt = "\n" + CurrentTxt.Substring(0, CurrentTxt.Length - 1);
                 }
                 else if (CurrentTxt.EndsWith("\r"))
                 {
-                    CurrentTxt = "\r\n" + CurrentTxt.Substring(0, CurrentTxt.Length - 1);
+                    CurrentTxt = "\r" + CurrentTxt.Substring(0, CurrentTxt.Length - 1);
                 }
                 else
                 {
