@@ -234,7 +234,7 @@ namespace Galdalio.elleRia
         {
             if (string.IsNullOrEmpty(backgroundImg))
             {
-                backgroundImg = "Images/Background/readback_yellow.jpg";
+                backgroundImg = "/Images/Background/readback_yellow.jpg";
             }
             ImageBrush brush = new ImageBrush();
             brush.ImageSource = ts.GetBitmapImageByName(backgroundImg);

@@ -162,7 +162,9 @@ namespace Galdalio.elleRia.BookView
                     //将读取的txt文本转化成其原本编码
                     string s = encod.GetString(bytes, 0, bytes.Length);
                     //为了统计文章的字数。将读出的txt文本转换成Unicode 
-                    bytes = System.Text.Encoding.Unicode.GetBytes(s);    //转成Unicode编码
+                    // The text starts with the FF FE mark that the file keeps, as later opens read
+                    // it, so offsets stay the same from the first open on.
+                    bytes = System.Text.Encoding.Unicode.GetBytes(s.StartsWith("\uFEFF", StringComparison.Ordinal) ? s : "\uFEFF" + s);    //转成Unicode编码
                     //记录文章字数
                     this.bookinfo.StreamLength = bytes.Length;
                     // OpenOrCreate does not truncate. Converted UTF-16 text is normally longer

@@ -119,7 +119,7 @@ namespace Galdalio.elleRia.View
         {
             if (string.IsNullOrEmpty(backgroundImg))
             {
-                backgroundImg = "Images/Background/readback_yellow.jpg";
+                backgroundImg = "/Images/Background/readback_yellow.jpg";
             }
 
             ImageBrush imgBrush = new ImageBrush();

@@ -33,8 +33,8 @@ namespace Galdalio.elleRia.View
         private void StackPanel_Tap(object sender, System.Windows.Input.GestureEventArgs e)
         {
             Grid stackPanel = (Grid)sender;
-            // The theme name, bound to the Tag, is passed unescaped in the query string to the
-            // theme item page.
+            // The theme's Guid, bound to the Tag, is passed in the query string to the theme item
+            // page.
             NavigationService.Navigate(new Uri("/View/ThemeItem.xaml?Theme=" + stackPanel.Tag, UriKind.RelativeOrAbsolute));
         }
 
