@@ -259,13 +259,18 @@ namespace PhoneHost
                 pivot.SelectedIndex = int.Parse(args[1]);
                 return null;
             }
-            if (target is ItemsControl items && args.Length == 2)
+            if (target is Panel panel && args.Length == 2)
+            {
+                if (int.Parse(args[1]) >= panel.Children.Count) return args[0] + " has no item " + args[1];
+                target = panel.Children[int.Parse(args[1])];
+            }
+            if (target is ItemsControl items && (args.Length == 2 || args.Length == 3))
             {
                 int n = int.Parse(args[1]);
                 if (n >= items.ItemElements.Count) return args[0] + " has no item " + n;
                 if (items is ListBox listBox) listBox.SelectedIndex = n;
-                target = Descendants(items.ItemElements[n]).FirstOrDefault(e => e.HasTapHandler || e is ButtonBase || GestureService.Find(e) != null)
-                    ?? items.ItemElements[n];
+                target = Descendants(items.ItemElements[n]).Where(e => e.HasTapHandler || e is ButtonBase || GestureService.Find(e) != null)
+                    .Skip(args.Length == 3 ? int.Parse(args[2]) : 0).FirstOrDefault() ?? items.ItemElements[n];
             }
             if (!(target is ButtonBase) && !target.HasTapHandler && GestureService.Find(target) == null)
                 target = Descendants(target).FirstOrDefault(e => GestureService.Find(e) != null)
