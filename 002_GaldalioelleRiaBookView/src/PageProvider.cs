@@ -1391,6 +1391,8 @@ namespace Galdalio.elleRia.BookView
         /// </summary>
         private void DownNext2()
         {
+            // Check starts one thread per chapter read, so several can reach the queue at once.
+            lock (queue)
             if (queue.Count < 1)
             {
 
