@@ -52,19 +52,13 @@ namespace GaldalioelleRia.Tests
             var provider = new PageProvider(CurrentBookInfo.bookinfo, new Theme(), b => { }, b => { });
             string book = string.Concat(chapters.Select(c => c.Text.Trim()));
 
-            string forward = "", back = "";
             var page = provider.GetPage(0, 0);
-            for (var info = (PageInfo)page.Tag; ; info = (PageInfo)page.Tag)
-            {
-                forward += TxtBookTests.PageText(page);
-                if (info.IsLastPage) break;
-                page = provider.GetPage(info.EndIndex, info.EndChapterIndex);
-            }
-            for (var info = (PageInfo)page.Tag; page != null; info = (PageInfo)page?.Tag)
-            {
-                back = TxtBookTests.PageText(page) + back;
-                page = info.IsFirstPage ? null : provider.GetPrevPage(info.StartIndex, info.ChapterIndex);
-            }
+            string forward = TxtBookTests.PageText(page);
+            for (var info = (PageInfo)page.Tag; !info.IsLastPage; info = (PageInfo)page.Tag)
+                forward += TxtBookTests.PageText(page = provider.GetPage(info.EndIndex, info.EndChapterIndex));
+            string back = TxtBookTests.PageText(page);
+            for (var info = (PageInfo)page.Tag; !info.IsFirstPage; info = (PageInfo)page.Tag)
+                back = TxtBookTests.PageText(page = provider.GetPrevPage(info.StartIndex, info.ChapterIndex)) + back;
             Assert.Equal(book, forward);
             Assert.Equal(book, back);
         }
