@@ -196,7 +196,7 @@ namespace PhoneHost
                 case "drag":
                     var dragged = Listener(args[0]);
                     if (dragged == null) return "nothing named " + args[0] + " can be dragged";
-                    dragged.RaiseDrag(double.Parse(args[1]), 0, new Point(0, 0));
+                    dragged.RaiseDrag(double.Parse(args[1]), new Point(0, 0));
                     return null;
                 case "back":
                     if (InputPrompt.Open != null) InputPrompt.Open.Complete(null);

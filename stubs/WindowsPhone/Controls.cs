@@ -31,11 +31,9 @@ namespace System.Windows.Controls
         public Brush Background { get; set; }
         public Brush BorderBrush { get; set; }
         public Thickness BorderThickness { get; set; }
-        public Thickness Padding { get; set; }
         public bool IsEnabled { get; set; } = true;
         public bool IsTabStop { get; set; }
         public int TabIndex { get; set; }
-        public HorizontalAlignment HorizontalContentAlignment { get; set; }
         public VerticalAlignment VerticalContentAlignment { get; set; }
 
         public event RoutedEventHandler GotFocus;
@@ -94,19 +92,13 @@ namespace System.Windows.Controls
         internal override IEnumerable<UIElement> VisualChildren => Children;
     }
 
-    public class RowDefinition { public GridLength Height { get; set; } }
-    public class ColumnDefinition { public GridLength Width { get; set; } }
+    public class RowDefinition { }
+    public class ColumnDefinition { }
 
     public class Grid : Panel
     {
         public List<RowDefinition> RowDefinitions { get; } = new List<RowDefinition>();
         public List<ColumnDefinition> ColumnDefinitions { get; } = new List<ColumnDefinition>();
-        public static readonly DependencyProperty RowProperty = DependencyProperty.RegisterAttached("Row", typeof(int), typeof(Grid), null);
-        public static readonly DependencyProperty ColumnProperty = DependencyProperty.RegisterAttached("Column", typeof(int), typeof(Grid), null);
-        public static void SetRow(UIElement element, int value) => element.SetValue(RowProperty, value);
-        public static int GetRow(UIElement element) => (int)element.GetValue(RowProperty);
-        public static void SetColumn(UIElement element, int value) => element.SetValue(ColumnProperty, value);
-        public static int GetColumn(UIElement element) => (int)element.GetValue(ColumnProperty);
     }
 
     public class StackPanel : Panel
@@ -114,17 +106,7 @@ namespace System.Windows.Controls
         public Orientation Orientation { get; set; }
     }
 
-    public class Canvas : Panel
-    {
-        public static readonly DependencyProperty LeftProperty = DependencyProperty.RegisterAttached("Left", typeof(double), typeof(Canvas), null);
-        public static readonly DependencyProperty TopProperty = DependencyProperty.RegisterAttached("Top", typeof(double), typeof(Canvas), null);
-        public static readonly DependencyProperty ZIndexProperty = DependencyProperty.RegisterAttached("ZIndex", typeof(int), typeof(Canvas), null);
-        public static void SetLeft(UIElement element, double value) => element.SetValue(LeftProperty, value);
-        public static double GetLeft(UIElement element) => (double)element.GetValue(LeftProperty);
-        public static void SetTop(UIElement element, double value) => element.SetValue(TopProperty, value);
-        public static double GetTop(UIElement element) => (double)element.GetValue(TopProperty);
-        public static void SetZIndex(UIElement element, int value) => element.SetValue(ZIndexProperty, value);
-    }
+    public class Canvas : Panel { }
 
     [ContentProperty("Child")]
     public class Border : FrameworkElement
@@ -143,8 +125,6 @@ namespace System.Windows.Controls
         public Brush Background { get; set; }
         public Brush BorderBrush { get; set; }
         public Thickness BorderThickness { get; set; }
-        public CornerRadius CornerRadius { get; set; }
-        public Thickness Padding { get; set; }
         internal override IEnumerable<UIElement> VisualChildren
         {
             get { if (child != null) yield return child; }
@@ -154,11 +134,11 @@ namespace System.Windows.Controls
     [ContentProperty("Text")]
     public class TextBlock : FrameworkElement
     {
-        public static readonly DependencyProperty TextProperty = DependencyProperty.Register("Text", typeof(string), typeof(TextBlock), new PropertyMetadata(""));
+        private string text = "";
         public string Text
         {
-            get { return (string)GetValue(TextProperty); }
-            set { SetValue(TextProperty, value ?? ""); }
+            get { return text; }
+            set { text = value ?? ""; }
         }
         public double FontSize { get; set; } = 20;
         public FontFamily FontFamily { get; set; }
@@ -167,9 +147,7 @@ namespace System.Windows.Controls
         public Brush Foreground { get; set; }
         public TextWrapping TextWrapping { get; set; }
         public TextAlignment TextAlignment { get; set; }
-        public TextTrimming TextTrimming { get; set; }
         public double LineHeight { get; set; }
-        public Thickness Padding { get; set; }
 
         /// <summary>
         /// The width model that stands in for the phone's font rendering: a CJK character is one
@@ -205,47 +183,33 @@ namespace System.Windows.Controls
                 TextChanged?.Invoke(this, new TextChangedEventArgs { OriginalSource = this });
             }
         }
-        public int MaxLength { get; set; }
-        public bool AcceptsReturn { get; set; }
-        public bool IsReadOnly { get; set; }
         public TextWrapping TextWrapping { get; set; }
         public TextAlignment TextAlignment { get; set; }
         public int SelectionStart { get; set; }
         public int SelectionLength { get; set; }
-        public Input.InputScope InputScope { get; set; }
         public event TextChangedEventHandler TextChanged;
         public void SelectAll() { }
         public void Select(int start, int length) { SelectionStart = start; }
-    }
-
-    public class PasswordBox : Control
-    {
-        public string Password { get; set; } = "";
     }
 
     public class Image : FrameworkElement
     {
         public ImageSource Source { get; set; }
         public Stretch Stretch { get; set; }
-        public event EventHandler<ExceptionRoutedEventArgs> ImageFailed;
     }
 
     public class ProgressBar : Control
     {
         public double Value { get; set; }
-        public double Minimum { get; set; }
-        public double Maximum { get; set; } = 100;
         public bool IsIndeterminate { get; set; }
     }
 
     public class ScrollViewer : ContentControl
     {
         public double VerticalOffset { get; private set; }
-        public double HorizontalOffset { get; private set; }
         public ScrollBarVisibility VerticalScrollBarVisibility { get; set; }
         public ScrollBarVisibility HorizontalScrollBarVisibility { get; set; }
         public void ScrollToVerticalOffset(double offset) => VerticalOffset = Math.Max(0, offset);
-        public void ScrollToHorizontalOffset(double offset) => HorizontalOffset = Math.Max(0, offset);
     }
 
     public class ItemCollection : ObservableCollection<object> { }
@@ -264,8 +228,6 @@ namespace System.Windows.Controls
 
         public ItemCollection Items { get; } = new ItemCollection();
         public DataTemplate ItemTemplate { get; set; }
-        public ItemsPanelTemplate ItemsPanel { get; set; }
-        public string DisplayMemberPath { get; set; }
 
         private bool Regenerating;
 
@@ -321,14 +283,7 @@ namespace System.Windows.Controls
         }
     }
 
-    public class ItemsPanelTemplate : DataTemplate { }
-
-    public class SelectionChangedEventArgs : RoutedEventArgs
-    {
-        public SelectionChangedEventArgs(IList removedItems, IList addedItems) { RemovedItems = removedItems; AddedItems = addedItems; }
-        public IList AddedItems { get; }
-        public IList RemovedItems { get; }
-    }
+    public class SelectionChangedEventArgs : RoutedEventArgs { }
 
     public delegate void SelectionChangedEventHandler(object sender, SelectionChangedEventArgs e);
 
@@ -353,10 +308,8 @@ namespace System.Windows.Controls
             set
             {
                 if (value == selectedIndex) return;
-                object old = SelectedItem;
                 selectedIndex = value;
-                SelectionChanged?.Invoke(this, new SelectionChangedEventArgs(
-                    old == null ? new object[0] : new[] { old }, SelectedItem == null ? new object[0] : new[] { SelectedItem }));
+                SelectionChanged?.Invoke(this, new SelectionChangedEventArgs { OriginalSource = this });
             }
         }
 
@@ -370,8 +323,6 @@ namespace System.Windows.Controls
         {
             if (selectedIndex >= Items.Count) SelectedIndex = -1;
         }
-
-        public void ScrollIntoView(object item) => scrollViewer.ScrollToVerticalOffset(Math.Max(0, Items.IndexOf(item)));
     }
 }
 
@@ -393,6 +344,7 @@ namespace System.Windows.Controls.Primitives
             get { return child; }
             set { child = value; Adopt(value); }
         }
+        public double VerticalOffset { get; set; }
         public bool IsOpen
         {
             get { return isOpen; }
@@ -400,14 +352,9 @@ namespace System.Windows.Controls.Primitives
             {
                 if (isOpen == value) return;
                 isOpen = value;
-                (value ? Opened : Closed)?.Invoke(this, EventArgs.Empty);
                 if (value && child is FrameworkElement fe) fe.RaiseLoaded();
             }
         }
-        public double HorizontalOffset { get; set; }
-        public double VerticalOffset { get; set; }
-        public event EventHandler Opened;
-        public event EventHandler Closed;
         internal override IEnumerable<UIElement> VisualChildren
         {
             get { if (child != null) yield return child; }
@@ -418,24 +365,10 @@ namespace System.Windows.Controls.Primitives
 namespace System.Windows.Controls
 {
     public class Button : ButtonBase { }
-    public class HyperlinkButton : ButtonBase
-    {
-        public Uri NavigateUri { get; set; }
-    }
-    public class ToggleButton : ButtonBase
+    public class HyperlinkButton : ButtonBase { }
+
+    public class RadioButton : ButtonBase
     {
         public bool? IsChecked { get; set; }
     }
-
-    public class CheckBox : ToggleButton { }
-
-    public class RadioButton : ToggleButton
-    {
-        public string GroupName { get; set; }
-    }
-}
-
-namespace System.Windows.Input
-{
-    public class InputScope { }
 }

@@ -35,7 +35,6 @@ namespace System.Windows
 
     public class DependencyProperty
     {
-        public static readonly object UnsetValue = new object();
         private static readonly List<DependencyProperty> registered = new List<DependencyProperty>();
 
         public string Name { get; private set; }
@@ -95,8 +94,6 @@ namespace System.Windows
             if (!Equals(old, value))
                 dp.Metadata?.PropertyChangedCallback?.Invoke(this, new DependencyPropertyChangedEventArgs(dp, old, value));
         }
-
-        public void ClearValue(DependencyProperty dp) => values.Remove(dp);
     }
 
     public class Deployment : DependencyObject
@@ -219,7 +216,6 @@ namespace System.Windows.Threading
         private readonly Dispatcher dispatcher;
         public DispatcherSynchronizationContext(Dispatcher dispatcher) { this.dispatcher = dispatcher; }
         public override void Post(SendOrPostCallback d, object state) => dispatcher.BeginInvoke(() => d(state));
-        public override void Send(SendOrPostCallback d, object state) => d(state);
         public override void OperationStarted() => dispatcher.OperationStarted();
         public override void OperationCompleted() => dispatcher.OperationCompleted();
         public override SynchronizationContext CreateCopy() => this;

@@ -1,7 +1,6 @@
 // Stand-in of the Windows Phone 7 platform (Silverlight for Windows Phone): the element tree,
 // its events, resources, templates and bindings. Elements keep their values; nothing is laid
 // out or drawn, and the phone host reads the tree to print the screen.
-using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
@@ -18,8 +17,6 @@ namespace System.Windows
     public enum VerticalAlignment { Top, Center, Bottom, Stretch }
     public enum TextWrapping { NoWrap, Wrap }
     public enum TextAlignment { Center, Left, Right, Justify }
-    public enum TextTrimming { None, WordEllipsis }
-    public enum FlowDirection { LeftToRight, RightToLeft }
 
     public struct Size
     {
@@ -40,15 +37,6 @@ namespace System.Windows
         public double Y { get; set; }
     }
 
-    public struct Rect
-    {
-        public Rect(double x, double y, double width, double height) { X = x; Y = y; Width = width; Height = height; }
-        public double X { get; set; }
-        public double Y { get; set; }
-        public double Width { get; set; }
-        public double Height { get; set; }
-    }
-
     public struct Thickness
     {
         public Thickness(double uniform) : this(uniform, uniform, uniform, uniform) { }
@@ -59,30 +47,10 @@ namespace System.Windows
         public double Bottom { get; set; }
     }
 
-    public struct CornerRadius
-    {
-        public CornerRadius(double uniform) { TopLeft = TopRight = BottomRight = BottomLeft = uniform; }
-        public double TopLeft { get; set; }
-        public double TopRight { get; set; }
-        public double BottomRight { get; set; }
-        public double BottomLeft { get; set; }
-    }
-
-    public enum GridUnitType { Auto, Pixel, Star }
-
-    public struct GridLength
-    {
-        public GridLength(double value) : this(value, GridUnitType.Pixel) { }
-        public GridLength(double value, GridUnitType type) { Value = value; GridUnitType = type; }
-        public double Value { get; }
-        public GridUnitType GridUnitType { get; }
-    }
-
     public struct FontStyle { internal string Name; public override string ToString() => Name; }
     public static class FontStyles
     {
         public static FontStyle Normal => new FontStyle { Name = "Normal" };
-        public static FontStyle Italic => new FontStyle { Name = "Italic" };
     }
 
     public struct FontWeight
@@ -98,8 +66,6 @@ namespace System.Windows
     {
         public static FontWeight Normal => new FontWeight { Name = "Normal" };
         public static FontWeight Bold => new FontWeight { Name = "Bold" };
-        public static FontWeight SemiBold => new FontWeight { Name = "SemiBold" };
-        public static FontWeight Light => new FontWeight { Name = "Light" };
     }
 
     public class RoutedEventArgs : EventArgs
@@ -108,18 +74,6 @@ namespace System.Windows
     }
 
     public delegate void RoutedEventHandler(object sender, RoutedEventArgs e);
-
-    public class ExceptionRoutedEventArgs : RoutedEventArgs
-    {
-        public Exception ErrorException { get; set; }
-    }
-
-    public class SizeChangedEventArgs : RoutedEventArgs
-    {
-        public Size NewSize { get; set; }
-    }
-
-    public delegate void SizeChangedEventHandler(object sender, SizeChangedEventArgs e);
 
     /// <summary>Marks the property that a XAML element's children go to.</summary>
     [AttributeUsage(AttributeTargets.Class, Inherited = true)]
@@ -134,20 +88,8 @@ namespace System.Windows
         public Visibility Visibility { get; set; }
         public double Opacity { get; set; } = 1;
         public Transform RenderTransform { get; set; }
-        public Point RenderTransformOrigin { get; set; }
-        public Projection Projection { get; set; }
-        public Geometry Clip { get; set; }
-        public bool IsHitTestVisible { get; set; } = true;
-        public CacheMode CacheMode { get; set; }
 
         public event EventHandler<GestureEventArgs> Tap;
-        public event EventHandler<GestureEventArgs> DoubleTap;
-        public event EventHandler<GestureEventArgs> Hold;
-        public event MouseButtonEventHandler MouseLeftButtonDown;
-        public event MouseButtonEventHandler MouseLeftButtonUp;
-        public event EventHandler<ManipulationStartedEventArgs> ManipulationStarted;
-        public event EventHandler<ManipulationDeltaEventArgs> ManipulationDelta;
-        public event EventHandler<ManipulationCompletedEventArgs> ManipulationCompleted;
 
         /// <summary>The element that holds this one in the tree.</summary>
         public DependencyObject Parent { get; internal set; }
@@ -163,26 +105,6 @@ namespace System.Windows
             for (DependencyObject d = this; d != null && !e.Handled; d = (d as UIElement)?.Parent)
                 (d as UIElement)?.Tap?.Invoke(d, e);
         }
-
-        public void RaiseHold(GestureEventArgs e) => Hold?.Invoke(this, e);
-
-        public void RaiseMouseLeftButtonUp(MouseButtonEventArgs e)
-        {
-            MouseLeftButtonDown?.Invoke(this, e);
-            MouseLeftButtonUp?.Invoke(this, e);
-        }
-
-        public void RaiseManipulation(ManipulationCompletedEventArgs e)
-        {
-            ManipulationStarted?.Invoke(this, new ManipulationStartedEventArgs());
-            ManipulationDelta?.Invoke(this, new ManipulationDeltaEventArgs());
-            ManipulationCompleted?.Invoke(this, e);
-        }
-
-        public void UpdateLayout() { }
-        public bool CaptureMouse() => true;
-        public void ReleaseMouseCapture() { }
-        public GeneralTransform TransformToVisual(UIElement visual) => new TranslateTransform();
     }
 
     public class FrameworkElement : UIElement
@@ -196,16 +118,9 @@ namespace System.Windows
         public object Tag { get; set; }
         public double Width { get; set; } = double.NaN;
         public double Height { get; set; } = double.NaN;
-        public double MinWidth { get; set; }
-        public double MinHeight { get; set; }
-        public double MaxWidth { get; set; } = double.PositiveInfinity;
-        public double MaxHeight { get; set; } = double.PositiveInfinity;
         public Thickness Margin { get; set; }
         public HorizontalAlignment HorizontalAlignment { get; set; } = HorizontalAlignment.Stretch;
         public VerticalAlignment VerticalAlignment { get; set; } = VerticalAlignment.Stretch;
-        public Style Style { get; set; }
-        public FlowDirection FlowDirection { get; set; }
-        public string Language { get; set; }
 
         /// <summary>Names of the XAML this element was loaded from (its namescope).</summary>
         internal Dictionary<string, object> NameScope;
@@ -219,15 +134,10 @@ namespace System.Windows
             set { resources = value; }
         }
 
-        internal ResourceDictionary ResourcesIfAny => resources;
-
         public virtual double ActualWidth => double.IsNaN(Width) ? 0 : Width;
         public virtual double ActualHeight => double.IsNaN(Height) ? 0 : Height;
 
         public event RoutedEventHandler Loaded;
-        public event RoutedEventHandler Unloaded;
-        public event SizeChangedEventHandler SizeChanged;
-        public event EventHandler LayoutUpdated;
 
         internal bool IsLoaded;
 
@@ -247,8 +157,6 @@ namespace System.Windows
             }
         }
 
-        public void SetBinding(DependencyProperty dp, Binding binding) => SetBinding(dp.Name, binding);
-
         internal void SetBinding(string property, Binding binding)
         {
             bindings.RemoveAll(b => b.Key == property);
@@ -266,13 +174,9 @@ namespace System.Windows
 
         private void ApplyBinding(string property, Binding binding)
         {
-            object source = binding.Source ?? DataContext;
+            object source = DataContext;
             if (source == null) return;
-            object value = binding.Evaluate(source, OnSourceChanged);
-            if (binding.Converter != null)
-                value = binding.Converter.Convert(value, typeof(object), binding.ConverterParameter, null);
-            if (binding.StringFormat != null) value = string.Format(binding.StringFormat, value);
-            Markup.XamlLoader.SetProperty(this, property, value);
+            Markup.XamlLoader.SetProperty(this, property, binding.Evaluate(source, OnSourceChanged));
         }
 
         private void OnSourceChanged(object sender, PropertyChangedEventArgs e)
@@ -301,13 +205,11 @@ namespace System.Windows
                 (child as FrameworkElement)?.RaiseLoaded();
         }
 
+        /// <summary>Out of the live tree: Loaded is raised again when it comes back.</summary>
         internal void RaiseUnloaded()
         {
-            if (!IsLoaded) return;
             IsLoaded = false;
-            foreach (var child in VisualChildren.ToArray())
-                (child as FrameworkElement)?.RaiseUnloaded();
-            Unloaded?.Invoke(this, new RoutedEventArgs { OriginalSource = this });
+            foreach (var child in VisualChildren) (child as FrameworkElement)?.RaiseUnloaded();
         }
 
         /// <summary>Hangs a child under this element: parent link, inherited bindings, Loaded.</summary>
@@ -331,24 +233,10 @@ namespace System.Windows
             get { return TryGetValue(key, out object v) ? v : null; }
             set { base[key] = value; }
         }
-        public bool Contains(object key) => ContainsKey(key);
     }
 
-    public class Setter
-    {
-        public object Property { get; set; }
-        public object Value { get; set; }
-    }
-
-    [ContentProperty("Setters")]
-    public class Style
-    {
-        public Style() { }
-        public Style(Type targetType) { TargetType = targetType; }
-        public Type TargetType { get; set; }
-        public Style BasedOn { get; set; }
-        public List<Setter> Setters { get; } = new List<Setter>();
-    }
+    /// <summary>A style of the phone theme; nothing is drawn, so it sets nothing.</summary>
+    public class Style { }
 
     /// <summary>Keeps its XAML; each LoadContent builds a new element tree from it.</summary>
     public class DataTemplate
@@ -364,14 +252,10 @@ namespace System.Windows
         public Exception ExceptionObject { get; set; }
         public bool Handled { get; set; }
     }
-
-    public class StartupEventArgs : EventArgs { }
 }
 
 namespace System.Windows.Data
 {
-    public enum BindingMode { OneTime, OneWay, TwoWay }
-
     public interface IValueConverter
     {
         object Convert(object value, Type targetType, object parameter, Globalization.CultureInfo culture);
@@ -380,19 +264,12 @@ namespace System.Windows.Data
 
     public class Binding
     {
-        public Binding() { }
-        public Binding(string path) { Path = new PropertyPath(path); }
-        public PropertyPath Path { get; set; }
-        public object Source { get; set; }
-        public BindingMode Mode { get; set; }
-        public IValueConverter Converter { get; set; }
-        public object ConverterParameter { get; set; }
-        public string StringFormat { get; set; }
+        public string Path { get; set; }
 
         /// <summary>Walks the path from the source, listening for changes on each object it passes.</summary>
         internal object Evaluate(object source, PropertyChangedEventHandler onChanged)
         {
-            string path = Path?.Path;
+            string path = Path;
             if (string.IsNullOrEmpty(path) || path == ".") return source;
             object value = source;
             foreach (string part in path.Split('.'))
@@ -416,7 +293,6 @@ namespace System.Windows
     public class PropertyPath
     {
         public PropertyPath(string path) { Path = path; }
-        public PropertyPath(object dependencyProperty) { Path = (dependencyProperty as DependencyProperty)?.Name; }
         public string Path { get; }
     }
 }
@@ -427,6 +303,5 @@ namespace System.Windows.Media
     {
         public static int GetChildrenCount(DependencyObject reference) => (reference as UIElement)?.VisualChildren.Count() ?? 0;
         public static DependencyObject GetChild(DependencyObject reference, int childIndex) => ((UIElement)reference).VisualChildren.ElementAt(childIndex);
-        public static DependencyObject GetParent(DependencyObject reference) => (reference as UIElement)?.Parent;
     }
 }

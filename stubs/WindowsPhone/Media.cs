@@ -29,7 +29,6 @@ namespace System.Windows.Media
         public static Color White => Color.FromArgb(255, 255, 255, 255);
         public static Color Transparent => Color.FromArgb(0, 255, 255, 255);
         public static Color Gray => Color.FromArgb(255, 128, 128, 128);
-        public static Color Red => Color.FromArgb(255, 255, 0, 0);
         public static Color Blue => Color.FromArgb(255, 0, 0, 255);
     }
 
@@ -46,8 +45,6 @@ namespace System.Windows.Media
     }
 
     public enum Stretch { None, Fill, Uniform, UniformToFill }
-    public enum AlignmentX { Left, Center, Right }
-    public enum AlignmentY { Top, Center, Bottom }
 
     public class ImageBrush : Brush
     {
@@ -65,12 +62,7 @@ namespace System.Windows.Media
         public static bool operator !=(FontFamily a, FontFamily b) => !Equals(a, b);
     }
 
-    public class GeneralTransform : DependencyObject
-    {
-        public Point Transform(Point point) => point;
-    }
-
-    public class Transform : GeneralTransform { }
+    public class Transform : DependencyObject { }
 
     public class TranslateTransform : Transform
     {
@@ -78,32 +70,17 @@ namespace System.Windows.Media
         public double Y { get; set; }
     }
 
-    public class RotateTransform : Transform
-    {
-        public double Angle { get; set; }
-    }
-
-    public class Projection : DependencyObject { }
-    public class CacheMode : DependencyObject { }
-    public class BitmapCache : CacheMode { }
-    public class Geometry : DependencyObject { }
-
-    public class RectangleGeometry : Geometry
-    {
-        public Rect Rect { get; set; }
-    }
+    public class RotateTransform : Transform { }
 
     public class ImageSource : DependencyObject { }
 }
 
 namespace System.Windows.Media.Imaging
 {
-    public enum BitmapCreateOptions { None, DelayCreation, IgnoreImageCache, BackgroundCreation }
-
     public class BitmapSource : ImageSource
     {
-        public int PixelWidth { get; protected set; }
-        public int PixelHeight { get; protected set; }
+        public int PixelWidth { get; }
+        public int PixelHeight { get; }
 
         /// <summary>Reads the picture's bytes; nothing is decoded.</summary>
         public void SetSource(Stream streamSource)
@@ -121,13 +98,11 @@ namespace System.Windows.Media.Imaging
         public BitmapImage() { }
         public BitmapImage(Uri uriSource) { UriSource = uriSource; }
         public Uri UriSource { get; set; }
-        public BitmapCreateOptions CreateOptions { get; set; }
     }
 
     public class WriteableBitmap : BitmapSource
     {
         public WriteableBitmap(BitmapSource source) { Bytes = source.Bytes; }
-        public WriteableBitmap(UIElement element, Transform transform) { }
     }
 
     public static class Extensions
@@ -144,30 +119,14 @@ namespace System.Windows.Media.Animation
 {
     public class Timeline : DependencyObject
     {
-        public Duration Duration { get; set; }
-        public bool AutoReverse { get; set; }
-        public RepeatBehavior RepeatBehavior { get; set; }
         public event EventHandler Completed;
         internal void RaiseCompleted() => Completed?.Invoke(this, EventArgs.Empty);
-    }
-
-    public struct Duration
-    {
-        public Duration(TimeSpan timeSpan) { TimeSpan = timeSpan; }
-        public TimeSpan TimeSpan { get; }
-    }
-
-    public struct RepeatBehavior
-    {
-        public static RepeatBehavior Forever => new RepeatBehavior { IsForever = true };
-        public bool IsForever { get; private set; }
     }
 
     public class DoubleAnimation : Timeline
     {
         public double? From { get; set; }
         public double? To { get; set; }
-        public double? By { get; set; }
     }
 
     [ContentProperty("Children")]
@@ -198,7 +157,7 @@ namespace System.Windows.Media.Animation
                 string name = GetTargetName(child) ?? GetTargetName(this);
                 if (target == null && name != null) target = NameScopeOwner?.FindName(name);
                 string path = (GetTargetProperty(child) ?? GetTargetProperty(this))?.Path;
-                double? value = animation.To ?? (animation.From + animation.By) ?? animation.From;
+                double? value = animation.To ?? animation.From;
                 if (target != null && path != null && value != null) SetPath(target, path, value.Value);
             }
             Dispatcher.BeginInvoke(() => { RaiseCompleted(); });

@@ -12,11 +12,8 @@ namespace System.Windows.Documents
 
 namespace System.Windows.Shapes
 {
-    public class Shape : FrameworkElement
+    public class Rectangle : FrameworkElement
     {
         public Media.Brush Fill { get; set; }
-        public Media.Brush Stroke { get; set; }
     }
-
-    public class Rectangle : Shape { }
 }

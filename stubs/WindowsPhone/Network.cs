@@ -9,9 +9,6 @@ namespace System.Net
     public static class HttpUtility
     {
         public static string UrlEncode(string url) => WebUtility.UrlEncode(url);
-        public static string UrlDecode(string url) => WebUtility.UrlDecode(url);
-        public static string HtmlEncode(string html) => WebUtility.HtmlEncode(html);
-        public static string HtmlDecode(string html) => WebUtility.HtmlDecode(html);
     }
 }
 
@@ -20,7 +17,6 @@ namespace System.Net.Browser
     public static class WebRequestCreator
     {
         public static IWebRequestCreate ClientHttp { get; } = new BufferingCreator();
-        public static IWebRequestCreate BrowserHttp => ClientHttp;
 
         /// <summary>.NET's HttpWebRequest, reading the whole response before it is handed on.</summary>
         private sealed class BufferingCreator : IWebRequestCreate

@@ -119,19 +119,12 @@ namespace System.Windows
         internal static ResourceDictionary Resources()
         {
             var r = new ResourceDictionary();
-            foreach (string brush in new[] { "PhoneAccentBrush", "PhoneSubtleBrush", "PhoneChromeBrush", "PhoneForegroundBrush", "PhoneBackgroundBrush", "PhoneContrastBackgroundBrush", "PhoneBorderBrush", "PhoneDisabledBrush" })
+            foreach (string brush in new[] { "PhoneAccentBrush", "PhoneSubtleBrush", "PhoneChromeBrush", "PhoneForegroundBrush", "PhoneBackgroundBrush" })
                 r[brush] = new Media.SolidColorBrush(Media.Colors.Gray);
             r["PhoneFontFamilyNormal"] = new Media.FontFamily("Segoe WP");
-            r["PhoneFontFamilySemiBold"] = new Media.FontFamily("Segoe WP Semibold");
-            r["PhoneFontFamilySemiLight"] = new Media.FontFamily("Segoe WP SemiLight");
-            r["PhoneFontSizeSmall"] = 18.667;
             r["PhoneFontSizeNormal"] = 20.0;
-            r["PhoneFontSizeMedium"] = 22.667;
-            r["PhoneFontSizeMediumLarge"] = 25.333;
-            r["PhoneFontSizeLarge"] = 32.0;
-            r["PhoneFontSizeExtraLarge"] = 42.667;
-            foreach (string style in new[] { "PhoneTextNormalStyle", "PhoneTextTitle1Style", "PhoneTextTitle2Style", "PhoneTextTitle3Style", "PhoneTextLargeStyle", "PhoneTextExtraLargeStyle", "PhoneTextSubtleStyle", "PhoneTextGroupHeaderStyle", "PhoneTextAccentStyle", "PhoneTextSmallStyle" })
-                r[style] = new Style(typeof(TextBlock));
+            foreach (string style in new[] { "PhoneTextNormalStyle", "PhoneTextTitle1Style", "PhoneTextLargeStyle", "PhoneTextSubtleStyle" })
+                r[style] = new Style();
             return r;
         }
     }
@@ -208,11 +201,8 @@ namespace System.Windows.Navigation
         internal NavigationService(PhoneApplicationFrame frame) { this.frame = frame; }
         public bool Navigate(Uri source) => frame.Navigate(source);
         public void GoBack() => frame.GoBack();
-        public bool CanGoBack => frame.CanGoBack;
         public IEnumerable<JournalEntry> BackStack => frame.BackStack;
         public JournalEntry RemoveBackEntry() => frame.RemoveBackEntry();
-        public Uri Source => frame.Source;
-        public Uri CurrentSource => frame.Source;
     }
 }
 
@@ -223,23 +213,17 @@ namespace Microsoft.Phone.Controls
     using System.Windows.Navigation;
     using Microsoft.Phone.Shell;
 
-    public enum SupportedPageOrientation { Portrait = 1, Landscape = 2, PortraitOrLandscape = 3 }
-    public enum PageOrientation { None = 0, Portrait = 1, Landscape = 2, PortraitUp = 5, LandscapeLeft = 18, LandscapeRight = 34 }
-
     public class PhoneApplicationPage : UserControl
     {
         public NavigationService NavigationService { get; internal set; }
         public NavigationContext NavigationContext { get; internal set; }
         public IApplicationBar ApplicationBar { get; set; }
-        public SupportedPageOrientation SupportedOrientations { get; set; }
-        public PageOrientation Orientation { get; set; }
         public IDictionary<string, object> State { get; } = new Dictionary<string, object>();
 
         protected virtual void OnNavigatedTo(NavigationEventArgs e) { }
         protected virtual void OnNavigatingFrom(NavigatingCancelEventArgs e) { }
         protected virtual void OnNavigatedFrom(NavigationEventArgs e) { }
-        protected virtual void OnBackKeyPress(CancelEventArgs e) { BackKeyPress?.Invoke(this, e); }
-        public event EventHandler<CancelEventArgs> BackKeyPress;
+        protected virtual void OnBackKeyPress(CancelEventArgs e) { }
 
         internal void NavigatedTo(NavigationEventArgs e) => OnNavigatedTo(e);
         internal void NavigatingFrom(NavigatingCancelEventArgs e) => OnNavigatingFrom(e);
@@ -373,7 +357,6 @@ namespace Microsoft.Phone.Controls
     public class Pivot : ItemsControl
     {
         private int selectedIndex = -1;
-        public object Title { get; set; }
         public event SelectionChangedEventHandler SelectionChanged;
 
         public int SelectedIndex
@@ -381,10 +364,9 @@ namespace Microsoft.Phone.Controls
             get { return selectedIndex < 0 && Items.Count > 0 ? 0 : selectedIndex; }
             set
             {
-                object old = SelectedItem;
                 if (value == SelectedIndex && selectedIndex >= 0) return;
                 selectedIndex = value;
-                SelectionChanged?.Invoke(this, new SelectionChangedEventArgs(new[] { old }, new[] { SelectedItem }));
+                SelectionChanged?.Invoke(this, new SelectionChangedEventArgs { OriginalSource = this });
             }
         }
 
@@ -497,16 +479,7 @@ namespace Microsoft.Phone.Shell
         IList Buttons { get; }
         IList MenuItems { get; }
         bool IsVisible { get; set; }
-        bool IsMenuEnabled { get; set; }
-        double Opacity { get; set; }
         ApplicationBarMode Mode { get; set; }
-    }
-
-    public interface IApplicationBarMenuItem
-    {
-        string Text { get; set; }
-        bool IsEnabled { get; set; }
-        event EventHandler Click;
     }
 
     [ContentProperty("Buttons")]
@@ -518,14 +491,10 @@ namespace Microsoft.Phone.Shell
         public bool IsMenuEnabled { get; set; } = true;
         public double Opacity { get; set; } = 1;
         public ApplicationBarMode Mode { get; set; }
-        public System.Windows.Media.Color BackgroundColor { get; set; }
-        public System.Windows.Media.Color ForegroundColor { get; set; }
     }
 
-    public class ApplicationBarMenuItem : IApplicationBarMenuItem
+    public class ApplicationBarMenuItem
     {
-        public ApplicationBarMenuItem() { }
-        public ApplicationBarMenuItem(string text) { Text = text; }
         public string Text { get; set; }
         public bool IsEnabled { get; set; } = true;
         public event EventHandler Click;
@@ -535,13 +504,11 @@ namespace Microsoft.Phone.Shell
 
     public class ApplicationBarIconButton : ApplicationBarMenuItem
     {
-        public ApplicationBarIconButton() { }
-        public ApplicationBarIconButton(Uri iconUri) { IconUri = iconUri; }
         public Uri IconUri { get; set; }
     }
 
     public class LaunchingEventArgs : EventArgs { }
-    public class ActivatedEventArgs : EventArgs { public bool IsApplicationInstancePreserved { get; internal set; } }
+    public class ActivatedEventArgs : EventArgs { }
     public class DeactivatedEventArgs : EventArgs { }
     public class ClosingEventArgs : EventArgs { }
 
@@ -574,9 +541,6 @@ namespace Microsoft.Phone.Shell
     {
         public Uri BackgroundImage { get; set; }
         public int? Count { get; set; }
-        public string BackTitle { get; set; }
-        public string BackContent { get; set; }
-        public Uri BackBackgroundImage { get; set; }
     }
 
     /// <summary>The Start screen's tiles: the application's own first, then the pinned ones.</summary>
@@ -635,18 +599,14 @@ namespace Microsoft.Phone.Tasks
     using System.IO;
     using System.Windows;
 
-    public enum TaskResult { None, OK, Cancel }
-
     public class TaskEventArgs : EventArgs
     {
-        public TaskResult TaskResult { get; set; }
         public Exception Error { get; set; }
     }
 
     public class PhotoResult : TaskEventArgs
     {
         public Stream ChosenPhoto { get; set; }
-        public string OriginalFileName { get; set; }
     }
 
     /// <summary>Shows the photo chooser; the host completes it with a picture file, or cancels it.</summary>
@@ -664,16 +624,14 @@ namespace Microsoft.Phone.Tasks
         internal void Complete(string file)
         {
             Open = null;
-            var result = file == null ? new PhotoResult { TaskResult = TaskResult.Cancel }
-                : new PhotoResult { TaskResult = TaskResult.OK, ChosenPhoto = new MemoryStream(File.ReadAllBytes(file)), OriginalFileName = file };
+            var result = new PhotoResult { ChosenPhoto = file == null ? null : new MemoryStream(File.ReadAllBytes(file)) };
             Completed?.Invoke(this, result);
         }
     }
 
     public class WebBrowserTask
     {
-        public Uri Uri { get; set; }
         public string URL { get; set; }
-        public void Show() => PhoneScreen.Say("web browser task: " + (Uri?.OriginalString ?? URL));
+        public void Show() => PhoneScreen.Say("web browser task: " + URL);
     }
 }

@@ -16,23 +16,6 @@ namespace System.Windows.Input
         internal Point Position;
         public Point GetPosition(UIElement relativeTo) => Position;
     }
-
-    public class MouseButtonEventArgs : RoutedEventArgs
-    {
-        public bool Handled { get; set; }
-        internal Point Position;
-        public Point GetPosition(UIElement relativeTo) => Position;
-    }
-
-    public delegate void MouseButtonEventHandler(object sender, MouseButtonEventArgs e);
-
-    public class ManipulationStartedEventArgs : RoutedEventArgs { public bool Handled { get; set; } }
-    public class ManipulationDeltaEventArgs : RoutedEventArgs { public bool Handled { get; set; } }
-    public class ManipulationCompletedEventArgs : RoutedEventArgs
-    {
-        public bool Handled { get; set; }
-        public Point TotalTranslation { get; set; }
-    }
 }
 
 namespace Microsoft.Phone.Controls
@@ -49,22 +32,14 @@ namespace Microsoft.Phone.Controls
     public class FlickGestureEventArgs : GestureEventArgs
     {
         public double Angle { get; internal set; }
-        public double HorizontalVelocity { get; internal set; }
-        public double VerticalVelocity { get; internal set; }
-        public System.Windows.Controls.Orientation Direction { get; internal set; }
     }
 
     public class DragDeltaGestureEventArgs : GestureEventArgs
     {
         public double HorizontalChange { get; internal set; }
-        public double VerticalChange { get; internal set; }
     }
 
-    public class DragCompletedGestureEventArgs : GestureEventArgs
-    {
-        public double HorizontalChange { get; internal set; }
-        public double VerticalChange { get; internal set; }
-    }
+    public class DragCompletedGestureEventArgs : GestureEventArgs { }
 
     /// <summary>The gestures of the element it is attached to; the host raises them.</summary>
     public class GestureListener : DependencyObject
@@ -86,8 +61,6 @@ namespace Microsoft.Phone.Controls
             GestureCompleted?.Invoke(Element, new GestureEventArgs { Position = p, OriginalSource = Element });
         }
 
-        internal void RaiseHold(Point p) => Hold?.Invoke(Element, new GestureEventArgs { Position = p, OriginalSource = Element });
-
         internal void RaiseFlick(double angle, Point p)
         {
             GestureBegin?.Invoke(Element, new GestureEventArgs { Position = p, OriginalSource = Element });
@@ -95,23 +68,16 @@ namespace Microsoft.Phone.Controls
             GestureCompleted?.Invoke(Element, new GestureEventArgs { Position = p, OriginalSource = Element });
         }
 
-        internal void RaiseDrag(double horizontal, double vertical, Point p)
+        internal void RaiseDrag(double horizontal, Point p)
         {
-            DragDelta?.Invoke(Element, new DragDeltaGestureEventArgs { HorizontalChange = horizontal, VerticalChange = vertical, Position = p, OriginalSource = Element });
-            DragCompleted?.Invoke(Element, new DragCompletedGestureEventArgs { HorizontalChange = horizontal, VerticalChange = vertical, Position = p, OriginalSource = Element });
+            DragDelta?.Invoke(Element, new DragDeltaGestureEventArgs { HorizontalChange = horizontal, Position = p, OriginalSource = Element });
+            DragCompleted?.Invoke(Element, new DragCompletedGestureEventArgs { Position = p, OriginalSource = Element });
         }
     }
 
     public static class GestureService
     {
         private static readonly DependencyProperty GestureListenerProperty = DependencyProperty.RegisterAttached("GestureListener", typeof(GestureListener), typeof(GestureService), null);
-
-        public static GestureListener GetGestureListener(DependencyObject obj)
-        {
-            var listener = (GestureListener)obj.GetValue(GestureListenerProperty);
-            if (listener == null) SetGestureListener(obj, listener = new GestureListener());
-            return listener;
-        }
 
         public static void SetGestureListener(DependencyObject obj, GestureListener value)
         {
@@ -142,7 +108,6 @@ namespace Microsoft.Phone.Controls
             value.Parent = owner;
         }
 
-        public static ContextMenu GetContextMenu(DependencyObject element) => (element as FrameworkElement)?.AttachedMenu as ContextMenu;
     }
 }
 
@@ -188,7 +153,6 @@ namespace Coding4Fun.Phone.Controls
         public string Title { get; set; }
         public string Message { get; set; }
         public string Value { get; set; }
-        public System.Windows.Input.InputScope InputScope { get; set; }
         public event EventHandler<PopUpEventArgs<string, PopUpResult>> Completed;
 
         public void Show()

@@ -160,7 +160,7 @@ namespace System.Windows.Markup
                 object current = p.CanRead ? p.GetValue(obj) : null;
                 if (p.CanWrite && p.PropertyType.IsInstanceOfType(value)) SetProperty(obj, property, value, context);
                 else if (current is IDictionary dictionary)
-                    dictionary[(object)child.Attribute(X + "Key")?.Value ?? (object)child.Attribute(X + "Name")?.Value ?? (value as Style)?.TargetType] = value;
+                    dictionary[(object)child.Attribute(X + "Key")?.Value ?? child.Attribute(X + "Name")?.Value] = value;
                 else if (current is IList list) list.Add(value);
                 else SetProperty(obj, property, value, context);
             }
@@ -184,9 +184,6 @@ namespace System.Windows.Markup
             if (p != null && p.CanWrite && p.SetMethod.IsPublic)
             {
                 object converted = Convert(value, p.PropertyType, context as Context);
-                if (converted is Style style && obj is FrameworkElement)
-                    foreach (Setter setter in style.Setters)
-                        if (setter.Property is string target) SetProperty(obj, target, setter.Value, context);
                 p.SetValue(obj, converted);
                 return;
             }
@@ -221,33 +218,10 @@ namespace System.Windows.Markup
                 case "x:Null":
                     return null;
                 case "Binding":
-                    var binding = new Binding();
-                    foreach (string part in SplitArguments(rest))
-                    {
-                        int eq = part.IndexOf('=');
-                        if (eq < 0) { binding.Path = new PropertyPath(part); continue; }
-                        string key = part.Substring(0, eq).Trim(), value = part.Substring(eq + 1).Trim();
-                        if (key == "Path") binding.Path = new PropertyPath(value);
-                        else if (key == "Converter") binding.Converter = (IValueConverter)Value(value, context);
-                        else if (key == "ConverterParameter") binding.ConverterParameter = value;
-                        else if (key == "StringFormat") binding.StringFormat = value.Trim('\'');
-                    }
-                    return binding;
+                    return new Binding { Path = rest.StartsWith("Path=") ? rest.Substring(5) : rest };
                 default:
                     return null;
             }
-        }
-
-        private static IEnumerable<string> SplitArguments(string text)
-        {
-            int depth = 0, start = 0;
-            for (int i = 0; i < text.Length; i++)
-            {
-                if (text[i] == '{') depth++;
-                else if (text[i] == '}') depth--;
-                else if (text[i] == ',' && depth == 0) { yield return text.Substring(start, i - start).Trim(); start = i + 1; }
-            }
-            if (text.Length > start) yield return text.Substring(start).Trim();
         }
 
         private static object FindResource(string key, Context context)
@@ -304,15 +278,7 @@ namespace System.Windows.Markup
                 var n = numbers();
                 return n.Length == 1 ? new Thickness(n[0]) : n.Length == 2 ? new Thickness(n[0], n[1], n[0], n[1]) : new Thickness(n[0], n[1], n[2], n[3]);
             }
-            if (type == typeof(CornerRadius)) return new CornerRadius(numbers()[0]);
-            if (type == typeof(GridLength))
-            {
-                if (s == "Auto") return new GridLength(1, GridUnitType.Auto);
-                if (s.EndsWith("*")) return new GridLength(s == "*" ? 1 : double.Parse(s.TrimEnd('*'), inv), GridUnitType.Star);
-                return new GridLength(double.Parse(s, inv));
-            }
-            if (type == typeof(Point)) { var n = numbers(); return new Point(n[0], n[1]); }
-            if (type == typeof(Rect)) { var n = numbers(); return new Rect(n[0], n[1], n[2], n[3]); }
+
             if (type == typeof(Color)) return ParseColor(s);
             if (type.IsAssignableFrom(typeof(SolidColorBrush))) return new SolidColorBrush(ParseColor(s));
             if (type == typeof(FontFamily)) return new FontFamily(s);
@@ -320,11 +286,7 @@ namespace System.Windows.Markup
             if (type == typeof(FontStyle)) return typeof(FontStyles).GetProperty(s).GetValue(null);
             if (type == typeof(Uri)) return new Uri(s, UriKind.RelativeOrAbsolute);
             if (type.IsAssignableFrom(typeof(BitmapImage))) return new BitmapImage(new Uri(s, UriKind.RelativeOrAbsolute));
-            if (type == typeof(Duration)) return new Duration(s == "Automatic" || s == "Forever" ? TimeSpan.Zero : TimeSpan.Parse(s, inv));
-            if (type == typeof(RepeatBehavior)) return s == "Forever" ? RepeatBehavior.Forever : new RepeatBehavior();
             if (type == typeof(PropertyPath)) return new PropertyPath(s);
-            if (type == typeof(TimeSpan)) return TimeSpan.Parse(s, inv);
-            if (type == typeof(Type)) return ResolveType(XName.Get(s, Presentation.NamespaceName), context);
             return null;
         }
 
