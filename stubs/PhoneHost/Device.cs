@@ -63,7 +63,6 @@ namespace PhoneHost
                     ShellTile.Tiles.Add(new ShellTile { NavigationUri = new Uri(tile[0], UriKind.Relative), Title = tile[1] });
             IsolatedStorageFile.GetUserStoreForApplication().CreateDirectory("Shared/ShellContent"); // the phone makes this folder for tile images
             Assembly appAssembly = Assembly.Load("Galdalio.elleRia");
-            XNamespace none = "";
             string firstPage;
             using (var manifest = appAssembly.GetManifestResourceStream("Properties/WMAppManifest.xml"))
                 firstPage = "/" + XDocument.Load(manifest).Descendants("DefaultTask").First().Attribute("NavigationPage").Value;

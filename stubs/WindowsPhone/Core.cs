@@ -24,12 +24,7 @@ namespace System.Windows
 
     public class DependencyPropertyChangedEventArgs
     {
-        public DependencyPropertyChangedEventArgs(DependencyProperty property, object oldValue, object newValue)
-        {
-            Property = property; OldValue = oldValue; NewValue = newValue;
-        }
-        public DependencyProperty Property { get; }
-        public object OldValue { get; }
+        public DependencyPropertyChangedEventArgs(object newValue) { NewValue = newValue; }
         public object NewValue { get; }
     }
 
@@ -80,8 +75,6 @@ namespace System.Windows
 
         public Dispatcher Dispatcher => Deployment.Current.Dispatcher;
 
-        public bool CheckAccess() => Dispatcher.CheckAccess();
-
         public object GetValue(DependencyProperty dp)
         {
             return values.TryGetValue(dp, out object v) ? v : dp.DefaultValue;
@@ -92,7 +85,7 @@ namespace System.Windows
             object old = GetValue(dp);
             values[dp] = value;
             if (!Equals(old, value))
-                dp.Metadata?.PropertyChangedCallback?.Invoke(this, new DependencyPropertyChangedEventArgs(dp, old, value));
+                dp.Metadata?.PropertyChangedCallback?.Invoke(this, new DependencyPropertyChangedEventArgs(value));
         }
     }
 

@@ -182,7 +182,7 @@ namespace System.Windows
         private void OnSourceChanged(object sender, PropertyChangedEventArgs e)
         {
             Action refresh = () => { foreach (var b in bindings.ToArray()) ApplyBinding(b.Key, b.Value); };
-            if (CheckAccess()) refresh(); else Dispatcher.BeginInvoke(refresh);
+            if (Dispatcher.CheckAccess()) refresh(); else Dispatcher.BeginInvoke(refresh);
         }
 
         public object FindName(string name)
