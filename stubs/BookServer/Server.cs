@@ -65,7 +65,6 @@ namespace BookServer
         public Action<string> Log;
 
         public IReadOnlyList<string> Requests { get { lock (gate) return requests.ToArray(); } }
-        public IReadOnlyList<Account> Accounts { get { lock (gate) return accounts.ToArray(); } }
         public IReadOnlyList<Feedback> Feedbacks { get { lock (gate) return feedbacks.ToArray(); } }
         /// <summary>URLs of the recharge attempts; every one was answered unpaid.</summary>
         public IReadOnlyList<string> Recharges { get { lock (gate) return recharges.ToArray(); } }
