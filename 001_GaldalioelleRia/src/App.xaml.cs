@@ -151,8 +151,9 @@ namespace Galdalio.elleRia
                 // next deactivation.
                 if (state.ContainsKey("currentBookID"))
                 {
-                    int bookId = (int)state["currentBookID"];
+                    string bookId = (string)state["currentBookID"];
                      state.Remove("currentBookID");
+                    CommonHelper.ReadBook(bookId);
                 }
                 // Keys saved as "tombstoneObjects" + name are restored under the bare name;
                 // Substring(16) removes exactly that 16-character prefix, so
@@ -178,6 +179,9 @@ namespace Galdalio.elleRia
             if (tombstoning)
             {
                 var state = PhoneApplicationService.Current.State;
+                // The book last opened, unless it has been deleted since.
+                if (CurrentBookInfo.bookinfo != null && IsolatedStorageFile.GetUserStoreForApplication().FileExists(CurrentBookInfo.bookinfo.FileName))
+                    state["currentBookID"] = CurrentBookInfo.bookinfo.FileName;
                 if (TombstoneObjects.Count > 0)
                 {
                     foreach (String key in TombstoneObjects.Keys)

@@ -93,6 +93,10 @@ namespace Galdalio.elleRia
             try
             {
                 ReLoad();
+                // Building the page moves bookinfo's chapter on to where the page ends; it is set
+                // back to the shown page's, so a second load (OnNavigatedTo after a resume) opens
+                // the same page.
+                SetCurrentChapterIndex();
             }
             catch (Exception ex)
             {

@@ -211,6 +211,7 @@ namespace PhoneHost
                     return null;
                 case "photo":
                     if (PhotoChooserTask.Open == null) return "the photo chooser is not open";
+                    if (!System.IO.File.Exists(rest)) return "no file " + rest;
                     PhotoChooserTask.Open.Complete(rest);
                     return null;
                 case "link":
@@ -223,6 +224,7 @@ namespace PhoneHost
                     Settle(1);
                     return null;
                 case "deactivate":
+                    (frame.Content as PhoneApplicationPage)?.NavigatedFrom(new NavigationEventArgs(null, new Uri("app://external/")) { NavigationMode = NavigationMode.New });
                     PhoneApplicationService.Current.RaiseDeactivated();
                     IsolatedStorageSettings.ApplicationSettings.Save();
                     tombstone = JsonSerializer.Serialize(new Tombstone

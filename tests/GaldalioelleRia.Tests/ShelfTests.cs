@@ -167,6 +167,18 @@ namespace GaldalioelleRia.Tests
                 phone.Do(leave == "quit" ? "start" : "activate");
                 Assert.Contains("3: image | 《三个皇上一个妃》\n  4: 《新书》", phone.Do("tap pivot1 1"));
             }
+
+            phone.Do("tap itemsControl 1");
+            string page = phone.Do("tap bookViewer 400 100");
+            Assert.Contains("  19.09%", page);
+            phone.Do("deactivate");
+            Assert.Equal(page, phone.Do("activate"));
+            phone.Do("appbar 目录");
+            phone.Do("deactivate");
+            phone.Do("activate");
+            Assert.Equal(page, phone.Do("back"));
+            Assert.Contains("  37.50%", phone.Do("tap bookViewer 400 100"));
+            Assert.Contains("== /MainPage.xaml", phone.Do("back"));
         }
     }
 }
