@@ -167,15 +167,27 @@ namespace Galdalio.elleRia.EBK3
         }
 
         /// <summary>
-        /// Author and publisher from the book's header.
+        /// Author and publisher from the book's header; both "" while the file has no head to read
+        /// (a download queued, still being written, or cut off).
         /// </summary>
         public EBK3HeadInfoModel EBKBookInfo(string file)
         {
-            using (IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication())
-            using (Stream stream = store.OpenFile(file, FileMode.Open, FileAccess.Read))
+            try
             {
-                return ReadHead(new BinaryReader(stream));
+                using (IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication())
+                using (Stream stream = store.OpenFile(file, FileMode.Open, FileAccess.Read))
+                {
+                    EBK3HeadInfoModel head = ReadHead(new BinaryReader(stream));
+                    if (head != null)
+                    {
+                        return head;
+                    }
+                }
             }
+            catch (Exception)
+            {
+            }
+            return new EBK3HeadInfoModel { author10 = "", publisher12 = "" };
         }
 
         /// <summary>

@@ -98,8 +98,19 @@ namespace GaldalioelleRia.Tests
             phone.Until("link 2: 注册 reader02");
             Assert.Contains("注册成功。", phone.Do("link 2"));
             Assert.True(server.GetAccount("reader02").LoggedIn);
+            Assert.Equal(("reader02", "1"), (Device.SavedSettings()["LoginName"], Device.SavedSettings()["rgt"]));
             phone.Do("appbar 个人中心");
+            Assert.Contains("link 0: 注销", phone.Until("link 0: 注销"));
+            phone.Do("link 0");
+            phone.Do("appbar 个人中心");
+            phone.Until("link 2: 注册 reader02");
             Assert.Contains("用户名已存在。", phone.Do("link 2"));
+            int before = server.Requests.Count;
+            phone.Do("quit");
+            phone.Do("start");
+            phone.Do("tap homeTilePeople");
+            phone.Until("link 0:");
+            Assert.Contains(server.Requests.Skip(before), r => r.Contains("user.php?key=1U1") && r.Contains("&usr=reader02&"));
         }
 
         [Fact]
@@ -194,6 +205,32 @@ namespace GaldalioelleRia.Tests
             phone.Do("menu itemsControl 0 继续下载");
             Assert.Equal(book, File("《青石巷的春天》.ebk3", book.Length));
             Assert.Contains("0: image | 《青石巷的春天》\n", phone.Until("0: image | 《青石巷的春天》\n"));
+        }
+
+        [Fact]
+        public void BookInfoOfAQueuedCutOffOrRunningDownloadShowsAnUnknownAuthorAndTheDownloadStillCompletes()
+        {
+            using var server = new Server();
+            using var held = new ManualResetEventSlim();
+            server.Log = line => { if (line.Contains("/r/download?type=1")) held.Wait(5000); };
+            server.Start();
+            var phone = Device.New(server);
+            Storage.Write("elleRiaTasks.tsk", System.Text.Encoding.UTF8.GetBytes("elleRiaTasks.tsk\n《青石巷的春天》\n《青石巷的春天》.ebk3\n2000001\n0\n"));
+            Storage.Write("《青石巷的春天》.jpg", Catalog.Cover);
+            phone.Launch();
+            phone.Do("back");
+            Assert.Contains("4: image | 《青石巷的春天》 | 暂停 已完成0%", phone.Do("tap homeTileBookshelf"));
+            Assert.Contains("[txtBookAuthor] 作者：未知", phone.Do("menu itemsControl 4 查看进度"));
+            phone.Do("back");
+            Storage.Write("《青石巷的春天》.ebk3", new byte[0]);
+            Assert.Contains("[txtBookPublishers] 出版商：未知", phone.Do("menu itemsControl 4 查看进度"));
+            phone.Do("back");
+            phone.Do("menu itemsControl 4 继续下载");
+            Assert.Contains("[txtBookSize] 文件大小：未识别大小。", phone.Do("menu itemsControl 4 查看进度"));
+            Assert.Contains("4: image | 《青石巷的春天》 | 开始 已完成0%", phone.Do("back"));
+            held.Set();
+            phone.Until("4: image | 《青石巷的春天》\n");
+            Assert.Contains("这是《青石巷的春天》的第1章", phone.Do("tap itemsControl 4"));
         }
 
         [Fact]

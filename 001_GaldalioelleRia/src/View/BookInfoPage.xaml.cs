@@ -111,8 +111,16 @@ namespace Galdalio.elleRia.View
             this.txtBookISBN.Text = "ISBN：" + "未知";
             this.txtBookFormat.Text = "格式：" + BookFileName.Substring(BookFileName.LastIndexOf(".") + 1);
             this.txtBookCoding.Text = "编码：" + "未知";
-            // Always in whole kilobytes, so files under 1024 bytes show "0KB".
-            this.txtBookSize.Text = "文件大小："+(IsolatedStorageHelper.GetFileSize(BookFileName) / 1024).ToString() + "KB";
+            // Always in whole kilobytes, so files under 1024 bytes show "0KB". A download still
+            // writing the file keeps it locked, and its size cannot be read.
+            try
+            {
+                this.txtBookSize.Text = "文件大小："+(IsolatedStorageHelper.GetFileSize(BookFileName) / 1024).ToString() + "KB";
+            }
+            catch (Exception)
+            {
+                this.txtBookSize.Text = "文件大小：未识别大小。";
+            }
             // Unlike txt books, reading info here is keyed by the name without its extension.
             BookInfo bif = bio.LoadInfo(bookname);
             if (bif != null)

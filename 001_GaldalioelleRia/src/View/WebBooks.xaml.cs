@@ -1282,6 +1282,10 @@ namespace Galdalio.elleRia.View
                 RegisterResult model = JsonConvert.DeserializeObject<RegisterResult>(e.Result.ToString());
                 if (model.Data.Flag == "Y")
                 {
+                    ProFileHelp.createFile("userName.dat", model.Data.registerType + "\r\n" + model.Data.UserName);
+                    IsolatedStorageSettings.ApplicationSettings["rgt"] = CommonHelper.rgt = model.Data.registerType;
+                    IsolatedStorageSettings.ApplicationSettings["LoginName"] = model.Data.UserName;
+                    IsolatedStorageSettings.ApplicationSettings.Save();
                     CommonHelper.LoginName = model.Data.UserName;
                     CommonHelper.IsLogin = true;
                 }
