@@ -149,7 +149,7 @@ namespace BookServer
                     if (reply.ContentRange != null) head.Append("Content-Range: ").Append(reply.ContentRange).Append("\r\n");
                     head.Append("Content-Length: ").Append(reply.Body.Length).Append("\r\nConnection: close\r\n\r\n");
                     net.Write(Encoding.ASCII.GetBytes(head.ToString()));
-                    if (first[0] != "HEAD") net.Write(reply.Body);
+                    net.Write(reply.Body);
                 }
                 catch (Exception)
                 {

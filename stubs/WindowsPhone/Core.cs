@@ -123,8 +123,6 @@ namespace System.Windows.Threading
             lock (queue) { queue.Enqueue(a); Monitor.PulseAll(queue); }
         }
 
-        public void BeginInvoke(Delegate d, params object[] args) => BeginInvoke(() => d.DynamicInvoke(args));
-
         /// <summary>True while nothing is queued and no asynchronous web operation is pending.</summary>
         public bool IsIdle
         {

@@ -164,7 +164,6 @@ namespace System.Windows.Media.Animation
         }
 
         public void Stop() { }
-        public void Pause() { }
 
         /// <summary>Follows a path such as "(UIElement.RenderTransform).(TranslateTransform.X)" or "Opacity".</summary>
         private static void SetPath(object target, string path, double value)

@@ -35,7 +35,7 @@ namespace System.Net.Browser
 
 namespace Microsoft.Phone.Net.NetworkInformation
 {
-    public enum NetworkInterfaceType { None = 71, Ethernet = 6, Wireless80211 = 71 + 0x10000, MobileBroadbandGsm = 243, MobileBroadbandCdma = 244 }
+    public enum NetworkInterfaceType { None, Ethernet = 6, Wireless80211, MobileBroadbandGsm = 243, MobileBroadbandCdma = 244 }
 
     public static class DeviceNetworkInformation
     {

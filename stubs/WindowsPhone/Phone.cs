@@ -52,7 +52,7 @@ namespace System.Windows
         public static StreamResourceInfo GetResourceStream(Uri uriResource)
         {
             Stream s = OpenResource(uriResource.OriginalString);
-            return s == null ? null : new StreamResourceInfo(s, null);
+            return s == null ? null : new StreamResourceInfo(s);
         }
 
         internal static Stream OpenResource(string uri)
@@ -134,9 +134,8 @@ namespace System.Windows.Resources
 {
     public class StreamResourceInfo
     {
-        public StreamResourceInfo(Stream stream, string contentType) { Stream = stream; ContentType = contentType; }
+        public StreamResourceInfo(Stream stream) { Stream = stream; }
         public Stream Stream { get; }
-        public string ContentType { get; }
     }
 }
 
@@ -575,7 +574,6 @@ namespace Microsoft.Phone.Shell
         public bool IsVisible { get; set; }
         public bool IsIndeterminate { get; set; }
         public string Text { get; set; }
-        public double Value { get; set; }
     }
 
     /// <summary>The system tray of a page: visibility, opacity and its progress indicator.</summary>
@@ -584,7 +582,6 @@ namespace Microsoft.Phone.Shell
         private static readonly DependencyProperty IsVisibleProperty = DependencyProperty.RegisterAttached("IsVisible", typeof(bool), typeof(SystemTray), new PropertyMetadata(true));
         private static readonly DependencyProperty OpacityProperty = DependencyProperty.RegisterAttached("Opacity", typeof(double), typeof(SystemTray), new PropertyMetadata(1.0));
         private static readonly DependencyProperty ProgressIndicatorProperty = DependencyProperty.RegisterAttached("ProgressIndicator", typeof(ProgressIndicator), typeof(SystemTray), null);
-        public static bool IsVisible { get; set; } = true;
         public static void SetIsVisible(DependencyObject element, bool isVisible) => element.SetValue(IsVisibleProperty, isVisible);
         public static bool GetIsVisible(DependencyObject element) => (bool)element.GetValue(IsVisibleProperty);
         public static void SetOpacity(DependencyObject element, double opacity) => element.SetValue(OpacityProperty, opacity);

@@ -27,9 +27,6 @@ namespace System.IO.IsolatedStorage
         public void Add(string key, object value) => values.Add(key, value);
         public bool Contains(string key) => values.ContainsKey(key);
         public bool Remove(string key) => values.Remove(key);
-        public void Clear() => values.Clear();
-        public int Count => values.Count;
-        public ICollection<string> Keys => values.Keys;
 
         public bool TryGetValue<T>(string key, out T value)
         {

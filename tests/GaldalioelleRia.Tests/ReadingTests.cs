@@ -50,6 +50,7 @@ namespace GaldalioelleRia.Tests
             CommonHelper.ReadBook("雨.ebk3");
             CurrentBookInfo.bookinfo.TotalChapters = 3;
             var provider = new PageProvider(CurrentBookInfo.bookinfo, new Theme(), b => { }, b => { });
+            Assert.Equal(new[] { 0, 305, 610 }, CurrentBookInfo.bookinfo.Chapters.Select(c => c.CharacterIndex));
             string book = string.Concat(chapters.Select(c => c.Text.Trim()));
 
             var page = provider.GetPage(0, 0);

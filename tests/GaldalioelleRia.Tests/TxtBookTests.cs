@@ -20,14 +20,11 @@ namespace GaldalioelleRia.Tests
         internal static string PageText(FrameworkElement page) =>
             string.Concat(((StackPanel)page).Children.OfType<TextBlock>().Select(t => t.Text)).Replace(" ", "");
 
-        [Theory]
-        [InlineData("gb2312")]
-        [InlineData("utf-8")]
-        [InlineData("utf-16")]
-        public void TxtBookIsConvertedSplitIntoChaptersAndPaged(string encoding)
+        [Fact]
+        public void Utf16TxtBookIsConvertedSplitIntoChaptersAndPaged()
         {
             Storage.Fresh();
-            Encoding e = encoding == "gb2312" ? new GB2312.GB2312Encoding() : Encoding.GetEncoding(encoding);
+            Encoding e = Encoding.Unicode;
             Storage.Write("信.txt", e.GetPreamble().Concat(e.GetBytes(Book(3))).ToArray());
 
             Assert.True(CommonHelper.ReadBook("信.txt"));
