@@ -95,9 +95,8 @@ namespace Galdalio.elleRia.BookView
         /// <param name="url"></param>
         public static void DeletePinToStart(string url)
         {
-            // Matches by substring, so a shorter URL can remove a tile whose URI merely contains
-            // it. Only the first match is deleted.
-            var tuleToDelete = ShellTile.ActiveTiles.FirstOrDefault(t => t.NavigationUri.ToString().Contains(url));
+            // Matches the whole URI, so a book whose URL starts with this one keeps its tile.
+            var tuleToDelete = ShellTile.ActiveTiles.FirstOrDefault(t => t.NavigationUri.ToString() == url);
             if (tuleToDelete != null)
             {
                 tuleToDelete.Delete();
@@ -107,7 +106,7 @@ namespace Galdalio.elleRia.BookView
 
         public static void DeletePinToStart(string url,string imageName)
         {
-            var tuleToDelete = ShellTile.ActiveTiles.FirstOrDefault(t => t.NavigationUri.ToString().Contains(url));
+            var tuleToDelete = ShellTile.ActiveTiles.FirstOrDefault(t => t.NavigationUri.ToString() == url);
             if (tuleToDelete != null)
             {
                 tuleToDelete.Delete();

@@ -99,6 +99,21 @@ namespace GaldalioelleRia.Tests
         }
 
         [Fact]
+        public void PinningABookKeepsTheTileOfABookWhoseFileNameStartsWithItsOwn()
+        {
+            var phone = Device.New();
+            Storage.Write("信.txt", Encoding.UTF8.GetBytes(TxtBookTests.Book(1)));
+            Storage.Write("信.txt.txt", Encoding.UTF8.GetBytes(TxtBookTests.Book(1)));
+            phone.Launch();
+            phone.Do("back");
+            phone.Do("tap homeTileBookshelf");
+            phone.Do("menu itemsControl 4 钉到首页");
+            Assert.Contains("start tiles: 0: 信  1: 信", phone.Do("menu itemsControl 5 钉到首页"));
+            phone.Do("menu itemsControl 4 钉到首页");
+            Assert.Contains("start tiles: 0: 信  1: 信", phone.Do("menu itemsControl 4 钉到首页"));
+        }
+
+        [Fact]
         public void BookInfoShowsTheEbk3HeaderAndTheTxtFileWithItsLastReading()
         {
             var phone = Device.New();
