@@ -201,6 +201,7 @@ System.Globalization.CultureInfo culture)
             }
             set
             {
+                this.serialBookCount = value;
                 this.onPropertyChanged("SerialBookCount");
             }
         }

@@ -72,7 +72,7 @@ namespace Galdalio.elleRia.BookView
                         // then creates a new id.
                         using (StreamReader reader = new StreamReader(YunSetting.OpenFile("elleRiaUserId.dat", FileMode.Open, FileAccess.Read)))
                         {
-                            userIdString = reader.ReadLine();
+                            userIdString = reader.ReadLine() ?? "";
                         }
                     }
                     catch (Exception ex)
@@ -598,19 +598,16 @@ namespace Galdalio.elleRia.BookView
 
             string url = "http://mobi.bookcloud.example:15000/r/chaptersCount?bid=" + bookId;
             client = new WebClient();
-            client.DownloadStringAsync(new Uri(url, UriKind.Absolute));
-            client.DownloadStringCompleted += new DownloadStringCompletedEventHandler((Object sender, DownloadStringCompletedEventArgs e) =>
+            // 同步请求，返回前拿到章节数
+            try
             {
-                if (!(e.Error != null))
-                {
-                    // Expects XML with a "chapterCnt" child under the root element.
-                    chapterCnt = int.Parse(XElement.Parse(e.Result).Element("chapterCnt").Value);
-                }
-                else
-                {
-                    chapterCnt = 0;
-                }
-            });
+                // Expects XML with a "chapterCnt" child under the root element.
+                chapterCnt = int.Parse(XElement.Parse(client.DownloadString(new Uri(url, UriKind.Absolute))).Element("chapterCnt").Value);
+            }
+            catch (WebException)
+            {
+                chapterCnt = 0;
+            }
             
             return chapterCnt;
         }

@@ -13,5 +13,29 @@ namespace GaldalioelleRia.Tests
             opera.CreateInfo("《书》.ebk3", 1012717);
             Assert.Equal(1012717, opera.LoadInfo("《书》").ID);
         }
+
+        [Fact]
+        public void AnEmptyUserIdFileGivesANewUserId()
+        {
+            Storage.Fresh();
+            Storage.Write("elleRiaUserId.dat", new byte[0]);
+            CommonHelper.userIdString = "";
+            Assert.Matches("&p1=[0-9]{14}&", CommonHelper.Parameters);
+        }
+
+        [Fact]
+        public void ChapterCountOfABookIsTheServersCount()
+        {
+            using var server = new BookServer.Server();
+            server.Start();
+            System.Net.WebRequest.DefaultWebProxy = new System.Net.WebProxy(server.ProxyUrl);
+            Assert.Equal(30, CommonHelper.GetchapterCnt(1012717));
+        }
+
+        [Fact]
+        public void SerialBookCountKeepsItsValue()
+        {
+            Assert.Equal(3, new CountView { SerialBookCount = 3 }.SerialBookCount);
+        }
     }
 }
