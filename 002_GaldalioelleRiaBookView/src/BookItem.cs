@@ -134,7 +134,7 @@ namespace Galdalio.elleRia.BookView
                 string mBookName, mBookFileName;
 
                 string strBookId = "0";
-                while (mFileName.Length > 0 && strBookId != null)
+                while (mFileName.Length > 0 && strBookId != null && !reader.EndOfStream)
                 {
                     mBookName = reader.ReadLine(); //book Name
                     mBookFileName = reader.ReadLine(); //book file name
@@ -297,7 +297,7 @@ namespace Galdalio.elleRia.BookView
             set
             {
                 lastRead = value;
-                onPropertyChanged(this, "lastRead");
+                onPropertyChanged(this, "LastRead");
             }
         }
         private Visibility selectState = Visibility.Collapsed;

@@ -14,7 +14,7 @@ namespace Galdalio.elleRia.BookView {
 		}
 
 		public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture) {
-			return (Brush)value == new SolidColorBrush(Color.FromArgb(0xff, 0x00, 0x00, 0x00)) ? false : true;
+			return ((SolidColorBrush)value).Color == Color.FromArgb(0xff, 0x00, 0x00, 0x00) ? false : true;
 		}
 	}
 }

@@ -23,6 +23,7 @@ namespace Galdalio.elleRia.BookView
       public  static string rgt { get; set; }
       static ProgressIndicator prog = new ProgressIndicator();
       public static string LoginName { get; set; }
+      static bool isRegistering; //自动注册的请求未返回
       static string  sellWellUrlValue;
       static string  womanUrlValue;
       static string  manUrlValue;
@@ -85,7 +86,7 @@ namespace Galdalio.elleRia.BookView
                 {
                     // Eight date digits plus six random digits give 14 characters, e.g. "12345678"
                     // + "123456", which passes the length check on the next call.
-                    userIdString = System.DateTime.Now.ToString("yyMMddhh") + new Random(Convert.ToInt32(System.DateTime.Now.Millisecond)).Next(100000, 999999);
+                    userIdString = System.DateTime.Now.ToString("yyMMddhh") + new Random().Next(100000, 999999);
                     try
                     {
                         // FileMode.Create overwrites any shorter or invalid id left in the file.
@@ -180,8 +181,9 @@ namespace Galdalio.elleRia.BookView
                     }
 
                     // The download is asynchronous, so values from this registration only appear
-                    // in the strings built by later calls, never in this one.
-                    if (LoginName == null || rgt == null)
+                    // in the strings built by later calls, never in this one. While a request is
+                    // out, no second one is started.
+                    if ((LoginName == null || rgt == null) && !isRegistering)
                     {
                         try
                         {
@@ -189,8 +191,10 @@ namespace Galdalio.elleRia.BookView
                             // The handler is attached after the request starts. This works because
                             // completion is raised later through the event.
                             client.DownloadStringAsync(new System.Uri(galdaLioUrl + "/zybook/u/p/register.php?action=autoRegisterByLoginName"));
+                            isRegistering = true;
                             client.DownloadStringCompleted += (sender, e) =>
                             {
+                                isRegistering = false;
                                 try
                                 {
                                     if (e.Error != null)

@@ -90,12 +90,14 @@ namespace Galdalio.elleRia.BookView
 
         public static long GetFileSize(string fileName)
         {
-            IsolatedStorageFile userStore = IsolatedStorageFile.GetUserStoreForApplication();
-            if (userStore.FileExists(fileName))
+            using (IsolatedStorageFile userStore = IsolatedStorageFile.GetUserStoreForApplication())
             {
-                using (IsolatedStorageFileStream sreader = userStore.OpenFile(fileName, FileMode.Open))
+                if (userStore.FileExists(fileName))
                 {
-                    return sreader.Length;
+                    using (IsolatedStorageFileStream sreader = userStore.OpenFile(fileName, FileMode.Open))
+                    {
+                        return sreader.Length;
+                    }
                 }
             }
 
@@ -154,11 +156,13 @@ namespace Galdalio.elleRia.BookView
         /// </summary>
         public static void DeleteFile(string fileName)
         {
-            IsolatedStorageFile userStore = IsolatedStorageFile.GetUserStoreForApplication();
-            if (userStore.FileExists(fileName))
+            using (IsolatedStorageFile userStore = IsolatedStorageFile.GetUserStoreForApplication())
             {
-                // Deleting only after the existence check keeps a missing file from throwing.
-                userStore.DeleteFile(fileName);
+                if (userStore.FileExists(fileName))
+                {
+                    // Deleting only after the existence check keeps a missing file from throwing.
+                    userStore.DeleteFile(fileName);
+                }
             }
         }
 

@@ -20,12 +20,14 @@ namespace Galdalio.elleRia.BookView
         /// <returns></returns>
        public  static bool selectFile(string  filePath)
         {
-            IsolatedStorageFile ifs = IsolatedStorageFile.GetUserStoreForApplication();
-            if (ifs.FileExists(filePath))
+            using (IsolatedStorageFile ifs = IsolatedStorageFile.GetUserStoreForApplication())
             {
-                return true;
+                if (ifs.FileExists(filePath))
+                {
+                    return true;
+                }
+                return false;
             }
-            return false;
         }
         /// <summary>
         /// 删除文件

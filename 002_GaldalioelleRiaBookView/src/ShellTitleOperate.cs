@@ -21,7 +21,7 @@ namespace Galdalio.elleRia.BookView
         public static void PinToStart(string title, string imageName, string backTitle, string url)
         {
             //先删除已经存在的同名磁贴
-            DeletePinToStart(url);
+            DeletePinToStart(url, imageName);
             // Copies the cover into /Shared/ShellContent, the only storage folder a tile can show
             // images from. If the cover is missing, the packaged default cover is used.
             bool isSaved = SaveTileImage(imageName);
