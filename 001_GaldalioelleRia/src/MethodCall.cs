@@ -11,31 +11,37 @@ namespace Galdalio.elleRia
     public static class MethodCall
     {
         private static event ComplateCallBack OnComplate;
-        private delegate void ComplateCallBack(object result);
-        private static System.Action<object> _callBack;
+        private delegate void ComplateCallBack(object result, System.Action<object> callBack);
         static MethodCall()
         {
-            OnComplate += (obj) =>
+            OnComplate += (obj, callBack) =>
             {
                 System.Windows.Deployment.Current.Dispatcher.BeginInvoke(() =>
                 {
-                    _callBack(obj);
+                    callBack(obj);
                 });
             }; 
         }
         /// <summary>
-        /// The callback is kept in one static field, so a second Invoke before the first finishes
-        /// makes both results go to the newer callback.
+        /// Each result goes to the callback of its own Invoke, also when a second Invoke comes
+        /// before the first finishes.
         /// </summary>
         public static void Invoke(System.Func<object> action, System.Action<object> callback)
         {
-            _callBack = callback;
             ThreadStart start = new ThreadStart(
                 () => 
                 {
-                    // An exception thrown by the action escapes on the worker thread and the
-                    // callback is never called.
-                    OnComplate(action());
+                    // An action that throws hands false to the callback (the callers' functions
+                    // return whether the book opened), instead of ending the application.
+                    object result = false;
+                    try
+                    {
+                        result = action();
+                    }
+                    catch (Exception)
+                    {
+                    }
+                    OnComplate(result, callback);
                 }
                 );
             var td = new Thread(start);
