@@ -284,6 +284,35 @@ namespace GaldalioelleRia.Tests
         }
 
         [Fact]
+        public void UpdateAllEndsItsCheckWhenNoBookInfoCanBeRead()
+        {
+            var phone = Device.AtHome();
+            foreach (string info in new[] { "《金陵十三钗》.info", "《看懂世界格局的第一本书2》.info", "《近身保镖》.info", "《三个皇上一个妃》.info" })
+                Storage.Write(info, new byte[0]);
+            phone.Do("tap homeTileUpdate");
+            string screen = phone.Do("appbar 全部更新");
+            Assert.Contains("toast: 提示：没有需要更新的书。", screen);
+            Assert.DoesNotContain("progress:", screen);
+        }
+
+        [Fact]
+        public void UpdateAllSumsUpWhenOneChapterCountRequestFails()
+        {
+            using var server = new Server();
+            server.Start();
+            var phone = Device.AtHome(server);
+            phone.Do("tap homeTileBookshelf");
+            phone.Do("tap itemsControl 0");
+            phone.Until("这是《近身保镖》的第1章");
+            phone.Do("back");
+            phone.Do("tap pivot1 0");
+            server.Log = line => { if (line.Contains("chaptersCount?bid=1025118")) throw new System.IO.IOException("connection lost"); };
+            phone.Do("tap homeTileUpdate");
+            phone.Do("appbar 全部更新");
+            Assert.Contains("toast: 提示：更新了1本书。", phone.Until("更新了1本书"));
+        }
+
+        [Fact]
         public void FeedbackWithoutTextIsRefusedAndSentTextGetsTheServersAnswer()
         {
             using var server = new Server();

@@ -51,12 +51,15 @@ namespace Galdalio.elleRia.View
                     MethodCall.Invoke(() =>
                     {
                         // isSee blocks a second open while one is in progress, so repeated taps do
-                        // not start several reads.
-                        if (!isSee)
-                            return false;
-                        this.isSee = false;
-                        bool isCorr = CommonHelper.ReadBook(mBook);
-                        return isCorr;
+                        // not start several reads; the lock keeps two taps from both passing it.
+                        lock (this.books)
+                        {
+                            if (!isSee)
+                                return false;
+                            this.isSee = false;
+                            bool isCorr = CommonHelper.ReadBook(mBook);
+                            return isCorr;
+                        }
                     }, (obj) =>
                     {
                         if ((bool)obj)
@@ -129,6 +132,12 @@ namespace Galdalio.elleRia.View
                     }
                 }
                 #endregion
+                // With no book info no request is sent, so the check ends here.
+                if (bookInfos.Count == 0)
+                {
+                    CommonHelper.Toast(CommonHelper.ToastTitle, "没有需要更新的书。");
+                    CommonHelper.Loading(this, "正在检查中...", false);
+                }
                 int i = 0;
                 int UpdateCount = 0;
                 foreach (BookInfo book_Info in bookInfos)
@@ -141,10 +150,10 @@ namespace Galdalio.elleRia.View
                     web.DownloadStringAsync(new Uri("http://mobi.bookstore.example:15000/r/chaptersCount?bid=" + book_Info.ID));
                     web.DownloadStringCompleted += (sender, e) =>
                     {
-                        if (e.Error == null)
+                        i++;
+                        try
                         {
-                            i++;
-                            try
+                            if (e.Error == null)
                             {
                                 // Chapter counts are compared per book, and a book whose local
                                 // count is zero is never marked. For example, 120 local chapters
@@ -156,10 +165,10 @@ namespace Galdalio.elleRia.View
                                 // unmarked.
                                 if (chapterCnt > localchapterCnt && localchapterCnt != 0)
                                 {
-                                    UpdateCount++;
                                     if (BookList.DataCollection.Count > 0 && BookList.DataCollection != null &&
-                                        BookList.DataCollection.Where(o => o.BookFileName == bookName).First() != null)
+                                        BookList.DataCollection.Where(o => o.BookFileName == bookName).FirstOrDefault() != null)
                                     {
+                                        UpdateCount++;
                                         // The book is matched by its file name against the info's
                                         // FileName, and the update flag is set on the shared shelf
                                         // object. The list filters on that flag.
@@ -168,41 +177,41 @@ namespace Galdalio.elleRia.View
                                     }
                                 }
                             }
-                            catch (Exception)
+                            else
                             {
                                 CommonHelper.Toast(CommonHelper.ToastTitle, "网络错误。");
                                 CommonHelper.Loading(this, "正在检查中...", false);
                             }
-
-                            finally
-                            {
-                                // The summary runs once i reaches the number of loaded infos. i
-                                // only rises for responses that arrived without an error, and all
-                                // handlers share i and UpdateCount.
-                                if (i == bookInfos.Count)
-                                {
-                                    if (UpdateCount != 0)
-                                    {
-                                        CommonHelper.Toast(CommonHelper.ToastTitle, "更新了" + UpdateCount + "本书。");
-                                        CommonHelper.Loading(this, "正在检查中...", false);
-                                        BookList.SerialBookCount = UpdateCount;
-                                        // The list is rebuilt from the shelf so it shows every
-                                        // book flagged so far, not only this run's.
-                                        // SerialBookCount takes this run's count.
-                                        this.itemsControl.ItemsSource = BookList.DataCollection.Where(o => o.UpdateImageVisibility == Visibility.Visible);
-                                    }
-                                    else
-                                    {
-                                        CommonHelper.Toast(CommonHelper.ToastTitle, "没有需要更新的书。");
-                                        CommonHelper.Loading(this, "正在检查中...", false);
-                                    }
-                                }
-                            }
                         }
-                        else
+                        catch (Exception)
                         {
                             CommonHelper.Toast(CommonHelper.ToastTitle, "网络错误。");
                             CommonHelper.Loading(this, "正在检查中...", false);
+                        }
+
+                        finally
+                        {
+                            // The summary runs once i reaches the number of loaded infos. i
+                            // rises for every response, failed ones included, and all handlers
+                            // share i and UpdateCount.
+                            if (i == bookInfos.Count)
+                            {
+                                if (UpdateCount != 0)
+                                {
+                                    CommonHelper.Toast(CommonHelper.ToastTitle, "更新了" + UpdateCount + "本书。");
+                                    CommonHelper.Loading(this, "正在检查中...", false);
+                                    BookList.SerialBookCount = UpdateCount;
+                                    // The list is rebuilt from the shelf so it shows every
+                                    // book flagged so far, not only this run's.
+                                    // SerialBookCount takes this run's count.
+                                    this.itemsControl.ItemsSource = BookList.DataCollection.Where(o => o.UpdateImageVisibility == Visibility.Visible);
+                                }
+                                else
+                                {
+                                    CommonHelper.Toast(CommonHelper.ToastTitle, "没有需要更新的书。");
+                                    CommonHelper.Loading(this, "正在检查中...", false);
+                                }
+                            }
                         }
 
                     };
