@@ -81,19 +81,22 @@ namespace Galdalio.elleRia.View
             {
                 if (mBook != null)
                 {
-                    // Reading the book runs off the UI thread; isSee is checked and cleared there,
-                    // so a tap while another open is in progress returns false.
+                    // Reading the book runs off the UI thread; isSee is checked and cleared there
+                    // under a lock, so a tap while another open is in progress returns false.
                     Func<Object> func = () =>
                     {
-                        if (!this.isSee)
+                        lock (this.books)
                         {
-                            return false;
-                        }
-                        else
-                        {
-                            this.isSee = false;
-                            bool success = CommonHelper.ReadBook(mBook);
-                            return success;
+                            if (!this.isSee)
+                            {
+                                return false;
+                            }
+                            else
+                            {
+                                this.isSee = false;
+                                bool success = CommonHelper.ReadBook(mBook);
+                                return success;
+                            }
                         }
                     };
                     // Runs on the UI thread; navigates to the reader on success, otherwise allows
