@@ -69,9 +69,9 @@ namespace Galdalio.elleRia
 
             foreach (string dir in dirNames)
             {
-                // The child pattern is built from the directory name plus the pattern, so "Books"
-                // becomes "Books\*.*" one level deeper.
-                DumpDirectories(isoStorage, Path.Combine(dir, pattern), indent + 1);
+                // The child pattern is the parent's path, the directory name and the file part of
+                // the pattern, so "Books" becomes "Books\*.*" and its "Old" "Books\Old\*.*".
+                DumpDirectories(isoStorage, Path.Combine(Path.Combine(Path.GetDirectoryName(pattern), dir), Path.GetFileName(pattern)), indent + 1);
             }
         }
 
@@ -208,7 +208,7 @@ namespace Galdalio.elleRia
                 SaveBookFile("《三个皇上一个妃》.ebk3",1025118,1);
                 IsolatedStorageSettings.ApplicationSettings["DefaultBook"] = true;
             }
-            
+            storage.Dispose();
         }
 
       
@@ -261,13 +261,19 @@ namespace Galdalio.elleRia
             // storage, its trailing bytes stay after the copied content.
             IsolatedStorageFileStream databaseStream = new IsolatedStorageFileStream(dbName, FileMode.OpenOrCreate, FileAccess.Write, storage);
 
-            resource_Stream.Position = 0;
-            CopyStream(resource_Stream, databaseStream);
-            databaseStream.Flush();
-            databaseStream.Close();
-            resource_Stream.Close();
-            databaseStream.Dispose();
-            storage.Dispose();
+            try
+            {
+                resource_Stream.Position = 0;
+                CopyStream(resource_Stream, databaseStream);
+                databaseStream.Flush();
+            }
+            finally
+            {
+                databaseStream.Close();
+                resource_Stream.Close();
+                databaseStream.Dispose();
+                storage.Dispose();
+            }
                 
         }
 
@@ -344,7 +350,7 @@ namespace Galdalio.elleRia
                     Guid = System.Guid.NewGuid().ToString(),
                     Name = "怀旧仿古",
                     ThemeType = true,
-                    IsCurrent = true,
+                    IsCurrent = false,
                     PageTransition = TransitionWay.左右滑动,
                     Background = "/Images/Background/b3.jpg",
                     Foreground = System.Windows.Media.Color.FromArgb(255, 11, 55, 0),
