@@ -256,9 +256,13 @@ namespace Galdalio.elleRia.View
                 if (MessageBox.Show("你确定要删除吗？", CommonHelper.ToastTitle, MessageBoxButton.OKCancel) == MessageBoxResult.OK)
                 {
                     themeService.Delete(currentTheme.Guid);
-                    // After a delete, the current theme falls back to the built-in theme found by
-                    // this name, so a deleted theme is never left as current.
-                    themeService.SetCurrentTheme(themeService.SelectByName("柔和护眼"));
+                    // Deleting the current theme makes the built-in theme found by this name
+                    // current, so a deleted theme is never left as current; another current theme
+                    // stays.
+                    if (currentTheme.IsCurrent)
+                    {
+                        themeService.SetCurrentTheme(themeService.SelectByName("柔和护眼"));
+                    }
 
                     CommonHelper.Toast(CommonHelper.ToastTitle, "删除成功。",
                                                                         (s, a) => { this.NavigationService.GoBack(); });
