@@ -158,12 +158,13 @@ namespace Galdalio.elleRia.View
             try
             {
                 HttpWebRequest request = (HttpWebRequest)asynchronousResult.AsyncState;
-                HttpWebResponse response = (HttpWebResponse)request.EndGetResponse(asynchronousResult);
-                Stream streamResponse = response.GetResponseStream();
-                StreamReader streamRead = new StreamReader(streamResponse);
-                string responseString = streamRead.ReadToEnd();
-                streamResponse.Dispose();
-                streamRead.Dispose();
+                string responseString;
+                using (HttpWebResponse response = (HttpWebResponse)request.EndGetResponse(asynchronousResult))
+                using (Stream streamResponse = response.GetResponseStream())
+                using (StreamReader streamRead = new StreamReader(streamResponse))
+                {
+                    responseString = streamRead.ReadToEnd();
+                }
                 // Success is judged by marker text in the response body, not by HTTP status; any
                 // other body shows the maintenance message.
                 if (responseString.Contains("您的反馈发送成功"))
