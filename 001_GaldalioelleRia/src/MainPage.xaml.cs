@@ -428,7 +428,7 @@ namespace Galdalio.elleRia
         private void BindLastRead()
         {
             this.itemsControllast.ItemsSource = new ObservableCollection<Book>(
-                BookList.DataCollection.OrderByDescending(m => m.LastRead).Take(10).Where(o => o.DownloadPercent == 100).Where(o => o.LastRead.Year != 1));
+                BookList.DataCollection.OrderByDescending(m => m.LastRead).Where(o => o.DownloadPercent == 100).Where(o => o.LastRead.Year != 1).Take(10));
         }
 
         // 绑定分类信息
@@ -652,7 +652,7 @@ namespace Galdalio.elleRia
         {
             // Leaving the shelf is deferred to the dispatcher, which clears selection state,
             // overlays and edit mode and removes the app bar. Returning restores the shared bar
-            // and the plain book view. currentView is not reset here.
+            // and the plain book view, and currentView with it.
             if (this.pivot1.SelectedIndex != 1)
             {
                 // 离开书架，清除所有枚举
@@ -676,6 +676,7 @@ namespace Galdalio.elleRia
                  // The same ApplicationBar instance is reused, and getBar clears its buttons
                  // before adding them, so they are not duplicated.
                  this.ApplicationBar = this.bar;
+                 this.currentView = 0;
                  this.viewBook.Visibility = Visibility.Visible;
                  this.viewType.Visibility = Visibility.Collapsed;
                  this.viewBookById.Visibility = Visibility.Collapsed;
