@@ -18,7 +18,7 @@ namespace BookServer
         public string Publisher = "示例出版社";
         /// <summary>Price in 阅点 (reading points); 0 is free.</summary>
         public int Price;
-        /// <summary>IsTip of the charging reply when the account can pay: "1" asks, "0" charges silently.</summary>
+        /// <summary>IsTip of the free reply, and of the charging reply when the account can pay: "1" asks, "0" goes on (charges silently).</summary>
         public string IsTip = "1";
         public bool NeedLogin;
         public bool Serial;
@@ -73,16 +73,21 @@ namespace BookServer
                 "每到涨水的季节，老人就把小船拴在最高的那棵柳树上。",
                 "少女划船来送信，顺便带来了岸上的新消息。",
                 "夜里灯塔亮起，白鹭在光里飞过，又落回芦苇丛中。"),
-            Make(1012717, "近身保镖", "示例作者甲", 0, "1", false, true, 30,
+            Make(1012717, "近身保镖", "示例作者甲", 0, "0", false, true, 30,
                 "清晨六点，他照例绕着小区跑完三圈，再检查一遍车里的装备。",
                 "雇主的行程表写得密密麻麻，他用红笔圈出了几处需要留意的地方。",
                 "电梯门打开的一瞬间，他下意识地侧身，挡在了门口。",
                 "晚上回到住处，他把今天的经过写进笔记本，字迹工整。"),
-            Make(1025118, "三个皇上一个妃", "示例作者乙", 0, "1", false, true, 24,
+            Make(1025118, "三个皇上一个妃", "示例作者乙", 0, "0", false, true, 24,
                 "宫墙下的海棠开得正盛，小宫女提着灯笼匆匆走过回廊。",
                 "她在案前研墨，听见远处传来更鼓，便把写了一半的信收进袖中。",
                 "御花园里的棋局还没下完，执棋的人却迟迟没有落子。",
                 "月色如水，殿前的石阶上落满了花瓣，没有人去扫。"),
+            Make(2000007, "南风驿", "许一帆", 0, "1", false, false, 6,
+                "驿站门前的旗子被南风吹得笔直，马槽里还剩半槽清水。",
+                "驿丞把来往的文书一一登记，字写得又小又密。",
+                "傍晚来了一队商客，卸下的货箱里装着新茶。",
+                "夜半起了风，檐下的铜铃响了很久才停。"),
         };
 
         /// <summary>

@@ -433,8 +433,9 @@ namespace BookServer
         // ---- downloads ----
 
         // The reply to a download (cp 0) or chapter (cp 1-based) request: login, free or
-        // charging. A charged book shows the book's IsTip when the account can pay (it owns the
-        // book or its balance covers the price), else IsTip "2" and an unpaid message.
+        // charging. A free book shows the book's IsTip; a charged book shows it when the account
+        // can pay (it owns the book or its balance covers the price), else IsTip "2" and an
+        // unpaid message.
         Reply DownloadReply(StoreBook book, Account user, int cp)
         {
             if (book == null || cp < 0 || cp > book.Chapters.Count)
@@ -446,7 +447,7 @@ namespace BookServer
                 : "http://chapters.bookcloud.example/r/download?type=2&bid=" + book.Id + "&cp=" + cp + "&price=" + book.Price;
             object info = new { FileId = book.Id.ToString(), FileName = book.FileName, FileSize = (cp == 0 ? book.Book() : book.Chapter(cp)).Length.ToString(), DownloadUrl = url, Type = cp == 0 ? "1" : "2" };
             if (book.Price == 0)
-                return Json(new { Result = "free", Type = "free", Data = new { Free = new { FeeType = "0", Message = "《" + book.Name + "》免费，确定下载吗？", IsTip = "0" }, DownloadInfo = info } });
+                return Json(new { Result = "free", Type = "free", Data = new { Free = new { FeeType = "0", Message = "《" + book.Name + "》免费，确定下载吗？", IsTip = book.IsTip }, DownloadInfo = info } });
             if (user != null && user.Owned.Contains(book.Id))
                 return Json(new { Result = "charging", Type = "charging", Data = new { Charging = new { FeeType = "1", Message = "您已购买《" + book.Name + "》，确定下载吗？", IsTip = book.IsTip }, DownloadInfo = info } });
             if (user != null && user.Balance >= book.Price)
