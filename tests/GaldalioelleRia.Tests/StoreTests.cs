@@ -186,6 +186,20 @@ namespace GaldalioelleRia.Tests
         }
 
         [Fact]
+        public void DownloadOrOnlineReadingOfABookThatNeedsLoginClosesTheLoadingOverlay()
+        {
+            using var server = new Server();
+            server.Start();
+            var phone = InStore(server);
+            string screen = phone.Do("link 12");
+            Assert.Contains("《听雨楼》需要登录后才能阅读，请先登录。 [ok]", screen);
+            Assert.DoesNotContain("正在加载", screen);
+            screen = phone.Do("link 13");
+            Assert.Contains("《听雨楼》需要登录后才能阅读，请先登录。 [ok]", screen);
+            Assert.DoesNotContain("正在加载", screen);
+        }
+
+        [Fact]
         public void DownloadShowsItsProgressOnTheShelfIsPausedAndResumesWhereItStopped()
         {
             using var server = new Server();
@@ -247,6 +261,41 @@ namespace GaldalioelleRia.Tests
             Assert.Contains("> message box: 提示： 喜欢本书就加入书架吧。", phone.Do("back"));
             phone.Do("back");
             Assert.Contains("0: image | 《白鹭洲》", phone.Do("tap homeTileBookshelf"));
+        }
+
+        [Fact]
+        public void OnlineReadingABookChargedWithoutAskingPutsItOnTheShelfAfterAnotherBookWasRead()
+        {
+            using var server = new Server();
+            server.Start();
+            var phone = Device.AtHome(server);
+            phone.Do("tap homeTileBookshelf");
+            phone.Do("tap itemsControl 0");
+            phone.Until("这是《近身保镖》的第1章");
+            phone.Do("back");
+            phone.Do("tap pivot1 0");
+            phone.Do("tap homeTileSellwell");
+            phone.Until("link 7:");
+            for (int i = 0; i < 100 && server.GetAccount("u100001") == null; i++) Thread.Sleep(50);
+            server.GiveBalance("u100001", 100);
+            phone.Do("link 7");
+            phone.Until("这是《星河旅店》的第1章");
+            phone.Do("answer cancel");
+            Assert.DoesNotContain("喜欢本书就加入书架吧", phone.Do("back"));
+            phone.Do("back");
+            Assert.Contains("《星河旅店》", phone.Do("tap homeTileBookshelf"));
+        }
+
+        [Fact]
+        public void OnlineReadingOfAFreeBookThatAsksAndIsCancelledClosesTheLoadingOverlay()
+        {
+            using var server = new Server();
+            server.Start();
+            var phone = InStore(server);
+            phone.Do("answer cancel");
+            string screen = phone.Do("link 25");
+            Assert.Contains("> message box: 提示： 《南风驿》免费，确定下载吗？ [ok/cancel]", screen);
+            Assert.DoesNotContain("正在加载", screen);
         }
 
         [Fact]

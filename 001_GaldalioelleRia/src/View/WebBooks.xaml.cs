@@ -149,6 +149,8 @@ namespace Galdalio.elleRia.View
                         if (webBrowser1 != null)
                             webBrowser1.InvokeScript("eval", "if(history.length > 0){history.go(-1)}");
                     }
+                    else
+                        gostate = true;
                 }
                 catch (Exception)
                 {
@@ -546,6 +548,8 @@ namespace Galdalio.elleRia.View
             }
             catch (Exception ex)
             {                
+                canvas1.Visibility = Visibility.Collapsed;
+                ProgBar.Visibility = Visibility.Collapsed;
                 isDownChapter = true;
                 MessageBox.Show("当前章节下载失败。");
                 return;
@@ -866,6 +870,8 @@ namespace Galdalio.elleRia.View
             switch (result.Result)
             { 
                 case "login":
+                    canvas1.Visibility = Visibility.Collapsed;
+                    ProgBar.Visibility = Visibility.Collapsed;
                     JsonRSPLogin d = JsonConvert.DeserializeObject<JsonRSPLogin>(content);
                     MessageBox.Show(d.Data.Message);
                     break;
@@ -899,7 +905,14 @@ namespace Galdalio.elleRia.View
                 {
                     ebk3Open.EBK3AppendChap(bookName, data);
                 }
-                catch (Exception ex) { }
+                catch (Exception ex)
+                {
+                    canvas1.Visibility = Visibility.Collapsed;
+                    ProgBar.Visibility = Visibility.Collapsed;
+                    isDownChapter = true;
+                    MessageBox.Show("当前章节下载失败。");
+                    return;
+                }
 
                 isDownChapter = true;
                 toReadBook(bookName, chapterIndex);
@@ -963,6 +976,9 @@ namespace Galdalio.elleRia.View
                     switch (result.Result)
                     {
                         case "login":
+                            canvas1.Visibility = Visibility.Collapsed;
+                            ProgBar.Visibility = Visibility.Collapsed;
+                            isDownChapter = true;
                             JsonRSPLogin d = JsonConvert.DeserializeObject<JsonRSPLogin>(content);
                             MessageBox.Show(d.Data.Message);
                             break;
@@ -1086,9 +1102,9 @@ namespace Galdalio.elleRia.View
                     try
                     {
 
-                        if (CurrentBookInfo.bookinfo.FileName != null)
+                        if (info.FileName != null)
                         {
-                            if (BookList.DataCollection.Where(o => o.BookFileName == CurrentBookInfo.bookinfo.FileName).Count() == 0)
+                            if (BookList.DataCollection.Where(o => o.BookFileName == info.FileName).Count() == 0)
                             {
                                 BookList.DataCollection.Insert(0, tempBook);
                             }
@@ -1169,7 +1185,13 @@ namespace Galdalio.elleRia.View
                         CommonHelper.CurrentTempDownUrl = model.Data.DownloadInfo.DownloadUrl;
                         downloadOneChapter(mJsonDownloadREQ.Data.FileName, model.Data.DownloadInfo.DownloadUrl + CommonHelper.AddParameters);
                     }
-                    else return;
+                    else
+                    {
+                        canvas1.Visibility = Visibility.Collapsed;
+                        ProgBar.Visibility = Visibility.Collapsed;
+                        isDownChapter = true;
+                        return;
+                    }
                 }
                 else
                 {
