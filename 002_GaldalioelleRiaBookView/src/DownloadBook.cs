@@ -31,7 +31,7 @@ namespace Galdalio.elleRia.BookView
                     {
                         return;
                     }
-                    if( e.Result.IndexOf("系统正在维护")>0)
+                    if( e.Result.IndexOf("系统正在维护")>=0)
                     {
                         return;
                     }
@@ -554,6 +554,7 @@ namespace Galdalio.elleRia.BookView
                     }
                     catch (Exception ex)
                     {
+                        fs.Close();
                         MessageBox.Show("提示：" + ex.Message);
                     }
 
@@ -693,7 +694,7 @@ namespace Galdalio.elleRia.BookView
                             long totalBytes = response.ContentLength + fs.Length;
                             Stream responseStream = response.GetResponseStream();
                             long totalDownloadedByte = fs.Length;
-                            byte[] downBytes = new byte[totalBytes / 100];
+                            byte[] downBytes = new byte[Math.Max(totalBytes / 100, 1024)];
                             int curDownloadSize = responseStream.Read(downBytes, 0, downBytes.Length);
                             while (curDownloadSize > 0)
                             {
@@ -732,12 +733,18 @@ namespace Galdalio.elleRia.BookView
                         {
                             fs.Close();
                             mBook.DownloadState = true;
+                            Deployment.Current.Dispatcher.BeginInvoke(delegate()
+                            {
+                                mBook.setDlPercent(mBook.DownloadPercent, Book.BookState.Paused);
+                            });
                         }
 
                     }, null);
                 }
                 catch (Exception ex)
                 {
+                    fs.Close();
+                    mBook.setDlPercent(mBook.DownloadPercent, Book.BookState.Paused);
                 }
             }
 
@@ -840,7 +847,7 @@ namespace Galdalio.elleRia.BookView
         }
         private void downWebClient_DownloadHeadFinished(object sender, OpenReadCompletedEventArgs e)
         {
-       
+            if (e.Error != null) return;
             Stream stream = e.Result;         
             byte[] bytes = new byte[stream.Length];
             stream.Read(bytes, 0, bytes.Length);
@@ -849,6 +856,7 @@ namespace Galdalio.elleRia.BookView
 
         private void downWebClient_DownloadChapterFinished(object sender, OpenReadCompletedEventArgs e)
         {
+            if (e.Error != null) return;
             Stream stream = e.Result;
             byte[] bytes = new byte[stream.Length];
             stream.Read(bytes, 0, bytes.Length);
