@@ -48,11 +48,11 @@ namespace Galdalio.elleRia.BookView
             {
                 CurFENcod = Encoding.UTF8;
             }
-            else if (ss[0] == 0xFE && ss[1] == 0xFF && ss[2] == 0x00)
+            else if (ss[0] == 0xFE && ss[1] == 0xFF)
             {
                 CurFENcod = Encoding.BigEndianUnicode;
             }
-            else if (ss[0] == 0xFF && ss[1] == 0xFE && ss[2] == 0x41)
+            else if (ss[0] == 0xFF && ss[1] == 0xFE)
             {
                 CurFENcod = Encoding.Unicode;
             }
@@ -145,8 +145,7 @@ namespace Galdalio.elleRia.BookView
                 {
                     targetEncoding = Encoding.BigEndianUnicode;
                 }
-                // FF FE counts as little-endian UTF-16 only when the third byte is not also FF.
-                if (byte1 == 0xff && byte2 == 0xfe && byte3 != 0xff)
+                if (byte1 == 0xff && byte2 == 0xfe)
                 {
                     targetEncoding = Encoding.Unicode;
                 }

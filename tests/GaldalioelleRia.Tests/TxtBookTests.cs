@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using System.Text;
 using System.Windows;
@@ -37,6 +38,18 @@ namespace GaldalioelleRia.Tests
             string next = PageText(provider.GetPage(info.EndIndex, info.EndChapterIndex));
             Assert.NotEmpty(next);
             Assert.StartsWith(PageText(first) + next, Book(3).Replace("\r\n", "").Replace(" ", ""));
+        }
+
+        [Theory]
+        [InlineData(1200, "仿佛山中来信")]
+        [InlineData(1201, "山中来信")]
+        [InlineData(1200, "")]
+        public void Utf16IsFoundByItsByteOrderMarkWhateverTheFirstCharacter(int codePage, string text)
+        {
+            Encoding e = Encoding.GetEncoding(codePage);
+            byte[] file = e.GetPreamble().Concat(e.GetBytes(text)).ToArray();
+            Assert.Equal(codePage, Encod.GetType(new MemoryStream(file)).CodePage);
+            Assert.Equal(codePage, Encod.GetEncoding(new MemoryStream(file)).CodePage);
         }
     }
 }
