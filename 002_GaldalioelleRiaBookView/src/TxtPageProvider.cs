@@ -167,14 +167,13 @@ namespace Galdalio.elleRia.BookView
                     bytes = System.Text.Encoding.Unicode.GetBytes(s.StartsWith("\uFEFF", StringComparison.Ordinal) ? s : "\uFEFF" + s);    //转成Unicode编码
                     //记录文章字数
                     this.bookinfo.StreamLength = bytes.Length;
-                    // OpenOrCreate does not truncate. Converted UTF-16 text is normally longer
-                    // than the GB2312 source, so it covers all the old bytes.
-                    using (IsolatedStorageFileStream isoStream = new IsolatedStorageFileStream(bookinfo.FileName, FileMode.OpenOrCreate, isolatedStorageFile))   //覆盖原txt文本
+                    // Create truncates, so no old bytes remain after the converted text.
+                    using (IsolatedStorageFileStream isoStream = new IsolatedStorageFileStream(bookinfo.FileName, FileMode.Create, isolatedStorageFile))   //覆盖原txt文本
                     {
                         // When the converted bytes already begin with FF FE, they are written raw.
                         // Otherwise StreamWriter with Encoding.Unicode writes the text and adds
                         // its own FF FE mark.
-                        if (bytes.Length > 3 && bytes[0] == 0xff && bytes[1] == 0xfe && bytes[2] != 0xff) //unicode文件无bom
+                        if (bytes.Length > 3 && bytes[0] == 0xff && bytes[1] == 0xfe) //unicode文件无bom
                         {
                             isoStream.Write(bytes, 0, bytes.Length);
                         }
@@ -201,6 +200,7 @@ namespace Galdalio.elleRia.BookView
                     GC.Collect();
                     CommonHelper.Toast("打开失败", 1000);
                     CurrentBookInfo.TiaoZhuan("/MainPage.xaml?FromPage=BookReader");
+                    return;
                 }
             }
 
@@ -750,9 +750,7 @@ namespace Galdalio.elleRia.BookView
                         //当\r或者\n都没有则去掉空两个格，没有则返回
                         if (flag2)
                         {
-                            // The 2 removed here match the "\r\n" length only. After a "\n"-only
-                            // break, one extra character is removed.
-                            text = text.Substring(2, text.Length - 2);
+                            text = text.Substring(index, text.Length - index);
                             text = CalSpace(text, out space);
                         }
                         size = fontMetrics.MeasureText(text);
@@ -779,9 +777,12 @@ namespace Galdalio.elleRia.BookView
                 if (k == 0)
                 {
                     // The first line sets the page start and the progress label. ProgressText is
-                    // taken from the trimmed first line, or is built from the previous Progress
+                    // taken from the trimmed first line, or is built from this page's Progress
                     // value when that line is blank.
                     pageinfo.StartIndex = currentNextIndex;
+                    // Progress is the share of characters before the page start. Example: 1250 of
+                    // 50,000 characters gives 2.50%.
+                    pageinfo.Progress = string.Format("{0:F2}%", Math.Round((double)(pageinfo.StartIndex * 100) / (double)bookinfo.TotalCharacterCount, 2));
                     if (string.IsNullOrEmpty(text.Trim()))
                     {
                         pageinfo.ProgressText = "位置" + pageinfo.Progress;
@@ -790,9 +791,6 @@ namespace Galdalio.elleRia.BookView
                         pageinfo.ProgressText = text.Trim();
 
 
-                    // Progress is the share of characters before the page start. Example: 1250 of
-                    // 50,000 characters gives 2.50%.
-                    pageinfo.Progress = string.Format("{0:F2}%", Math.Round((double)(pageinfo.StartIndex * 100) / (double)bookinfo.TotalCharacterCount, 2));
                     pageinfo.IsFirstPage = pageinfo.IsLastPage = false;
 
                     pageinfo.ChapterIndex = this.bookinfo.CurrentChapterIndex;
@@ -839,12 +837,12 @@ namespace Galdalio.elleRia.BookView
                 if (CurrentTxt == "\r" || CurrentTxt == "\n")
                 {
                     flag = true;
-                    currentNextIndex += 2;
+                    currentNextIndex += 1;
                 }
                 if (CurrentTxt == "\r\n")
                 {
                     flag = true;
-                    currentNextIndex += 4;
+                    currentNextIndex += 2;
                 }
             }
             // A page is last when the end was reached inside the loop, or when the position lands
@@ -1092,7 +1090,7 @@ namespace Galdalio.elleRia.BookView
                             }
                             if (flag4)
                             {
-                                text = text.Substring(2, text.Length - 2);
+                                text = text.Substring(index, text.Length - index);
                                 text = CalSpace(text, out space);
                             }
                             size = fontMetrics.MeasureText(text);

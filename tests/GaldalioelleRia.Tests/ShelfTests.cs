@@ -117,7 +117,7 @@ namespace GaldalioelleRia.Tests
             screen = phone.Do("menu itemsControl 4 查看进度");
             Assert.Contains("[txtBookName] 书名：信", screen);
             Assert.Contains("[txtBookFormat] 格式：txt", screen);
-            Assert.Contains("[txtBookSize] 文件大小：2KB", screen);
+            Assert.Contains("[txtBookSize] 文件大小：1KB", screen);
             Assert.Matches(@"最近阅读时间：\d", screen);
             Assert.False(Stored("信.info"));
         }

@@ -51,5 +51,47 @@ namespace GaldalioelleRia.Tests
             Assert.Equal(codePage, Encod.GetType(new MemoryStream(file)).CodePage);
             Assert.Equal(codePage, Encod.GetEncoding(new MemoryStream(file)).CodePage);
         }
+
+        [Fact]
+        public void AConvertedBookWhoseFirstCharacterEndsInByteFFReadsTheSameWhenOpenedAgain()
+        {
+            Storage.Fresh();
+            Storage.Write("仿.txt", Encoding.UTF8.GetBytes("\uFEFF仿佛山中来信。完"));
+            for (int open = 0; open < 2; open++)
+            {
+                CommonHelper.ReadBook("仿.txt");
+                Assert.Equal("\uFEFF仿佛山中来信。完", PageText(new TxtPageProvider(CurrentBookInfo.bookinfo, new Theme()).GetPage(0, 0)));
+            }
+        }
+
+        [Fact]
+        public void APageEndingBeforeTheBooksLastLineBreakEndsAtTheBooksEnd()
+        {
+            Storage.Fresh();
+            Storage.Write("桥.txt", Encoding.Unicode.GetBytes("\uFEFF" + string.Concat(Enumerable.Repeat("溪水绕过石桥。\r\n", 14))));
+            CommonHelper.ReadBook("桥.txt");
+            var info = (PageInfo)new TxtPageProvider(CurrentBookInfo.bookinfo, new Theme()).GetPage(0, 0).Tag;
+            Assert.True(info.IsLastPage);
+            Assert.Equal(CurrentBookInfo.bookinfo.TotalCharacterCount, info.EndIndex);
+        }
+
+        [Fact]
+        public void PagesForwardAndBackHoldEveryCharacterWhenParagraphsEndWithALoneNewline()
+        {
+            Storage.Fresh();
+            string book = "\uFEFF" + string.Concat(Enumerable.Repeat("Lamps shine by the stone bridge.\n", 30));
+            Storage.Write("灯.txt", Encoding.Unicode.GetBytes(book));
+            CommonHelper.ReadBook("灯.txt");
+            var provider = new TxtPageProvider(CurrentBookInfo.bookinfo, new Theme());
+            FrameworkElement page = provider.GetPage(0, 0);
+            string forward = PageText(page);
+            for (var info = (PageInfo)page.Tag; !info.IsLastPage; info = (PageInfo)page.Tag)
+                forward += PageText(page = provider.GetPage(info.EndIndex, info.EndChapterIndex));
+            string back = PageText(page);
+            for (var info = (PageInfo)page.Tag; !info.IsFirstPage; info = (PageInfo)page.Tag)
+                back = PageText(page = provider.GetPrevPage(info.StartIndex, info.ChapterIndex)) + back;
+            Assert.Equal(book.Replace("\n", "").Replace(" ", ""), forward);
+            Assert.Equal(book.Replace("\n", "").Replace(" ", ""), back);
+        }
     }
 }
