@@ -195,7 +195,7 @@ namespace PhoneHost
                 case "drag":
                     var dragged = Listener(args[0]);
                     if (dragged == null) return "nothing named " + args[0] + " can be dragged";
-                    dragged.RaiseDrag(double.Parse(args[1]), new Point(0, 0));
+                    dragged.RaiseDrag(new Point(0, 0), args.Skip(1).Select(double.Parse).ToArray());
                     return null;
                 case "back":
                     if (InputPrompt.Open != null) InputPrompt.Open.Complete(null);

@@ -68,9 +68,10 @@ namespace Microsoft.Phone.Controls
             GestureCompleted?.Invoke(Element, new GestureEventArgs { Position = p, OriginalSource = Element });
         }
 
-        internal void RaiseDrag(double horizontal, Point p)
+        internal void RaiseDrag(Point p, params double[] horizontal)
         {
-            DragDelta?.Invoke(Element, new DragDeltaGestureEventArgs { HorizontalChange = horizontal, Position = p, OriginalSource = Element });
+            foreach (double h in horizontal)
+                DragDelta?.Invoke(Element, new DragDeltaGestureEventArgs { HorizontalChange = h, Position = p, OriginalSource = Element });
             DragCompleted?.Invoke(Element, new DragCompletedGestureEventArgs { Position = p, OriginalSource = Element });
         }
     }
