@@ -1190,7 +1190,9 @@ namespace Galdalio.elleRia
         /// <param name="offset"></param>
         public void Jump(int offset)
         {
-            int ci = 0;
+            // An offset that no chapter start passes, such as the last chapter's own start, lies
+            // in the last chapter.
+            int ci = bookinfo.Chapters[bookinfo.Chapters.Count - 1].ChapterIndex;
             if (offset > this.bookinfo.Chapters[bookinfo.Chapters.Count - 1].CharacterIndex)
             {
                 ci = bookinfo.Chapters[bookinfo.Chapters.Count - 1].ChapterIndex;

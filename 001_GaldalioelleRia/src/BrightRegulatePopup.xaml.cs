@@ -162,9 +162,9 @@ namespace Galdalio.elleRia
             else
             {
                 var point1 = e.GetPosition((UIElement)ModelSlider);
-                // Tap maps X by 280/90 with no 10 offset, e.g. X 140 gives 45; below X 31 it
-                // clamps to 10.
-                Value = point1.X / (280.0 / 90.0);
+                // Tap maps X by 280/90 from the track's minimum of 10, as Check lays out the fill,
+                // e.g. X 140 gives 55.
+                Value = point1.X / (280.0 / 90.0) + 10;
 
                 if (Value > 100)
                     Value = 100;

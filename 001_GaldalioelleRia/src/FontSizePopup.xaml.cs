@@ -86,13 +86,12 @@ namespace Galdalio.elleRia
         }
 
         /// <summary>
-        /// A 8.28125-unit drag changes the size by one point; the rounding makes the size move in
-        /// whole points only.
+        /// A 8.28125-unit drag changes the size by one point; the size is kept unrounded while
+        /// the drag lasts, so small steps add up, and rounded to whole points when it ends.
         /// </summary>
         private void gestureListener_DragDelta(object sender, DragDeltaGestureEventArgs e)
         {
             Value = (e.HorizontalChange / 8.28125) + Value;
-            Value = Math.Round(Value);
             if (Value > 50)
             {
                 Value = 50;
@@ -106,6 +105,7 @@ namespace Galdalio.elleRia
 
         private void gestureListener_DragCompleted(object sender, DragCompletedGestureEventArgs e)
         {
+            Value = Math.Round(Value);
             Check(Value);
             ValueChanged(this, new ValueChangedEventArgs(Value));
         }

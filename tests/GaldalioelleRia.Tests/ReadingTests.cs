@@ -171,6 +171,33 @@ namespace GaldalioelleRia.Tests
         }
 
         [Fact]
+        public void JumpToTheStartOfTheLastChapterOpensThatChapter()
+        {
+            var phone = InBook(out _);
+            phone.Do("appbar 跳转");
+            phone.Do("type txtValue 87.5");
+            string screen = phone.Do("tap imgJump");
+            Assert.Contains("\n         城南的钟声在黄昏里响了三下\n", screen);
+            Assert.Contains("这是《金陵十三钗》的第8章", screen);
+        }
+
+        [Fact]
+        public void ATapOnTheBrightnessSliderSetsTheValueUnderTheFinger()
+        {
+            var phone = InBook(out _);
+            phone.Do("appbar 亮度");
+            Assert.Contains("[BrightRegulatePage] 55", phone.Do("tap ModelSlider 140 10"));
+        }
+
+        [Fact]
+        public void ASlowDragOfTheFontSizeSliderChangesTheSize()
+        {
+            var phone = InBook(out _);
+            phone.Do("appbar 字体");
+            Assert.Contains("    26\n", phone.Do("drag ModelSlider 3 3 3"));
+        }
+
+        [Fact]
         public void ReaderThemeSwitchesBetweenHorizontalPagesAndVerticalScrolling()
         {
             var phone = InBook(out _);
