@@ -513,7 +513,11 @@ namespace Galdalio.elleRia
                         if (b)
                         {
                             FrameworkElement fe1 = pageprovider.GetPage(FootPageinfo.EndIndex, FootPageinfo.EndChapterIndex + 1);
-
+                            if (fe1 != null)
+                            {
+                                list.Items.Add(fe1);
+                                FootPageinfo = (fe1 as StackPanel).Tag as PageInfo;
+                            }
                         }
                         else
                         {
@@ -558,7 +562,11 @@ namespace Galdalio.elleRia
                         if (b)
                         {
                             FrameworkElement fe1 = pageprovider.GetPage(FootPageinfo.EndIndex, FootPageinfo.EndChapterIndex + 1);
-
+                            if (fe1 != null)
+                            {
+                                list.Items.Add(fe1);
+                                TopPageinfo = FootPageinfo = (fe1 as StackPanel).Tag as PageInfo;
+                            }
                         }
                         else
                         {
