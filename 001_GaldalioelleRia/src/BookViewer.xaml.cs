@@ -55,6 +55,7 @@ namespace Galdalio.elleRia
         bool isNextPage = true;
         Point ptPinchStart;
         private ScrollViewer scrollViewer;
+        private System.Windows.Threading.DispatcherTimer timer;
 
         Theme currentTheme;//应用当前主题
         public Theme CurrentTheme { get { return currentTheme; } set { currentTheme = value; } }
@@ -103,8 +104,8 @@ namespace Galdalio.elleRia
                 Error(ex);
             }
             // Ticks once a second so the HH:mm clock changes within a second of the minute
-            // turning.
-            var timer = new System.Windows.Threading.DispatcherTimer();
+            // turning; Close stops it and ReLoad starts it again.
+            timer = new System.Windows.Threading.DispatcherTimer();
             timer.Interval = new TimeSpan(0, 0, 1);
             timer.Tick += (s, e) => txtTime.Text = DateTime.Now.ToString("HH:mm");
             timer.Start();
@@ -149,6 +150,8 @@ namespace Galdalio.elleRia
         /// </summary>
         public void ReLoad()
         {
+            if (timer != null)
+                timer.Start();
             bookinfo = CurrentBookInfo.bookinfo;
             ts = new ThemeService();
             CurrentTheme = ts.GetCurrentTheme();
@@ -940,6 +943,7 @@ namespace Galdalio.elleRia
         /// </summary>
         public void Close()
         {
+            timer.Stop();
             if (pageprovider == null)
                 return;
             pageprovider.Close();

@@ -48,13 +48,13 @@ namespace Galdalio.elleRia
             }
             set
             {
-                // Must not be null; the label must also be non-null, since its length sets whether
-                // OK starts enabled.
+                // Must not be null; the label must also be non-null, since its trimmed length sets
+                // whether OK starts enabled.
                 this.bookmark = value;
                 this.labelTextBox.Text = this.bookmark.Label;
                 // Places the caret at the end of the existing label.
                 labelTextBox.Select(labelTextBox.Text.Length, 0);
-                if (this.bookmark.Label.Length == 0)
+                if (this.bookmark.Label.Trim().Length == 0)
                 {
                     this.okButton.IsEnabled = false;
                 }
