@@ -55,6 +55,7 @@ namespace Galdalio.elleRia
         bool isNextPage = true;
         Point ptPinchStart;
         private ScrollViewer scrollViewer;
+        private System.Windows.Threading.DispatcherTimer timer;
 
         Theme currentTheme;//应用当前主题
         public Theme CurrentTheme { get { return currentTheme; } set { currentTheme = value; } }
@@ -103,8 +104,8 @@ namespace Galdalio.elleRia
                 Error(ex);
             }
             // Ticks once a second so the HH:mm clock changes within a second of the minute
-            // turning.
-            var timer = new System.Windows.Threading.DispatcherTimer();
+            // turning; Close stops it and ReLoad starts it again.
+            timer = new System.Windows.Threading.DispatcherTimer();
             timer.Interval = new TimeSpan(0, 0, 1);
             timer.Tick += (s, e) => txtTime.Text = DateTime.Now.ToString("HH:mm");
             timer.Start();
@@ -149,6 +150,8 @@ namespace Galdalio.elleRia
         /// </summary>
         public void ReLoad()
         {
+            if (timer != null)
+                timer.Start();
             bookinfo = CurrentBookInfo.bookinfo;
             ts = new ThemeService();
             CurrentTheme = ts.GetCurrentTheme();
@@ -513,7 +516,11 @@ namespace Galdalio.elleRia
                         if (b)
                         {
                             FrameworkElement fe1 = pageprovider.GetPage(FootPageinfo.EndIndex, FootPageinfo.EndChapterIndex + 1);
-
+                            if (fe1 != null)
+                            {
+                                list.Items.Add(fe1);
+                                FootPageinfo = (fe1 as StackPanel).Tag as PageInfo;
+                            }
                         }
                         else
                         {
@@ -558,7 +565,11 @@ namespace Galdalio.elleRia
                         if (b)
                         {
                             FrameworkElement fe1 = pageprovider.GetPage(FootPageinfo.EndIndex, FootPageinfo.EndChapterIndex + 1);
-
+                            if (fe1 != null)
+                            {
+                                list.Items.Add(fe1);
+                                TopPageinfo = FootPageinfo = (fe1 as StackPanel).Tag as PageInfo;
+                            }
                         }
                         else
                         {
@@ -932,6 +943,7 @@ namespace Galdalio.elleRia
         /// </summary>
         public void Close()
         {
+            timer.Stop();
             if (pageprovider == null)
                 return;
             pageprovider.Close();
@@ -1190,7 +1202,9 @@ namespace Galdalio.elleRia
         /// <param name="offset"></param>
         public void Jump(int offset)
         {
-            int ci = 0;
+            // An offset that no chapter start passes, such as the last chapter's own start, lies
+            // in the last chapter.
+            int ci = bookinfo.Chapters[bookinfo.Chapters.Count - 1].ChapterIndex;
             if (offset > this.bookinfo.Chapters[bookinfo.Chapters.Count - 1].CharacterIndex)
             {
                 ci = bookinfo.Chapters[bookinfo.Chapters.Count - 1].ChapterIndex;
