@@ -667,6 +667,7 @@ namespace Galdalio.elleRia.BookView
 
         public FrameworkElement GetPage(int characterOffset, int chapterIndex)
         {
+            isDown = false;
             currentNextIndex = characterOffset;
             if (bookinfo.CurrentChapterIndex != chapterIndex)
             {

@@ -264,6 +264,39 @@ namespace GaldalioelleRia.Tests
             Assert.Equal(1, Count(server, "/r/download?type=2&bid=1012717&cp=27"));
         }
 
+        /// <summary>The serial sample book open on its chapter 26, its chapter 27 fetched on the way.</summary>
+        private static Phone InSerialBook(Server server)
+        {
+            var phone = Device.AtHome(server);
+            phone.Do("tap homeTileBookshelf");
+            phone.Do("tap itemsControl 0");
+            phone.Do("appbar 目录");
+            phone.Do("tap chaptersListBox 25");
+            for (int i = 0; i < 100 && Count(server, "/r/download?type=2&bid=1012717&cp=27") == 0; i++) Thread.Sleep(50);
+            phone.Do("wait 1");
+            return phone;
+        }
+
+        [Fact]
+        public void SerialBookWaitsForAChapterStillComingAfterTheChapterBeforeWasFetchedOnTheTurn()
+        {
+            using var server = new Server();
+            using var arrived = new ManualResetEventSlim();
+            using var held = new ManualResetEventSlim();
+            server.Log = line => { if (line.Contains("cp=29")) { arrived.Set(); held.Wait(5000); } };
+            server.Start();
+            var phone = InSerialBook(server);
+            System.Net.WebRequest.DefaultWebProxy = new System.Net.WebProxy("http://127.0.0.1:9");
+            Assert.Contains("这是《近身保镖》的第27章", phone.Do("tap bookViewer 400 100"));
+            phone.Do("wait 1");
+            System.Net.WebRequest.DefaultWebProxy = new System.Net.WebProxy(server.ProxyUrl);
+            Assert.Contains("这是《近身保镖》的第28章", PageTo(phone, "这是《近身保镖》的第28章"));
+            arrived.Wait(5000);
+            Assert.Contains("下载中,请稍候...", phone.Do("tap bookViewer 400 100"));
+            held.Set();
+            Assert.Contains("这是《近身保镖》的第29章", phone.Until("这是《近身保镖》的第29章"));
+        }
+
         [Fact]
         public void UpdateTileCountsTheSerialBookWithNewChaptersAndTheUpdatePageListsAndChecksIt()
         {
