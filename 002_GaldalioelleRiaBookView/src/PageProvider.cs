@@ -1641,7 +1641,16 @@ namespace Galdalio.elleRia.BookView
                 {
                     if (e.Error == null)
                     {
-                        chapterCnt = int.Parse(XElement.Parse(e.Result).Element("chapterCnt").Value);
+                        // A reply that is not the count (a maintenance or error page) counts as
+                        // no chapters, so the busy state is cleared below.
+                        try
+                        {
+                            chapterCnt = int.Parse(XElement.Parse(e.Result).Element("chapterCnt").Value);
+                        }
+                        catch (Exception)
+                        {
+                            chapterCnt = 0;
+                        }
                         // A download is started only when the server has more chapters than are
                         // stored locally.
                         if (chapterCnt > this.bookinfo.Chapters.Count)
@@ -1748,7 +1757,16 @@ namespace Galdalio.elleRia.BookView
                 {
                     if (e.Error == null)
                     {
-                        chapterCnt = int.Parse(XElement.Parse(e.Result).Element("chapterCnt").Value);
+                        // A reply that is not the count (a maintenance or error page) counts as
+                        // no chapters, so the busy state is cleared below.
+                        try
+                        {
+                            chapterCnt = int.Parse(XElement.Parse(e.Result).Element("chapterCnt").Value);
+                        }
+                        catch (Exception)
+                        {
+                            chapterCnt = 0;
+                        }
                         if (chapterCnt > this.bookinfo.Chapters.Count)
                         {
                             DownloadBook downloadlib = new DownloadBook();

@@ -277,6 +277,57 @@ namespace GaldalioelleRia.Tests
             return phone;
         }
 
+        /// <summary>A server under maintenance: every request gets its notice (the proxy address to give the app).</summary>
+        private static string Maintenance()
+        {
+            var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            listener.Start();
+            System.Threading.Tasks.Task.Run(() =>
+            {
+                byte[] notice = System.Text.Encoding.UTF8.GetBytes("系统正在维护，请稍后再试。");
+                while (true)
+                    using (var client = listener.AcceptTcpClient())
+                    using (var net = client.GetStream())
+                    {
+                        for (var reader = new System.IO.StreamReader(net); reader.ReadLine() != ""; ) { }
+                        net.Write(System.Text.Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Type: text/plain; charset=utf-8\r\nContent-Length: " + notice.Length + "\r\nConnection: close\r\n\r\n"));
+                        net.Write(notice);
+                    }
+            });
+            return "http://127.0.0.1:" + ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+        }
+
+        [Fact]
+        public void SerialBookTurnsOnToTheNextChapterOnceTheChapterCountIsNoLongerAMaintenanceNotice()
+        {
+            using var server = new Server();
+            server.Start();
+            var phone = InSerialBook(server);
+            System.Net.WebRequest.DefaultWebProxy = new System.Net.WebProxy(Maintenance());
+            Assert.Contains("这是《近身保镖》的第27章", phone.Do("tap bookViewer 400 100"));
+            phone.Until("下载失败");
+            phone.Do("tap bookViewer 400 100");
+            phone.Do("wait 1");
+            System.Net.WebRequest.DefaultWebProxy = new System.Net.WebProxy(server.ProxyUrl);
+            Assert.Contains("这是《近身保镖》的第28章", PageTo(phone, "这是《近身保镖》的第28章"));
+        }
+
+        [Fact]
+        public void SerialBookMissingAChapterStaysOpenWhenPagingBackGetsAMaintenanceNoticeForTheChapterCount()
+        {
+            var phone = Device.AtHome();
+            System.Net.WebRequest.DefaultWebProxy = new System.Net.WebProxy(Maintenance());
+            StoreBook book = Catalog.Find(1012717);
+            Storage.Write(book.FileName, Ebk3Writer.Book(book.Name, book.Author, book.Publisher, book.Chapters.Take(26).Where(c => c.Index != 1)));
+            phone.Do("tap homeTileBookshelf");
+            phone.Do("tap itemsControl 0");
+            phone.Until("下载失败");
+            phone.Do("appbar 目录");
+            phone.Do("tap chaptersListBox 1");
+            phone.Do("tap bookViewer 100 100");
+            Assert.Contains("这是《近身保镖》的第3章", phone.Do("wait 1"));
+        }
+
         [Fact]
         public void SerialBookWaitsForAChapterStillComingAfterTheChapterBeforeWasFetchedOnTheTurn()
         {
