@@ -814,11 +814,19 @@ namespace Galdalio.elleRia.BookView
                 if (wordInfos[0].CharacterIndex == 0 && bookinfo.CurrentChapterI > 0)
                 {
                     currentPrevIndex = bookinfo.Chapters[bookinfo.CurrentChapterI].CharacterIndex;
+                    bookinfo.CurrentChapterIndex--;
+                    bookinfo.CurrentChapterI--;
+                    List<WordInfo> oo = ReadTxt() == 1 ? GetWordInfos() : null;
+                    if (oo == null)
                     {
-                        bookinfo.CurrentChapterIndex--;
-                        bookinfo.CurrentChapterI--;
+                        // The earlier chapter is not stored (or cannot be read): the position goes
+                        // back to this chapter, and the page keeps only this chapter's lines.
+                        bookinfo.CurrentChapterIndex++;
+                        bookinfo.CurrentChapterI++;
                         ReadTxt();
-                        List<WordInfo> oo = GetWordInfos();
+                    }
+                    else
+                    {
                         WordInfo space = new WordInfo();
                         space.LocationLeft = 20;
                         space.CharacterIndex = 0;
@@ -929,6 +937,10 @@ namespace Galdalio.elleRia.BookView
                     return new List<WordInfo>();
                 }
             }
+            if (startIndex > CurrentTxt.Length)
+            {
+                startIndex = CurrentTxt.Length;
+            }
             // Only a window of up to three pages' worth of characters before the end point is laid
             // out, for example 17 × 16 × 3 = 816. The window is then cut to begin at its first
             // line break, so lines break at the same paragraph boundaries as forward paging.
@@ -938,10 +950,6 @@ namespace Galdalio.elleRia.BookView
                 off = startIndex;
             }
 
-            if (startIndex > CurrentTxt.Length)
-            {
-                startIndex = CurrentTxt.Length;
-            }
             string wordlist = CurrentTxt.Substring(startIndex - off, off);
             if (wordlist.Contains("\r\n"))
             {

@@ -65,6 +65,21 @@ namespace GaldalioelleRia.Tests
         }
 
         [Fact]
+        public void Ebk3PageBackToAChapterStartWhoseEarlierChapterIsNotFetchedYetKeepsToThatChapter()
+        {
+            Storage.Fresh();
+            var chapters = new[] { new Ebk3Chapter { Index = 0, Name = "第1章", Text = "第1章。" + new string('雨', 600) + "\r\n" }, new Ebk3Chapter { Index = 2, Name = "第3章", Text = "第3章。" + new string('雪', 100) + "\r\n" } };
+            Storage.Write("雪.ebk3", Ebk3Writer.Book("雪", "作者", "出版社", chapters));
+            CommonHelper.ReadBook("雪.ebk3");
+            CurrentBookInfo.bookinfo.TotalChapters = 3;
+            var provider = new PageProvider(CurrentBookInfo.bookinfo, new Theme(), b => { }, b => { });
+
+            var page = provider.GetPrevPage(CurrentBookInfo.bookinfo.Chapters[1].CharacterIndex + 40, 2);
+            Assert.Equal("第3章。" + new string('雪', 34), TxtBookTests.PageText(page));
+            Assert.Equal(2, ((PageInfo)page.Tag).ChapterIndex);
+        }
+
+        [Fact]
         public void TxtBooksInGb2312AndUtf8OpenFromTheShelfWithTheirChaptersAndTheirPlaceAndOneOver10MbIsRefused()
         {
             var phone = Device.New();
