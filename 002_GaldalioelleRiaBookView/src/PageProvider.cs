@@ -929,6 +929,7 @@ namespace Galdalio.elleRia.BookView
                     {
                         bookinfo.CurrentChapterIndex++;
                         bookinfo.CurrentChapterI++;
+                        ReadTxt();
                     }
                 }
                 else
@@ -1348,6 +1349,8 @@ namespace Galdalio.elleRia.BookView
             // skipped if already queued, already downloading, or already present.
             if (bookinfo.Chapters.Count == 1 || bookinfo.CurrentChapterI == bookinfo.Chapters.Count - 1 || bookinfo.Chapters[bookinfo.CurrentChapterI + 1].ChapterIndex != bookinfo.CurrentChapterIndex + 1)
             {
+                // The download threads take entries off the queue under this lock.
+                lock (queue)
                 if ((!queue.Contains(bookinfo.CurrentChapterIndex + 1)) && CurrentDownIndex != bookinfo.CurrentChapterIndex + 1)
                 {
                     if (!HasChapter(bookinfo.CurrentChapterIndex + 1))
