@@ -667,6 +667,7 @@ namespace Galdalio.elleRia.BookView
 
         public FrameworkElement GetPage(int characterOffset, int chapterIndex)
         {
+            isDown = false;
             currentNextIndex = characterOffset;
             if (bookinfo.CurrentChapterIndex != chapterIndex)
             {
@@ -813,11 +814,19 @@ namespace Galdalio.elleRia.BookView
                 if (wordInfos[0].CharacterIndex == 0 && bookinfo.CurrentChapterI > 0)
                 {
                     currentPrevIndex = bookinfo.Chapters[bookinfo.CurrentChapterI].CharacterIndex;
+                    bookinfo.CurrentChapterIndex--;
+                    bookinfo.CurrentChapterI--;
+                    List<WordInfo> oo = ReadTxt() == 1 ? GetWordInfos() : null;
+                    if (oo == null)
                     {
-                        bookinfo.CurrentChapterIndex--;
-                        bookinfo.CurrentChapterI--;
+                        // The earlier chapter is not stored (or cannot be read): the position goes
+                        // back to this chapter, and the page keeps only this chapter's lines.
+                        bookinfo.CurrentChapterIndex++;
+                        bookinfo.CurrentChapterI++;
                         ReadTxt();
-                        List<WordInfo> oo = GetWordInfos();
+                    }
+                    else
+                    {
                         WordInfo space = new WordInfo();
                         space.LocationLeft = 20;
                         space.CharacterIndex = 0;
@@ -920,6 +929,7 @@ namespace Galdalio.elleRia.BookView
                     {
                         bookinfo.CurrentChapterIndex++;
                         bookinfo.CurrentChapterI++;
+                        ReadTxt();
                     }
                 }
                 else
@@ -927,6 +937,10 @@ namespace Galdalio.elleRia.BookView
 
                     return new List<WordInfo>();
                 }
+            }
+            if (startIndex > CurrentTxt.Length)
+            {
+                startIndex = CurrentTxt.Length;
             }
             // Only a window of up to three pages' worth of characters before the end point is laid
             // out, for example 17 × 16 × 3 = 816. The window is then cut to begin at its first
@@ -937,10 +951,6 @@ namespace Galdalio.elleRia.BookView
                 off = startIndex;
             }
 
-            if (startIndex > CurrentTxt.Length)
-            {
-                startIndex = CurrentTxt.Length;
-            }
             string wordlist = CurrentTxt.Substring(startIndex - off, off);
             if (wordlist.Contains("\r\n"))
             {
@@ -1339,6 +1349,8 @@ namespace Galdalio.elleRia.BookView
             // skipped if already queued, already downloading, or already present.
             if (bookinfo.Chapters.Count == 1 || bookinfo.CurrentChapterI == bookinfo.Chapters.Count - 1 || bookinfo.Chapters[bookinfo.CurrentChapterI + 1].ChapterIndex != bookinfo.CurrentChapterIndex + 1)
             {
+                // The download threads take entries off the queue under this lock.
+                lock (queue)
                 if ((!queue.Contains(bookinfo.CurrentChapterIndex + 1)) && CurrentDownIndex != bookinfo.CurrentChapterIndex + 1)
                 {
                     if (!HasChapter(bookinfo.CurrentChapterIndex + 1))
@@ -1640,7 +1652,16 @@ namespace Galdalio.elleRia.BookView
                 {
                     if (e.Error == null)
                     {
-                        chapterCnt = int.Parse(XElement.Parse(e.Result).Element("chapterCnt").Value);
+                        // A reply that is not the count (a maintenance or error page) counts as
+                        // no chapters, so the busy state is cleared below.
+                        try
+                        {
+                            chapterCnt = int.Parse(XElement.Parse(e.Result).Element("chapterCnt").Value);
+                        }
+                        catch (Exception)
+                        {
+                            chapterCnt = 0;
+                        }
                         // A download is started only when the server has more chapters than are
                         // stored locally.
                         if (chapterCnt > this.bookinfo.Chapters.Count)
@@ -1747,7 +1768,16 @@ namespace Galdalio.elleRia.BookView
                 {
                     if (e.Error == null)
                     {
-                        chapterCnt = int.Parse(XElement.Parse(e.Result).Element("chapterCnt").Value);
+                        // A reply that is not the count (a maintenance or error page) counts as
+                        // no chapters, so the busy state is cleared below.
+                        try
+                        {
+                            chapterCnt = int.Parse(XElement.Parse(e.Result).Element("chapterCnt").Value);
+                        }
+                        catch (Exception)
+                        {
+                            chapterCnt = 0;
+                        }
                         if (chapterCnt > this.bookinfo.Chapters.Count)
                         {
                             DownloadBook downloadlib = new DownloadBook();

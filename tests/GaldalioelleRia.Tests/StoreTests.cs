@@ -313,6 +313,90 @@ namespace GaldalioelleRia.Tests
             Assert.Equal(1, Count(server, "/r/download?type=2&bid=1012717&cp=27"));
         }
 
+        /// <summary>The serial sample book open on its chapter 26, its chapter 27 fetched on the way.</summary>
+        private static Phone InSerialBook(Server server)
+        {
+            var phone = Device.AtHome(server);
+            phone.Do("tap homeTileBookshelf");
+            phone.Do("tap itemsControl 0");
+            phone.Do("appbar 目录");
+            phone.Do("tap chaptersListBox 25");
+            for (int i = 0; i < 100 && Count(server, "/r/download?type=2&bid=1012717&cp=27") == 0; i++) Thread.Sleep(50);
+            phone.Do("wait 1");
+            return phone;
+        }
+
+        /// <summary>A server under maintenance: every request gets its notice (the proxy address to give the app).</summary>
+        private static string Maintenance()
+        {
+            var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            listener.Start();
+            System.Threading.Tasks.Task.Run(() =>
+            {
+                byte[] notice = System.Text.Encoding.UTF8.GetBytes("系统正在维护，请稍后再试。");
+                while (true)
+                    using (var client = listener.AcceptTcpClient())
+                    using (var net = client.GetStream())
+                    {
+                        for (var reader = new System.IO.StreamReader(net); reader.ReadLine() != ""; ) { }
+                        net.Write(System.Text.Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Type: text/plain; charset=utf-8\r\nContent-Length: " + notice.Length + "\r\nConnection: close\r\n\r\n"));
+                        net.Write(notice);
+                    }
+            });
+            return "http://127.0.0.1:" + ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+        }
+
+        [Fact]
+        public void SerialBookTurnsOnToTheNextChapterOnceTheChapterCountIsNoLongerAMaintenanceNotice()
+        {
+            using var server = new Server();
+            server.Start();
+            var phone = InSerialBook(server);
+            System.Net.WebRequest.DefaultWebProxy = new System.Net.WebProxy(Maintenance());
+            Assert.Contains("这是《近身保镖》的第27章", phone.Do("tap bookViewer 400 100"));
+            phone.Until("下载失败");
+            phone.Do("tap bookViewer 400 100");
+            phone.Do("wait 1");
+            System.Net.WebRequest.DefaultWebProxy = new System.Net.WebProxy(server.ProxyUrl);
+            Assert.Contains("这是《近身保镖》的第28章", PageTo(phone, "这是《近身保镖》的第28章"));
+        }
+
+        [Fact]
+        public void SerialBookMissingAChapterStaysOpenWhenPagingBackGetsAMaintenanceNoticeForTheChapterCount()
+        {
+            var phone = Device.AtHome();
+            System.Net.WebRequest.DefaultWebProxy = new System.Net.WebProxy(Maintenance());
+            StoreBook book = Catalog.Find(1012717);
+            Storage.Write(book.FileName, Ebk3Writer.Book(book.Name, book.Author, book.Publisher, book.Chapters.Take(26).Where(c => c.Index != 1)));
+            phone.Do("tap homeTileBookshelf");
+            phone.Do("tap itemsControl 0");
+            phone.Until("下载失败");
+            phone.Do("appbar 目录");
+            phone.Do("tap chaptersListBox 1");
+            phone.Do("tap bookViewer 100 100");
+            Assert.Contains("这是《近身保镖》的第3章", phone.Do("wait 1"));
+        }
+
+        [Fact]
+        public void SerialBookWaitsForAChapterStillComingAfterTheChapterBeforeWasFetchedOnTheTurn()
+        {
+            using var server = new Server();
+            using var arrived = new ManualResetEventSlim();
+            using var held = new ManualResetEventSlim();
+            server.Log = line => { if (line.Contains("cp=29")) { arrived.Set(); held.Wait(5000); } };
+            server.Start();
+            var phone = InSerialBook(server);
+            System.Net.WebRequest.DefaultWebProxy = new System.Net.WebProxy("http://127.0.0.1:9");
+            Assert.Contains("这是《近身保镖》的第27章", phone.Do("tap bookViewer 400 100"));
+            phone.Do("wait 1");
+            System.Net.WebRequest.DefaultWebProxy = new System.Net.WebProxy(server.ProxyUrl);
+            Assert.Contains("这是《近身保镖》的第28章", PageTo(phone, "这是《近身保镖》的第28章"));
+            arrived.Wait(5000);
+            Assert.Contains("下载中,请稍候...", phone.Do("tap bookViewer 400 100"));
+            held.Set();
+            Assert.Contains("这是《近身保镖》的第29章", phone.Until("这是《近身保镖》的第29章"));
+        }
+
         [Fact]
         public void UpdateTileCountsTheSerialBookWithNewChaptersAndTheUpdatePageListsAndChecksIt()
         {
