@@ -386,8 +386,10 @@ namespace Galdalio.elleRia.BookView
         {
             try
             {
-                // Setting the flag first makes the read loop stop at its next chunk. Aborting the
-                // request and closing the file then end a read that is still waiting.
+                // Setting the flag first makes the read loop stop at its next chunk. Closing the
+                // file and then aborting the request end a read that is still waiting; the file
+                // goes first, as the abort can run the callback at once, which starts the next
+                // queued book in these same fields.
                 mBook.DownloadState = false;
                 // With nothing left queued, the queue is marked idle so a new enqueue can start it
                 // again.
@@ -395,16 +397,16 @@ namespace Galdalio.elleRia.BookView
                 {
                     BookDownLoad.queueState = true;
                 }
-                if (Myrq != null)
-                {
-                    Myrq.Abort();                  
-                }
                 if (fs != null)
                 {
                     fs.Close();
                     // Cleared so the callback's catch and a later start do not reuse a closed
                     // stream.
                     fs = null;
+                }
+                if (Myrq != null)
+                {
+                    Myrq.Abort();                  
                 }
                 Deployment.Current.Dispatcher.BeginInvoke(() =>
                 {

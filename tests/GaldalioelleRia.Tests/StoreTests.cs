@@ -207,6 +207,45 @@ namespace GaldalioelleRia.Tests
             Assert.Contains("0: image | 《青石巷的春天》\n", phone.Until("0: image | 《青石巷的春天》\n"));
         }
 
+        /// <summary>The phone's network goes through this server from now on.</summary>
+        private static void Through(Server server) => System.Net.WebRequest.DefaultWebProxy = new System.Net.WebProxy(server.ProxyUrl);
+
+        /// <summary>
+        /// 《青石巷的春天》 downloading from the queue through slow, which holds a queued download back
+        /// until queued is set and one resumed on the shelf until resumed is set; the store page shown,
+        /// coming through server.
+        /// </summary>
+        private static Phone Downloading(Server server, Server slow, ManualResetEventSlim queued, ManualResetEventSlim resumed)
+        {
+            slow.Log = line => { if (line.Contains("/r/download?type=1")) (line.Contains("//download.example") ? resumed : queued).Wait(5000); };
+            server.Start();
+            slow.Start();
+            var phone = InStore(server);
+            foreach (string name in new[] { "青石巷的春天", "白鹭洲", "远山来信", "星河旅店" })
+                Storage.Write("《" + name + "》.jpg", Catalog.Cover);
+            Through(slow);
+            phone.Do("link 0");
+            Through(server);
+            return phone;
+        }
+
+        [Fact]
+        public void PausingADownloadLetsTheBookQueuedBehindItDownload()
+        {
+            using var server = new Server();
+            using var slow = new Server();
+            using var queued = new ManualResetEventSlim();
+            using var resumed = new ManualResetEventSlim();
+            var phone = Downloading(server, slow, queued, resumed);
+            phone.Do("link 15");
+            phone.Do("back");
+            Assert.Contains("1: image | 《青石巷的春天》 | 开始 已完成0%", phone.Do("tap homeTileBookshelf"));
+            Assert.Contains("1: image | 《青石巷的春天》 | 暂停 已完成0%", phone.Do("menu itemsControl 1 暂停"));
+            phone.Until("0: image | 《白鹭洲》\n");
+            byte[] book = Catalog.Find(2000006).Book();
+            Assert.Equal(book, File("《白鹭洲》.ebk3", book.Length));
+        }
+
         [Fact]
         public void BookInfoOfAQueuedCutOffOrRunningDownloadShowsAnUnknownAuthorAndTheDownloadStillCompletes()
         {
