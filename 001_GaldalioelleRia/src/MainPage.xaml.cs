@@ -317,9 +317,7 @@ namespace Galdalio.elleRia
             Book mBook = (sender as MenuItem).DataContext as Book;
             Deployment.Current.Dispatcher.BeginInvoke(() =>
             {
-                // The thread is started from a dispatcher callback but runs in the background. The
-                // DownloadThread is registered in BookDownLoad only after DownFile returns, so
-                // pausing before that point finds no entry in mydownThread.
+                // The thread is started from a dispatcher callback but runs in the background.
                 new System.Threading.Thread(thread) { IsBackground = true }.Start(mBook);
             });
         }
@@ -328,10 +326,11 @@ namespace Galdalio.elleRia
         {
             Book mBook = o as Book;
             DownloadThread thread = new DownloadThread();
-            thread.DownFile(mBook);
             // BookId is a uint. Casting it to int wraps any value above int.MaxValue to a negative
-            // key.
-            BookDownLoad.AddTODic((int)mBook.BookId, thread);
+            // key. Registered before DownFile, replacing an earlier thread of this book, so a pause
+            // stops this download.
+            BookDownLoad.mydownThread[(int)mBook.BookId] = thread;
+            thread.DownFile(mBook);
         }
 
         public void BookStartDownload(string bookName, string fileName, string bookID, string downUrl)

@@ -247,6 +247,27 @@ namespace GaldalioelleRia.Tests
         }
 
         [Fact]
+        public void PausingAResumedDownloadStopsItAndNotTheQueuedDownloadAfterIt()
+        {
+            using var server = new Server();
+            using var slow = new Server();
+            using var queued = new ManualResetEventSlim();
+            using var resumed = new ManualResetEventSlim();
+            var phone = Downloading(server, slow, queued, resumed);
+            phone.Do("link 15");
+            phone.Do("back");
+            phone.Do("tap homeTileBookshelf");
+            Through(slow);
+            Assert.Contains("0: image | 《白鹭洲》 | 开始 已完成0%", phone.Do("menu itemsControl 1 暂停"));
+            phone.Do("menu itemsControl 1 继续下载");
+            Assert.Contains("1: image | 《青石巷的春天》 | 暂停 已完成0%", phone.Do("menu itemsControl 1 暂停"));
+            queued.Set();
+            phone.Until("0: image | 《白鹭洲》\n");
+            byte[] book = Catalog.Find(2000006).Book();
+            Assert.Equal(book, File("《白鹭洲》.ebk3", book.Length));
+        }
+
+        [Fact]
         public void BookInfoOfAQueuedCutOffOrRunningDownloadShowsAnUnknownAuthorAndTheDownloadStillCompletes()
         {
             using var server = new Server();
