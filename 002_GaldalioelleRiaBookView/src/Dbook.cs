@@ -445,11 +445,13 @@ namespace Galdalio.elleRia.BookView
                     if (Visibility.Visible == mBook.bMenuPause)
                     {
                         start();
+                        return;
                     }
                 }
                 else
                 {
-                    // Empty queue: nothing to do. queueState stays false here.
+                    // Empty queue: nothing to do, and the queue is idle again.
+                    BookDownLoad.queueState = true;
                     return;
                 }
                 Deployment.Current.Dispatcher.BeginInvoke(() =>

@@ -268,6 +268,58 @@ namespace GaldalioelleRia.Tests
         }
 
         [Fact]
+        public void BooksQueuedAfterABookResumedOnTheShelfDownloadIntoTheirOwnFiles()
+        {
+            using var server = new Server();
+            using var slow = new Server();
+            using var queued = new ManualResetEventSlim();
+            using var resumed = new ManualResetEventSlim();
+            var phone = Downloading(server, slow, queued, resumed);
+            server.GiveBalance("u100001", 300);
+            phone.Do("link 15");
+            phone.Do("link 3");
+            phone.Do("link 6");
+            phone.Do("back");
+            Assert.Contains("2: image | 《白鹭洲》 | 暂停 已完成0%", phone.Do("tap homeTileBookshelf"));
+            Through(slow);
+            phone.Do("menu itemsControl 2 继续下载");
+            Through(server);
+            queued.Set();
+            phone.Until("0: image | 《星河旅店》\n");
+            resumed.Set();
+            phone.Until("2: image | 《白鹭洲》\n");
+            foreach (var queuedBook in new[] { Catalog.Find(2000002), Catalog.Find(2000003) })
+                Assert.Equal(queuedBook.Book(), File(queuedBook.FileName, queuedBook.Book().Length));
+        }
+
+        [Fact]
+        public void ABookResumedOnTheShelfLastInTheQueueLeavesTheQueueFreeForTheNextDownload()
+        {
+            using var server = new Server();
+            using var slow = new Server();
+            using var queued = new ManualResetEventSlim();
+            using var resumed = new ManualResetEventSlim();
+            var phone = Downloading(server, slow, queued, resumed);
+            phone.Do("link 15");
+            phone.Do("back");
+            phone.Do("tap homeTileBookshelf");
+            Through(slow);
+            phone.Do("menu itemsControl 0 继续下载");
+            Through(server);
+            queued.Set();
+            Assert.Contains("1: image | 《青石巷的春天》\n", phone.Until("1: image | 《青石巷的春天》\n"));
+            resumed.Set();
+            server.GiveBalance("u100001", 100);
+            phone.Do("back");
+            phone.Do("tap homeTileSellwell");
+            phone.Until("link 6:");
+            phone.Do("link 6");
+            phone.Do("back");
+            phone.Do("tap homeTileBookshelf");
+            Assert.Contains("0: image | 《星河旅店》\n", phone.Until("0: image | 《星河旅店》\n"));
+        }
+
+        [Fact]
         public void BookInfoOfAQueuedCutOffOrRunningDownloadShowsAnUnknownAuthorAndTheDownloadStillCompletes()
         {
             using var server = new Server();
