@@ -631,12 +631,20 @@ namespace Galdalio.elleRia.BookView
                     }
                     catch (Exception)
                     {
+                        // The request could not be made: the file is closed and the catch below
+                        // moves on.
+                        fs.Close();
+                        throw;
                     }
                 }
                 catch (Exception)
                 {
-                    // A failure while opening the file moves on to the next queued book, and the
-                    // flag is reset for this one.
+                    // A failure while opening the file or making the request shows this book
+                    // paused, moves on to the next queued book, and resets the flag for this one.
+                    Deployment.Current.Dispatcher.BeginInvoke(() =>
+                    {
+                        mBook.setDlPercent(mBook.DownloadPercent, Book.BookState.Paused);
+                    });
                     start();
                     mBook.DownloadState = true;
                 }
