@@ -258,6 +258,7 @@ namespace Galdalio.elleRia.BookView
                         // stream is written only here, so UI updates go through the Dispatcher.
                         Myrq.BeginGetResponse(new AsyncCallback((a) =>
                         {
+                            Stream st = null;
                             try
                             {
                                 //下载输出流
@@ -266,7 +267,7 @@ namespace Galdalio.elleRia.BookView
                                 long totalBytes = Res.ContentLength + fs.Length;
 
                                 //网络输入流
-                                Stream st = Res.GetResponseStream();
+                                st = Res.GetResponseStream();
                                 //总共已经下载的文件大小
                                 long totalDownloadedByte = fs.Length;
                                 //一次下载总的字节数
@@ -347,18 +348,24 @@ namespace Galdalio.elleRia.BookView
                             {
 
                                 // Any failure in the transfer leaves the partial file in place for
-                                // a later Range resume. The close is guarded because fs may
-                                // already be closed or null after StopDown.
+                                // a later Range resume, and the book is shown paused. The close is
+                                // guarded because fs may already be closed or null after StopDown.
                                 try
                                 {
                                     mBook.DownloadState = true;
                                     if (fs != null)
                                         fs.Close();
+                                    if (st != null)
+                                        st.Close();
                                 }
                                 catch (Exception)
                                 {
 
                                 }
+                                Deployment.Current.Dispatcher.BeginInvoke(() =>
+                                {
+                                    mBook.setDlPercent(mBook.DownloadPercent, Book.BookState.Paused);
+                                });
                             }
 
                         }), null);
@@ -366,7 +373,7 @@ namespace Galdalio.elleRia.BookView
                     catch (Exception exception)
                     {
                         // Failures that happen before the request is sent are shown to the user.
-                        // Failures inside the callback are not.
+                        // Failures inside the callback show the book paused.
                         MessageBox.Show("提示：" + exception.Message);
                     }
 
@@ -528,6 +535,7 @@ namespace Galdalio.elleRia.BookView
                         }
                         Myrq.BeginGetResponse(new AsyncCallback((a) =>
                         {
+                            Stream st = null;
                             try
                             {
                                 //下载输出流
@@ -536,7 +544,7 @@ namespace Galdalio.elleRia.BookView
                                 long totalBytes = Res.ContentLength + fs.Length;
 
                                 //网络输入流
-                                Stream st = Res.GetResponseStream();
+                                st = Res.GetResponseStream();
                                 //总共已经下载的文件大小
                                 long totalDownloadedByte = fs.Length;
                                 //一次下载总的字节数
@@ -610,11 +618,17 @@ namespace Galdalio.elleRia.BookView
                                 {
                                     if (fs != null)
                                         fs.Close();
+                                    if (st != null)
+                                        st.Close();
                                 }
                                 catch (Exception)
                                 {
 
                                 }
+                                Deployment.Current.Dispatcher.BeginInvoke(() =>
+                                {
+                                    mBook.setDlPercent(mBook.DownloadPercent, Book.BookState.Paused);
+                                });
                             }
                             // Chains to the next queued book from the network callback, so queued
                             // books download one after another.
@@ -704,6 +718,7 @@ namespace Galdalio.elleRia.BookView
                         while ((count = stream.Read(streamReader, 0, 1024)) > 0)
                             fStream.Write(streamReader, 0, count);                       
                     }
+                    stream.Close();
                 }
                 // Reload after the file is fully written and closed by the using block.
                 mbook.LoadCover();
