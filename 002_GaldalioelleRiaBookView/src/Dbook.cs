@@ -258,6 +258,7 @@ namespace Galdalio.elleRia.BookView
                         // stream is written only here, so UI updates go through the Dispatcher.
                         Myrq.BeginGetResponse(new AsyncCallback((a) =>
                         {
+                            Stream st = null;
                             try
                             {
                                 //下载输出流
@@ -266,7 +267,7 @@ namespace Galdalio.elleRia.BookView
                                 long totalBytes = Res.ContentLength + fs.Length;
 
                                 //网络输入流
-                                Stream st = Res.GetResponseStream();
+                                st = Res.GetResponseStream();
                                 //总共已经下载的文件大小
                                 long totalDownloadedByte = fs.Length;
                                 //一次下载总的字节数
@@ -347,18 +348,24 @@ namespace Galdalio.elleRia.BookView
                             {
 
                                 // Any failure in the transfer leaves the partial file in place for
-                                // a later Range resume. The close is guarded because fs may
-                                // already be closed or null after StopDown.
+                                // a later Range resume, and the book is shown paused. The close is
+                                // guarded because fs may already be closed or null after StopDown.
                                 try
                                 {
                                     mBook.DownloadState = true;
                                     if (fs != null)
                                         fs.Close();
+                                    if (st != null)
+                                        st.Close();
                                 }
                                 catch (Exception)
                                 {
 
                                 }
+                                Deployment.Current.Dispatcher.BeginInvoke(() =>
+                                {
+                                    mBook.setDlPercent(mBook.DownloadPercent, Book.BookState.Paused);
+                                });
                             }
 
                         }), null);
@@ -366,7 +373,7 @@ namespace Galdalio.elleRia.BookView
                     catch (Exception exception)
                     {
                         // Failures that happen before the request is sent are shown to the user.
-                        // Failures inside the callback are not.
+                        // Failures inside the callback show the book paused.
                         MessageBox.Show("提示：" + exception.Message);
                     }
 
@@ -386,8 +393,10 @@ namespace Galdalio.elleRia.BookView
         {
             try
             {
-                // Setting the flag first makes the read loop stop at its next chunk. Aborting the
-                // request and closing the file then end a read that is still waiting.
+                // Setting the flag first makes the read loop stop at its next chunk. Closing the
+                // file and then aborting the request end a read that is still waiting; the file
+                // goes first, as the abort can run the callback at once, which starts the next
+                // queued book in these same fields.
                 mBook.DownloadState = false;
                 // With nothing left queued, the queue is marked idle so a new enqueue can start it
                 // again.
@@ -395,16 +404,16 @@ namespace Galdalio.elleRia.BookView
                 {
                     BookDownLoad.queueState = true;
                 }
-                if (Myrq != null)
-                {
-                    Myrq.Abort();                  
-                }
                 if (fs != null)
                 {
                     fs.Close();
                     // Cleared so the callback's catch and a later start do not reuse a closed
                     // stream.
                     fs = null;
+                }
+                if (Myrq != null)
+                {
+                    Myrq.Abort();                  
                 }
                 Deployment.Current.Dispatcher.BeginInvoke(() =>
                 {
@@ -443,11 +452,13 @@ namespace Galdalio.elleRia.BookView
                     if (Visibility.Visible == mBook.bMenuPause)
                     {
                         start();
+                        return;
                     }
                 }
                 else
                 {
-                    // Empty queue: nothing to do. queueState stays false here.
+                    // Empty queue: nothing to do, and the queue is idle again.
+                    BookDownLoad.queueState = true;
                     return;
                 }
                 Deployment.Current.Dispatcher.BeginInvoke(() =>
@@ -524,6 +535,7 @@ namespace Galdalio.elleRia.BookView
                         }
                         Myrq.BeginGetResponse(new AsyncCallback((a) =>
                         {
+                            Stream st = null;
                             try
                             {
                                 //下载输出流
@@ -532,7 +544,7 @@ namespace Galdalio.elleRia.BookView
                                 long totalBytes = Res.ContentLength + fs.Length;
 
                                 //网络输入流
-                                Stream st = Res.GetResponseStream();
+                                st = Res.GetResponseStream();
                                 //总共已经下载的文件大小
                                 long totalDownloadedByte = fs.Length;
                                 //一次下载总的字节数
@@ -606,11 +618,17 @@ namespace Galdalio.elleRia.BookView
                                 {
                                     if (fs != null)
                                         fs.Close();
+                                    if (st != null)
+                                        st.Close();
                                 }
                                 catch (Exception)
                                 {
 
                                 }
+                                Deployment.Current.Dispatcher.BeginInvoke(() =>
+                                {
+                                    mBook.setDlPercent(mBook.DownloadPercent, Book.BookState.Paused);
+                                });
                             }
                             // Chains to the next queued book from the network callback, so queued
                             // books download one after another.
@@ -627,12 +645,20 @@ namespace Galdalio.elleRia.BookView
                     }
                     catch (Exception)
                     {
+                        // The request could not be made: the file is closed and the catch below
+                        // moves on.
+                        fs.Close();
+                        throw;
                     }
                 }
                 catch (Exception)
                 {
-                    // A failure while opening the file moves on to the next queued book, and the
-                    // flag is reset for this one.
+                    // A failure while opening the file or making the request shows this book
+                    // paused, moves on to the next queued book, and resets the flag for this one.
+                    Deployment.Current.Dispatcher.BeginInvoke(() =>
+                    {
+                        mBook.setDlPercent(mBook.DownloadPercent, Book.BookState.Paused);
+                    });
                     start();
                     mBook.DownloadState = true;
                 }
@@ -692,6 +718,7 @@ namespace Galdalio.elleRia.BookView
                         while ((count = stream.Read(streamReader, 0, 1024)) > 0)
                             fStream.Write(streamReader, 0, count);                       
                     }
+                    stream.Close();
                 }
                 // Reload after the file is fully written and closed by the using block.
                 mbook.LoadCover();

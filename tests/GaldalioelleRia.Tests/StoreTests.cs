@@ -221,6 +221,118 @@ namespace GaldalioelleRia.Tests
             Assert.Contains("0: image | 《青石巷的春天》\n", phone.Until("0: image | 《青石巷的春天》\n"));
         }
 
+        /// <summary>The phone's network goes through this server from now on.</summary>
+        private static void Through(Server server) => System.Net.WebRequest.DefaultWebProxy = new System.Net.WebProxy(server.ProxyUrl);
+
+        /// <summary>
+        /// 《青石巷的春天》 downloading from the queue through slow, which holds a queued download back
+        /// until queued is set and one resumed on the shelf until resumed is set; the store page shown,
+        /// coming through server.
+        /// </summary>
+        private static Phone Downloading(Server server, Server slow, ManualResetEventSlim queued, ManualResetEventSlim resumed)
+        {
+            slow.Log = line => { if (line.Contains("/r/download?type=1")) (line.Contains("//download.example") ? resumed : queued).Wait(5000); };
+            server.Start();
+            slow.Start();
+            var phone = InStore(server);
+            foreach (string name in new[] { "青石巷的春天", "白鹭洲", "远山来信", "星河旅店" })
+                Storage.Write("《" + name + "》.jpg", Catalog.Cover);
+            Through(slow);
+            phone.Do("link 0");
+            Through(server);
+            return phone;
+        }
+
+        [Fact]
+        public void PausingADownloadLetsTheBookQueuedBehindItDownload()
+        {
+            using var server = new Server();
+            using var slow = new Server();
+            using var queued = new ManualResetEventSlim();
+            using var resumed = new ManualResetEventSlim();
+            var phone = Downloading(server, slow, queued, resumed);
+            phone.Do("link 15");
+            phone.Do("back");
+            Assert.Contains("1: image | 《青石巷的春天》 | 开始 已完成0%", phone.Do("tap homeTileBookshelf"));
+            Assert.Contains("1: image | 《青石巷的春天》 | 暂停 已完成0%", phone.Do("menu itemsControl 1 暂停"));
+            phone.Until("0: image | 《白鹭洲》\n");
+            byte[] book = Catalog.Find(2000006).Book();
+            Assert.Equal(book, File("《白鹭洲》.ebk3", book.Length));
+        }
+
+        [Fact]
+        public void PausingAResumedDownloadStopsItAndNotTheQueuedDownloadAfterIt()
+        {
+            using var server = new Server();
+            using var slow = new Server();
+            using var queued = new ManualResetEventSlim();
+            using var resumed = new ManualResetEventSlim();
+            var phone = Downloading(server, slow, queued, resumed);
+            phone.Do("link 15");
+            phone.Do("back");
+            phone.Do("tap homeTileBookshelf");
+            Through(slow);
+            Assert.Contains("0: image | 《白鹭洲》 | 开始 已完成0%", phone.Do("menu itemsControl 1 暂停"));
+            phone.Do("menu itemsControl 1 继续下载");
+            Assert.Contains("1: image | 《青石巷的春天》 | 暂停 已完成0%", phone.Do("menu itemsControl 1 暂停"));
+            queued.Set();
+            phone.Until("0: image | 《白鹭洲》\n");
+            byte[] book = Catalog.Find(2000006).Book();
+            Assert.Equal(book, File("《白鹭洲》.ebk3", book.Length));
+        }
+
+        [Fact]
+        public void BooksQueuedAfterABookResumedOnTheShelfDownloadIntoTheirOwnFiles()
+        {
+            using var server = new Server();
+            using var slow = new Server();
+            using var queued = new ManualResetEventSlim();
+            using var resumed = new ManualResetEventSlim();
+            var phone = Downloading(server, slow, queued, resumed);
+            server.GiveBalance("u100001", 300);
+            phone.Do("link 15");
+            phone.Do("link 3");
+            phone.Do("link 6");
+            phone.Do("back");
+            Assert.Contains("2: image | 《白鹭洲》 | 暂停 已完成0%", phone.Do("tap homeTileBookshelf"));
+            Through(slow);
+            phone.Do("menu itemsControl 2 继续下载");
+            Through(server);
+            queued.Set();
+            phone.Until("0: image | 《星河旅店》\n");
+            resumed.Set();
+            phone.Until("2: image | 《白鹭洲》\n");
+            foreach (var queuedBook in new[] { Catalog.Find(2000002), Catalog.Find(2000003) })
+                Assert.Equal(queuedBook.Book(), File(queuedBook.FileName, queuedBook.Book().Length));
+        }
+
+        [Fact]
+        public void ABookResumedOnTheShelfLastInTheQueueLeavesTheQueueFreeForTheNextDownload()
+        {
+            using var server = new Server();
+            using var slow = new Server();
+            using var queued = new ManualResetEventSlim();
+            using var resumed = new ManualResetEventSlim();
+            var phone = Downloading(server, slow, queued, resumed);
+            phone.Do("link 15");
+            phone.Do("back");
+            phone.Do("tap homeTileBookshelf");
+            Through(slow);
+            phone.Do("menu itemsControl 0 继续下载");
+            Through(server);
+            queued.Set();
+            Assert.Contains("1: image | 《青石巷的春天》\n", phone.Until("1: image | 《青石巷的春天》\n"));
+            resumed.Set();
+            server.GiveBalance("u100001", 100);
+            phone.Do("back");
+            phone.Do("tap homeTileSellwell");
+            phone.Until("link 6:");
+            phone.Do("link 6");
+            phone.Do("back");
+            phone.Do("tap homeTileBookshelf");
+            Assert.Contains("0: image | 《星河旅店》\n", phone.Until("0: image | 《星河旅店》\n"));
+        }
+
         [Fact]
         public void BookInfoOfAQueuedCutOffOrRunningDownloadShowsAnUnknownAuthorAndTheDownloadStillCompletes()
         {
