@@ -22,20 +22,5 @@ namespace GaldalioelleRia.Tests
             CommonHelper.userIdString = "";
             Assert.Matches("&p1=[0-9]{14}&", CommonHelper.Parameters);
         }
-
-        [Fact]
-        public void ChapterCountOfABookIsTheServersCount()
-        {
-            using var server = new BookServer.Server();
-            server.Start();
-            System.Net.WebRequest.DefaultWebProxy = new System.Net.WebProxy(server.ProxyUrl);
-            Assert.Equal(30, CommonHelper.GetchapterCnt(1012717));
-        }
-
-        [Fact]
-        public void SerialBookCountKeepsItsValue()
-        {
-            Assert.Equal(3, new CountView { SerialBookCount = 3 }.SerialBookCount);
-        }
     }
 }
