@@ -399,7 +399,7 @@ namespace GaldalioelleRia.Tests
         }
 
         [Fact]
-        public void OnlineReadingOfAFreeBookThatAsksAndIsCancelledClosesTheLoadingOverlay()
+        public void OnlineReadingOfAFreeBookThatAsksAndIsCancelledClosesTheLoadingOverlayAndLeavesNoBookOnTheShelf()
         {
             using var server = new Server();
             server.Start();
@@ -408,6 +408,9 @@ namespace GaldalioelleRia.Tests
             string screen = phone.Do("link 25");
             Assert.Contains("> message box: 提示： 《南风驿》免费，确定下载吗？ [ok/cancel]", screen);
             Assert.DoesNotContain("正在加载", screen);
+            phone.Do("quit");
+            phone.Do("start");
+            Assert.DoesNotContain("《南风驿》", phone.Do("tap homeTileBookshelf"));
         }
 
         [Fact]

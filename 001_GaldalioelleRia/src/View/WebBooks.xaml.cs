@@ -1082,6 +1082,9 @@ namespace Galdalio.elleRia.View
                         canvas1.Visibility = Visibility.Collapsed;
                         ProgBar.Visibility = Visibility.Collapsed;
                         isDownChapter = true;
+                        // 未在书架上的书只有在线阅读刚下载的书头，不读则删除
+                        if (BookList.DataCollection.Where(o => o.BookFileName == mJsonDownloadREQ.Data.FileName).Count() == 0)
+                            ProFileHelp.deleteBook(mJsonDownloadREQ.Data.FileName);
                         return;
                     }
                 }
@@ -1125,6 +1128,9 @@ namespace Galdalio.elleRia.View
                     canvas1.Visibility = Visibility.Collapsed;
                     ProgBar.Visibility = Visibility.Collapsed;
                     isDownChapter = true;
+                    // 未在书架上的书只有在线阅读刚下载的书头，不读则删除
+                    if (BookList.DataCollection.Where(o => o.BookFileName == mJsonDownloadREQ.Data.FileName).Count() == 0)
+                        ProFileHelp.deleteBook(mJsonDownloadREQ.Data.FileName);
                 }
             }
             catch (Exception ex)
@@ -1190,6 +1196,9 @@ namespace Galdalio.elleRia.View
                         canvas1.Visibility = Visibility.Collapsed;
                         ProgBar.Visibility = Visibility.Collapsed;
                         isDownChapter = true;
+                        // 未在书架上的书只有在线阅读刚下载的书头，不读则删除
+                        if (BookList.DataCollection.Where(o => o.BookFileName == mJsonDownloadREQ.Data.FileName).Count() == 0)
+                            ProFileHelp.deleteBook(mJsonDownloadREQ.Data.FileName);
                         return;
                     }
                 }
