@@ -573,15 +573,18 @@ namespace Galdalio.elleRia
                         MethodCall.Invoke(() =>
                         {
                             // isSee blocks a second ReadBook from repeated taps while one is
-                            // running. It is reset on both outcomes, and OnNavigatedTo resets it
-                            // as well.
-                            if (!this.isSee)
+                            // running; the lock keeps two taps from both passing it. It is reset
+                            // on both outcomes, and OnNavigatedTo resets it as well.
+                            lock (this)
                             {
-                                return false;
+                                if (!this.isSee)
+                                {
+                                    return false;
+                                }
+                                this.isSee = false;
+                                bool a = CommonHelper.ReadBook(mBook);
+                                return a;
                             }
-                            this.isSee = false;
-                            bool a = CommonHelper.ReadBook(mBook);
-                            return a;
                         }
 
                        , (obj) => { if ((bool)obj) { NavigationService.Navigate(new Uri("/View/BookReader.xaml", UriKind.Relative)); this.isSee = true; } else this.isSee = true; });
@@ -931,12 +934,19 @@ namespace Galdalio.elleRia
                             if (e.Error == null)
                             {
                                 string xmler = e.Result.ToString();
-                                // Expects an XML reply whose root has a chapterCnt child. A
-                                // missing element throws NullReferenceException and a non-numeric
-                                // value throws from int.Parse, and neither is caught inside this
-                                // handler.
-                                string abc = XElement.Parse(xmler).Element("chapterCnt").Value;
-                                int count = int.Parse(abc);
+                                // Expects an XML reply whose root has a chapterCnt child. Any
+                                // other reply (a maintenance page, say) is ignored, as a failed
+                                // request is.
+                                int count;
+                                try
+                                {
+                                    string abc = XElement.Parse(xmler).Element("chapterCnt").Value;
+                                    count = int.Parse(abc);
+                                }
+                                catch (Exception)
+                                {
+                                    return;
+                                }
                                 // A book counts as updated only when the server reports more
                                 // chapters than are stored locally and the local count is
                                 // non-zero. A book with an empty chapter list is never flagged.

@@ -532,6 +532,16 @@ namespace GaldalioelleRia.Tests
         }
 
         [Fact]
+        public void UpdateCheckAtLaunchIgnoresAMaintenanceNoticeForTheChapterCount()
+        {
+            var phone = Device.New();
+            System.Net.WebRequest.DefaultWebProxy = new System.Net.WebProxy(Maintenance());
+            phone.Launch();
+            phone.Do("back");
+            Assert.Contains("[homeTileUpdate] 0 | 更新", phone.Do("wait 1"));
+        }
+
+        [Fact]
         public void UpdateAllEndsItsCheckWhenNoBookInfoCanBeRead()
         {
             var phone = Device.AtHome();
