@@ -22,7 +22,7 @@ namespace GaldalioelleRia.Tests
 
         private static int Count(Server server, string part) => server.Requests.Count(r => r.Contains(part));
 
-        /// <summary>The file once the application has written it to the end (downloads run on the application's threads).</summary>
+        /// <summary>The file once the application has written it to the end (downloads run on the application's threads; a file they hold open is read again later).</summary>
         private static byte[] File(string name, int length)
         {
             byte[] bytes = null;
@@ -30,9 +30,13 @@ namespace GaldalioelleRia.Tests
             {
                 using var store = System.IO.IsolatedStorage.IsolatedStorageFile.GetUserStoreForApplication();
                 if (!store.FileExists(name)) continue;
-                using var stream = store.OpenFile(name, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.ReadWrite);
-                bytes = new byte[stream.Length];
-                stream.ReadExactly(bytes);
+                try
+                {
+                    using var stream = store.OpenFile(name, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.ReadWrite);
+                    bytes = new byte[stream.Length];
+                    stream.ReadExactly(bytes);
+                }
+                catch (System.IO.IsolatedStorage.IsolatedStorageException) { }
             }
             return bytes;
         }
