@@ -225,8 +225,8 @@ namespace GaldalioelleRia.Tests
             Assert.Contains("0: image | 《青石巷的春天》\n", phone.Until("0: image | 《青石巷的春天》\n"));
         }
 
-        /// <summary>The phone's network goes through this server from now on.</summary>
-        private static void Through(Server server) => System.Net.WebRequest.DefaultWebProxy = new System.Net.WebProxy(server.ProxyUrl);
+        /// <summary>The phone's network goes through this proxy (a server's address) from now on.</summary>
+        private static void Through(string proxy) => System.Net.WebRequest.DefaultWebProxy = new System.Net.WebProxy(proxy);
 
         /// <summary>
         /// 《青石巷的春天》 downloading from the queue through slow, which holds a queued download back
@@ -241,9 +241,9 @@ namespace GaldalioelleRia.Tests
             var phone = InStore(server);
             foreach (string name in new[] { "青石巷的春天", "白鹭洲", "远山来信", "星河旅店" })
                 Storage.Write("《" + name + "》.jpg", Catalog.Cover);
-            Through(slow);
+            Through(slow.ProxyUrl);
             phone.Do("link 0");
-            Through(server);
+            Through(server.ProxyUrl);
             return phone;
         }
 
@@ -275,7 +275,7 @@ namespace GaldalioelleRia.Tests
             phone.Do("link 15");
             phone.Do("back");
             phone.Do("tap homeTileBookshelf");
-            Through(slow);
+            Through(slow.ProxyUrl);
             Assert.Contains("0: image | 《白鹭洲》 | 开始 已完成0%", phone.Do("menu itemsControl 1 暂停"));
             phone.Do("menu itemsControl 1 继续下载");
             Assert.Contains("1: image | 《青石巷的春天》 | 暂停 已完成0%", phone.Do("menu itemsControl 1 暂停"));
@@ -299,9 +299,9 @@ namespace GaldalioelleRia.Tests
             phone.Do("link 6");
             phone.Do("back");
             Assert.Contains("2: image | 《白鹭洲》 | 暂停 已完成0%", phone.Do("tap homeTileBookshelf"));
-            Through(slow);
+            Through(slow.ProxyUrl);
             phone.Do("menu itemsControl 2 继续下载");
-            Through(server);
+            Through(server.ProxyUrl);
             queued.Set();
             phone.Until("0: image | 《星河旅店》\n");
             resumed.Set();
@@ -321,9 +321,9 @@ namespace GaldalioelleRia.Tests
             phone.Do("link 15");
             phone.Do("back");
             phone.Do("tap homeTileBookshelf");
-            Through(slow);
+            Through(slow.ProxyUrl);
             phone.Do("menu itemsControl 0 继续下载");
-            Through(server);
+            Through(server.ProxyUrl);
             queued.Set();
             Assert.Contains("1: image | 《青石巷的春天》\n", phone.Until("1: image | 《青石巷的春天》\n"));
             resumed.Set();
@@ -471,12 +471,12 @@ namespace GaldalioelleRia.Tests
             using var server = new Server();
             server.Start();
             var phone = InSerialBook(server);
-            System.Net.WebRequest.DefaultWebProxy = new System.Net.WebProxy(Maintenance());
+            Through(Maintenance());
             Assert.Contains("这是《近身保镖》的第27章", phone.Do("tap bookViewer 400 100"));
             phone.Until("下载失败");
             phone.Do("tap bookViewer 400 100");
             phone.Do("wait 1");
-            System.Net.WebRequest.DefaultWebProxy = new System.Net.WebProxy(server.ProxyUrl);
+            Through(server.ProxyUrl);
             Assert.Contains("这是《近身保镖》的第28章", PageTo(phone, "这是《近身保镖》的第28章"));
         }
 
@@ -484,7 +484,7 @@ namespace GaldalioelleRia.Tests
         public void SerialBookMissingAChapterStaysOpenWhenPagingBackGetsAMaintenanceNoticeForTheChapterCount()
         {
             var phone = Device.AtHome();
-            System.Net.WebRequest.DefaultWebProxy = new System.Net.WebProxy(Maintenance());
+            Through(Maintenance());
             StoreBook book = Catalog.Find(1012717);
             Storage.Write(book.FileName, Ebk3Writer.Book(book.Name, book.Author, book.Publisher, book.Chapters.Take(26).Where(c => c.Index != 1)));
             phone.Do("tap homeTileBookshelf");
@@ -505,10 +505,10 @@ namespace GaldalioelleRia.Tests
             server.Log = line => { if (line.Contains("cp=29")) { arrived.Set(); held.Wait(5000); } };
             server.Start();
             var phone = InSerialBook(server);
-            System.Net.WebRequest.DefaultWebProxy = new System.Net.WebProxy("http://127.0.0.1:9");
+            Through("http://127.0.0.1:9");
             Assert.Contains("这是《近身保镖》的第27章", phone.Do("tap bookViewer 400 100"));
             phone.Do("wait 1");
-            System.Net.WebRequest.DefaultWebProxy = new System.Net.WebProxy(server.ProxyUrl);
+            Through(server.ProxyUrl);
             Assert.Contains("这是《近身保镖》的第28章", PageTo(phone, "这是《近身保镖》的第28章"));
             arrived.Wait(5000);
             Assert.Contains("下载中,请稍候...", phone.Do("tap bookViewer 400 100"));
@@ -539,7 +539,7 @@ namespace GaldalioelleRia.Tests
         public void UpdateCheckAtLaunchIgnoresAMaintenanceNoticeForTheChapterCount()
         {
             var phone = Device.New();
-            System.Net.WebRequest.DefaultWebProxy = new System.Net.WebProxy(Maintenance());
+            Through(Maintenance());
             phone.Launch();
             phone.Do("back");
             Assert.Contains("[homeTileUpdate] 0 | 更新", phone.Do("wait 1"));
