@@ -463,14 +463,14 @@ namespace Galdalio.elleRia.BookView
                             else
                             {
                                 Size wordSize = fontMetrics.MeasureText(s);
-                                int te = (int)Math.Ceiling(fontSize * wordSize.Width);
+                                int lineWidth = (int)Math.Ceiling(fontSize * wordSize.Width);
                                 // Widens the line character by character while its rendered width
                                 // is below pageWidth. It stops at a line break or at the chapter
                                 // end. The indent is reapplied after each widening, because the
                                 // substring is taken from raw text again.
-                                while (te < pageWidth)
+                                while (lineWidth < pageWidth)
                                 {
-                                    width = te;
+                                    width = lineWidth;
                                     sL++;
                                     if (startIndex + sL > CurrentTxt.Length)
                                     {
@@ -508,7 +508,7 @@ namespace Galdalio.elleRia.BookView
 
                                         wordSize = fontMetrics.MeasureText(s);
 
-                                        te = (int)Math.Ceiling(fontSize * wordSize.Width);
+                                        lineWidth = (int)Math.Ceiling(fontSize * wordSize.Width);
 
                                     }
 
@@ -516,7 +516,7 @@ namespace Galdalio.elleRia.BookView
                                 // A tolerance of 5 pixels matches the TextBlock width of pageWidth
                                 // + 5 in BuildPageElement. Anything wider loses its last character
                                 // and the line is marked full.
-                                if (te > pageWidth + 5)
+                                if (lineWidth > pageWidth + 5)
                                 {
                                     s = s.Substring(0, s.Length - 1);
                                     isFull = true;
@@ -816,8 +816,8 @@ namespace Galdalio.elleRia.BookView
                     currentPrevIndex = bookinfo.Chapters[bookinfo.CurrentChapterI].CharacterIndex;
                     bookinfo.CurrentChapterIndex--;
                     bookinfo.CurrentChapterI--;
-                    List<WordInfo> oo = ReadTxt() == 1 ? GetWordInfos() : null;
-                    if (oo == null)
+                    List<WordInfo> previousChapterLines = ReadTxt() == 1 ? GetWordInfos() : null;
+                    if (previousChapterLines == null)
                     {
                         // The earlier chapter is not stored (or cannot be read): the position goes
                         // back to this chapter, and the page keeps only this chapter's lines.
@@ -832,9 +832,9 @@ namespace Galdalio.elleRia.BookView
                         space.CharacterIndex = 0;
                         space.CharacterCount = 0;
                         space.Text = " ";
-                        oo.Add(space);
-                        oo.AddRange(wordInfos);
-                        wordInfos = oo;
+                        previousChapterLines.Add(space);
+                        previousChapterLines.AddRange(wordInfos);
+                        wordInfos = previousChapterLines;
                         
                     }
                 }
@@ -1031,20 +1031,20 @@ namespace Galdalio.elleRia.BookView
                 {
                     if (!isUseUp)
                     {
-                        Size sss = fontMetrics.MeasureText(line);
-                        int te = (int)Math.Ceiling(fontSize * sss.Width);
+                        Size measuredSize = fontMetrics.MeasureText(line);
+                        int lineWidth = (int)Math.Ceiling(fontSize * measuredSize.Width);
 
-                        int ss = lineSize;
-                        while (te < pageWidth)
+                        int length = lineSize;
+                        while (lineWidth < pageWidth)
                         {
-                            width = te;
-                            ss++;
-                            if (startIndex2 + ss > wordlist.Length)
+                            width = lineWidth;
+                            length++;
+                            if (startIndex2 + length > wordlist.Length)
                             {
                                 isUseUp = true;
                                 break;
                             }
-                            line = wordlist.Substring(startIndex2, ss);
+                            line = wordlist.Substring(startIndex2, length);
                             if (line.EndsWith("\r"))
                             {
                                 line = line.Substring(0, line.LastIndexOf("\r"));
@@ -1074,13 +1074,13 @@ namespace Galdalio.elleRia.BookView
                                 }
 
 
-                                sss = fontMetrics.MeasureText(line);
-                                te = (int)Math.Ceiling(fontSize * sss.Width);
+                                measuredSize = fontMetrics.MeasureText(line);
+                                lineWidth = (int)Math.Ceiling(fontSize * measuredSize.Width);
 
                             }
 
                         }
-                        if (te > pageWidth + 5)
+                        if (lineWidth > pageWidth + 5)
                         {
                             line = line.Substring(0, line.Length - 1);
                             isFull = true;
@@ -1188,8 +1188,7 @@ namespace Galdalio.elleRia.BookView
                 word.Tag = wordInfo;
                 word.Margin = new Thickness(0, 0, 0, 0);
                 word.Foreground = new SolidColorBrush(theme.Foreground);
-                TextBlock dasfa = word;
-                page.Children.Add(dasfa);
+                page.Children.Add(word);
             }
             // The lines are consumed here. pageinfo is replaced rather than cleared, because the
             // built page keeps the old instance in its Tag.
@@ -1204,7 +1203,7 @@ namespace Galdalio.elleRia.BookView
         /// </summary>
         private string AddSpace(string txt, int count)
         {
-            if (count > 3)
+            if (count > FirstLineIndent)
             {
                 return txt;
             }
@@ -1230,7 +1229,7 @@ namespace Galdalio.elleRia.BookView
             for (int i = 0; i < list.Count; i++)
             {
                 ChapterListModel c = list[i];
-                if (oldIndex == (int)c.chapter_index1)
+                if (oldIndex == c.chapter_index1)
                 {
                     sameindexcnt++;
                 }
@@ -1241,7 +1240,7 @@ namespace Galdalio.elleRia.BookView
                     // at two bytes per character. For example, lengths 400 and 600 give chapter
                     // starts 0 and 200 and a book total of 500.
                     cptInfo.CharacterIndex = curOffset / 2;
-                    cptInfo.ChapterIndex = (int)c.chapter_index1;
+                    cptInfo.ChapterIndex = c.chapter_index1;
                     // Also restores the reading position. When the saved chapter appears in the
                     // list, CurrentChapterI and CurrentCharacterOffset are reset to that chapter's
                     // slot and its start.
@@ -1264,7 +1263,7 @@ namespace Galdalio.elleRia.BookView
                     cptInfo.Title = c.chapter_name_data8;
 
                     bookinfo.Chapters.Add(cptInfo);
-                    curOffset = curOffset + (int)c.chapter_content_decompress_length6;
+                    curOffset = curOffset + c.chapter_content_decompress_length6;
                     oldIndex = cptInfo.ChapterIndex;
                 }
             }
@@ -1553,7 +1552,7 @@ namespace Galdalio.elleRia.BookView
             // to -2, meaning no chapter is downloading.
             if (!b)
             {
-                QueryDown = b; ;
+                QueryDown = b;
                 CurrentDownIndex = -2;
             }
             BeforeDown = false;
@@ -1565,7 +1564,7 @@ namespace Galdalio.elleRia.BookView
         {
             if (!b)
             {
-                QueryDown = b; ;
+                QueryDown = b;
                 CurrentDownIndex = -2;
             }
             // The progress indicator is always hidden. Input is re-enabled either through Judge on
