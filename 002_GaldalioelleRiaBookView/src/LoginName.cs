@@ -23,9 +23,9 @@ namespace Galdalio.elleRia.BookView
             set { _result = value; }
         }
 
-        private usrXX _data;
+        private LoginNameData _data;
 
-        public usrXX data
+        public LoginNameData data
         {
             get { return _data; }
             set { _data = value; }
@@ -35,7 +35,7 @@ namespace Galdalio.elleRia.BookView
     /// <summary>
     /// Field names are case-matched to the JSON, including the lower-case registertype.
     /// </summary>
-    public class usrXX
+    public class LoginNameData
     {
         public string registertype;
 
