@@ -89,18 +89,18 @@ namespace Galdalio.elleRia.BookView
         public static bool Read(string bookfilename)
         {
             IsolatedStorageFile isolatedStorageFile = IsolatedStorageFile.GetUserStoreForApplication();
-            using (IsolatedStorageFileStream directory = isolatedStorageFile.OpenFile(bookfilename, FileMode.Open))
+            using (IsolatedStorageFileStream fileStream = isolatedStorageFile.OpenFile(bookfilename, FileMode.Open))
             {
                 // 10 * (1024 * 1024) is 10,485,760 bytes. A file of exactly that size is still
                 // accepted; the constructor applies the same limit.
-                if (directory.Length > 10 * (1024 * 1024))   //不能超过10M
+                if (fileStream.Length > 10 * (1024 * 1024))   //不能超过10M
                 {
-                    directory.Dispose();
+                    fileStream.Dispose();
                     return false;
                 }
                 else
                 {
-                    directory.Dispose();
+                    fileStream.Dispose();
                     return true;
                 }
             }
@@ -112,11 +112,11 @@ namespace Galdalio.elleRia.BookView
             this.bookinfo = bookinfo;
             this.theme = theme;
             IsolatedStorageFile isolatedStorageFile = IsolatedStorageFile.GetUserStoreForApplication();
-            using (IsolatedStorageFileStream directory = isolatedStorageFile.OpenFile(bookinfo.FileName, FileMode.Open))
+            using (IsolatedStorageFileStream fileStream = isolatedStorageFile.OpenFile(bookinfo.FileName, FileMode.Open))
             {
-                this.encod = Encod.GetEncoding(directory);   //txt文本文本编码
+                this.encod = Encod.GetEncoding(fileStream);   //txt文本文本编码
 
-                if (directory.Length > (10 * 1024 * 1024))   //文件也不能超过10M
+                if (fileStream.Length > (10 * 1024 * 1024))   //文件也不能超过10M
                 {
                     System.Windows.MessageBox.Show("文件过大，无法打开！");
                     CurrentBookInfo.TiaoZhuan("/MainPage.xaml?FromPage=BookReader");
@@ -129,8 +129,8 @@ namespace Galdalio.elleRia.BookView
                 if (this.bookinfo.StreamLength > 0)
                     this.bytes = new byte[this.bookinfo.StreamLength];
                 else
-                    this.bytes = new byte[directory.Length];       //Stream类型，从Stream类中读取字符比较快。转化成字符集合来处理速度比较慢。 
-                directory.Read(this.bytes, 0, this.bytes.Length);   //读取stream里面的内在,0是0位置开始读取，bytes为字符集合的大小
+                    this.bytes = new byte[fileStream.Length];       //Stream类型，从Stream类中读取字符比较快。转化成字符集合来处理速度比较慢。 
+                fileStream.Read(this.bytes, 0, this.bytes.Length);   //读取stream里面的内在,0是0位置开始读取，bytes为字符集合的大小
                 // A 3-byte buffer that opens with the FF FE mark holds no text after it. It is
                 // replaced by a single zero byte, so the rest of the code never sees only the
                 // mark.
@@ -219,8 +219,7 @@ namespace Galdalio.elleRia.BookView
                     chapterInfo.Title = this.bookinfo.FileName + "(全文)";  //标题
                     chapterInfo.ChapterIndex = 0;
                     chapterInfo.I = 0;
-                    var args = chapterInfo;
-                    chapterInfo.IsCurrentChapter = args.IsFirstChapter = args.IsLastChapter = true;     //是否是当前章节
+                    chapterInfo.IsCurrentChapter = chapterInfo.IsFirstChapter = chapterInfo.IsLastChapter = true;     //是否是当前章节
                     this.bookinfo.Chapters.Add(chapterInfo);                                            //添加到章节
                 }
                 this.bio.SaveSetting(this.bookinfo);                                                    //保存更新书本相关内容
@@ -277,7 +276,7 @@ namespace Galdalio.elleRia.BookView
             byte[] buff = new byte[stream.Length];
             stream.Read(buff, 0, buff.Length);
 
-            byte[] bc = encod.GetBytes("第");             //因为数组存储中文编码无法使用索引，因此将整个数组转化成byte类型
+            byte[] chapterMarkBytes = encod.GetBytes("第");             //因为数组存储中文编码无法使用索引，因此将整个数组转化成byte类型
             byte[] end = encod.GetBytes("\r\n");
 
             List<byte[]> chapzi = new List<byte[]>();       //章节字符串集合
@@ -293,58 +292,58 @@ namespace Galdalio.elleRia.BookView
             for (int i = 0; i < buff.Length; i++)
             {
                 byte a = buff[i];   //每循环一次，数组读取一个字符
-                int a1 = 0, a2 = 0; //代表开始和结束位置，章节开始位置，结束位置
+                int headingStart = 0, headingEnd = 0; //代表开始和结束位置，章节开始位置，结束位置
                 //当数组第i位字符等于“第”，判断以下几位字符是否依次等于章节字符集合当中的任意一个字符。
-                if (a == bc[0])
+                if (a == chapterMarkBytes[0])
                 {
-                    a1 = i;
-                    bool flag = true;
-                    for (int j = 1; j < bc.Length; j++)     //当找到“第”时，判断剩余的几个位置是否符合章节说明
+                    headingStart = i;
+                    bool matched = true;
+                    for (int j = 1; j < chapterMarkBytes.Length; j++)     //当找到“第”时，判断剩余的几个位置是否符合章节说明
                     {
                         i++;
-                        if (bc[j] != buff[i])
+                        if (chapterMarkBytes[j] != buff[i])
                         {
-                            flag = false;
+                            matched = false;
                             break;
                         }
                     }
-                    if (flag)
+                    if (matched)
                     {
                         //当判断对应为章节字符时，章节特点，章节一般小于40字符，大于6个字符，章节2端一般为换行 
-                        foreach (byte[] test in chapzi)
+                        foreach (byte[] typeBytes in chapzi)
                         {
-                            byte[] b = new byte[24];
+                            byte[] window = new byte[24];
                             // The 24 bytes after "第" are searched for the chapter-type character.
                             // A heading word is only accepted that close to "第".
-                            Buffer.BlockCopy(buff, i + 1, b, 0, 24);
-                            int htmlIndex = 0;
-                            if (Contains(b, test, out htmlIndex))
+                            Buffer.BlockCopy(buff, i + 1, window, 0, 24);
+                            int matchEnd = 0;
+                            if (Contains(window, typeBytes, out matchEnd))
                             {
-                                int endindex = htmlIndex + i;//截止读取的数组的“章”字位置
-                                b.Initialize();
-                                b = new byte[18];
+                                int endindex = matchEnd + i;//截止读取的数组的“章”字位置
+                                window.Initialize();
+                                window = new byte[18];
                                 // The 18 bytes before "第" must contain a line break. This keeps
                                 // "第…章" inside running text from counting as a heading.
-                                int s = i - 18;//上一章节的结尾位置
-                                if (s >= 0)
+                                int windowStart = i - 18;//上一章节的结尾位置
+                                if (windowStart >= 0)
                                 {
-                                    Buffer.BlockCopy(buff, s, b, 0, 18);
-                                    if (!Contains(b, end))//判断上个章节后面的“\r\n”
+                                    Buffer.BlockCopy(buff, windowStart, window, 0, 18);
+                                    if (!Contains(window, end))//判断上个章节后面的“\r\n”
                                     {
                                         continue;
                                     }
                                 }
-                                b.Initialize();
-                                b = new byte[48]; //“章”字后面48个编码字符编码，不足48补零                           
-                                Buffer.BlockCopy(buff, endindex + 1, b, 0, 48);
-                                if (Contains(b, end, out htmlIndex))
+                                window.Initialize();
+                                window = new byte[48]; //“章”字后面48个编码字符编码，不足48补零                           
+                                Buffer.BlockCopy(buff, endindex + 1, window, 0, 48);
+                                if (Contains(window, end, out matchEnd))
                                 {
-                                    a2 = endindex + htmlIndex;//章节结束位置
-                                    if (a2 > endindex)
+                                    headingEnd = endindex + matchEnd;//章节结束位置
+                                    if (headingEnd > endindex)
                                     {
                                         ChapterInfo ci = new ChapterInfo();                     //章节类
-                                        ci.CharacterIndex = a1;                                 //章节开始数组位置
-                                        ci.Title = encod.GetString(buff, a1, a2 - a1 + 1 - end.Length); //章节名字
+                                        ci.CharacterIndex = headingStart;                                 //章节开始数组位置
+                                        ci.Title = encod.GetString(buff, headingStart, headingEnd - headingStart + 1 - end.Length); //章节名字
                                         ci.ChapterIndex = index;
                                         ci.I = index;
                                         index++;
@@ -371,7 +370,7 @@ namespace Galdalio.elleRia.BookView
             {
                 // In UTF-16 "第" is 2 bytes. The loop first matches the low byte at i, then checks
                 // the high byte at i + 1.
-                byte[] bc = encod.GetBytes("第");
+                byte[] chapterMarkBytes = encod.GetBytes("第");
                 byte[] end = encod.GetBytes("\r\n");
 
                 List<byte[]> chapzi = new List<byte[]>();
@@ -388,28 +387,28 @@ namespace Galdalio.elleRia.BookView
                 for (int i = 0; i < bytes.Length; i++)
                 {
                     byte a = bytes[i];
-                    int a1 = 0, a2 = 0;
-                    if (a == bc[0])
+                    int markLastByte = 0, headingEnd = 0;
+                    if (a == chapterMarkBytes[0])
                     {
-                        bool flag = true;
-                        for (int j = 1; j < bc.Length; j++)
+                        bool matched = true;
+                        for (int j = 1; j < chapterMarkBytes.Length; j++)
                         {
                             i++;
-                            if (bc[j] != bytes[i])
+                            if (chapterMarkBytes[j] != bytes[i])
                             {
-                                flag = false;
+                                matched = false;
                                 break;
                             }
                         }
-                        if (flag)       //判断上一个字是否是“第”字，是的话，进行下一步
+                        if (matched)       //判断上一个字是否是“第”字，是的话，进行下一步
                         {
-                            // a1 points at the second byte of "第". a1 - 1 is the byte where the
-                            // heading starts.
-                            a1 = i;     //章节起始位置
+                            // markLastByte points at the second byte of "第". markLastByte - 1 is
+                            // the byte where the heading starts.
+                            markLastByte = i;     //章节起始位置
                             //章节特点，章节一般小于40字符，大于6个字符，章节2端一般为换行 
-                            foreach (byte[] test in chapzi)
+                            foreach (byte[] typeBytes in chapzi)
                             {
-                                byte[] b = new byte[16];//数组取16
+                                byte[] window = new byte[16];//数组取16
 
                                 // Near the end of the book, fewer than 16 bytes remain for the
                                 // window. Scanning stops there instead of copying past the buffer.
@@ -420,26 +419,26 @@ namespace Galdalio.elleRia.BookView
 
                                 // 16 bytes is 8 UTF-16 characters. The chapter-type character must
                                 // appear within 8 characters after "第".
-                                Buffer.BlockCopy(bytes, i + 1, b, 0, 16);
-                                int htmlIndex = 0;
-                                if (Contains(b, test, out htmlIndex))
+                                Buffer.BlockCopy(bytes, i + 1, window, 0, 16);
+                                int matchEnd = 0;
+                                if (Contains(window, typeBytes, out matchEnd))
                                 {
-                                    int endindex = htmlIndex + i;//截止读取的数组的“回”
-                                    b.Initialize();
-                                    b = new byte[16];
+                                    int endindex = matchEnd + i;//截止读取的数组的“回”
+                                    window.Initialize();
+                                    window = new byte[16];
                                     // The preceding 16 bytes (8 characters) must contain "\r\n",
                                     // so only headings that start a line are taken.
-                                    int s = i - 16;//上一章节的结尾位置
-                                    if (s >= 0)
+                                    int windowStart = i - 16;//上一章节的结尾位置
+                                    if (windowStart >= 0)
                                     {
-                                        Buffer.BlockCopy(bytes, s, b, 0, 16);
-                                        if (!Contains(b, end))//判断上个章节后面的“\r\n”
+                                        Buffer.BlockCopy(bytes, windowStart, window, 0, 16);
+                                        if (!Contains(window, end))//判断上个章节后面的“\r\n”
                                         {
                                             continue;
                                         }
                                     }
-                                    b.Initialize();
-                                    b = new byte[30]; //“章”字后面30个编码字符编码
+                                    window.Initialize();
+                                    window = new byte[30]; //“章”字后面30个编码字符编码
                                     // The title must end with a line break within 30 bytes (15
                                     // characters) after the chapter-type character. Scanning stops
                                     // when fewer bytes remain.
@@ -448,21 +447,21 @@ namespace Galdalio.elleRia.BookView
                                         return;
                                     }
 
-                                    Buffer.BlockCopy(bytes, endindex + 1, b, 0, 30);
-                                    if (Contains(b, end, out htmlIndex))
+                                    Buffer.BlockCopy(bytes, endindex + 1, window, 0, 30);
+                                    if (Contains(window, end, out matchEnd))
                                     {
-                                        a2 = endindex + htmlIndex;//章节结束位置
+                                        headingEnd = endindex + matchEnd;//章节结束位置
 
-                                        if (a2 > endindex)
+                                        if (headingEnd > endindex)
                                         {
                                             ChapterInfo ci = new ChapterInfo();
                                             // The byte offset is converted to a character index.
                                             // Example: a heading at bytes 2000–2001 gives (2001 -
                                             // 1) / 2 = 1000.
-                                            ci.CharacterIndex = (a1 - 1) / 2;
+                                            ci.CharacterIndex = (markLastByte - 1) / 2;
                                             // The title is taken from "第" up to the line break,
                                             // with the break itself left out.
-                                            ci.Title = encod.GetString(bytes, a1 - 1, a2 - a1 - 2);
+                                            ci.Title = encod.GetString(bytes, markLastByte - 1, headingEnd - markLastByte - 2);
                                             ci.ChapterIndex = index;
                                             ci.I = index;
                                             index++;
@@ -643,58 +642,58 @@ namespace Galdalio.elleRia.BookView
                 return null;
             }
 
-            bool flag = false;
+            bool reachesEnd = false;
             int k;
             for (k = 0; k < lineCount; k++)
             {
-                #region flag
-                var flag1 = false;      //没有找到换行符
-                double d = 0;           //获取第一行的字符数量
-                double num = 0;
-                var index = 0;
+                #region line layout
+                var lineTrimmed = false;      //没有找到换行符
+                double lineWidth = 0;           //获取第一行的字符数量
+                double previousWidth = 0;
+                var breakLength = 0;
                 string text = string.Empty;
-                var flag2 = false;
+                var startsParagraph = false;
                 var space = 0;          //计算字符前空格检测
-                var v2 = lineSize;
+                var lineLength = lineSize;
 
 
 
                 //诸船判断对应行的字符是否是“\r\n类型的换行符，将j增加到下一页
-                if (j + v2 * 2 >= CurrentTxt.Length && !isLastTxt)
+                if (j + lineLength * 2 >= CurrentTxt.Length && !isLastTxt)
                 {
                     currentNextIndex = j + CurrentTxtIndex;
                     ReadTxt();
                     j = 0;
                 }
                 //最后一行并且读取到总文章结尾
-                if (j + v2 >= CurrentTxt.Length && isLastTxt)
+                if (j + lineLength >= CurrentTxt.Length && isLastTxt)
                 {
-                    // On the last window the line is cut to what is left. flag marks that this
-                    // page reaches the end of the book.
-                    v2 = CurrentTxt.Length - j;
-                    flag = true;
+                    // On the last window the line is cut to what is left. reachesEnd marks that
+                    // this page reaches the end of the book.
+                    lineLength = CurrentTxt.Length - j;
+                    reachesEnd = true;
                 }
-                if (v2 <= 0)
+                if (lineLength <= 0)
                 {
                     break;
                 }
 
-                text = CurrentTxt.Substring(j, v2);     //从字符章节当中截取当前行的字符数量
+                text = CurrentTxt.Substring(j, lineLength);     //从字符章节当中截取当前行的字符数量
 
                 // A line that starts with a line break opens a paragraph. The break is dropped,
                 // leading blanks are removed, and the standard indent is added by CalSpace.
                 if (text.StartsWith("\r\n"))//\r\n为编辑文本后，自动换行符为\r\n（windowd自动属性）
                 {
-                    flag2 = true;
-                    index = 2;  //首行的判断
-                    text = text.Substring(index, text.Length - index);
+                    startsParagraph = true;
+                    breakLength = 2;  //首行的判断
+                    text = text.Substring(breakLength, text.Length - breakLength);
                     text = CalSpace(text, out space);   //判断空格数量
                 }
                 else if (text.StartsWith("\n"))         //在网页网站上通常使用\n来表示换行
                 {
-                    flag2 = true;
-                    index = 1;
-                    text = text.Substring(index, text.Length - index);
+                    startsParagraph = true;
+                    breakLength = 1;
+                    text = text.Substring(breakLength, text.Length - breakLength);
                     text = CalSpace(text, out space);
                 }
                 // A break inside the line ends the line there. The rest is taken by the next line.
@@ -716,23 +715,23 @@ namespace Galdalio.elleRia.BookView
                     //计算第一行字符长度，大小
                     var size = fontMetrics.MeasureText(text);
                     // Widths are rounded up to whole pixels before being compared with pageWidth.
-                    d = (int)Math.Ceiling((fontSize * size.Width));
+                    lineWidth = (int)Math.Ceiling((fontSize * size.Width));
                     //当每一行小于默认页面宽度时，从第一行地址开始分配以为
-                    while (d < pageWidth)
+                    while (lineWidth < pageWidth)
                     {
-                        num = d;        //num保存当前字段，下次循环时检测行添加字符长度如果刚刚超过界限的话，就不分配新的字符了
-                        v2++;
-                        if (j + v2 > CurrentTxt.Length)
+                        previousWidth = lineWidth;        //previousWidth保存当前字段，下次循环时检测行添加字符长度如果刚刚超过界限的话，就不分配新的字符了
+                        lineLength++;
+                        if (j + lineLength > CurrentTxt.Length)
                         {
                             break;
                         }
-                        text = CurrentTxt.Substring(j, v2);     //返回阅读的位置已经章节大小限制
+                        text = CurrentTxt.Substring(j, lineLength);     //返回阅读的位置已经章节大小限制
                         if (text.EndsWith("\r"))        //“\r”是回车键字符类型号类型代，返回“\r”的角标并去掉他，重新阅读下一行
                         {
                             text = text.Substring(0, text.LastIndexOf("\r"));
-                            if (flag2)
+                            if (startsParagraph)
                             {
-                                text = text.Substring(index, text.Length - index);
+                                text = text.Substring(breakLength, text.Length - breakLength);
                                 text = CalSpace(text, out space);
                             }
                             break;
@@ -740,29 +739,29 @@ namespace Galdalio.elleRia.BookView
                         if (text.EndsWith("\n"))                //“\n”是对网页断行的切割
                         {
                             text = text.Substring(0, text.LastIndexOf("\n"));
-                            if (flag2)
+                            if (startsParagraph)
                             {
-                                text = text.Substring(index, text.Length - index);
+                                text = text.Substring(breakLength, text.Length - breakLength);
                                 text = CalSpace(text, out space);
                             }
                             break;
                         }
                         //当\r或者\n都没有则去掉空两个格，没有则返回
-                        if (flag2)
+                        if (startsParagraph)
                         {
-                            text = text.Substring(index, text.Length - index);
+                            text = text.Substring(breakLength, text.Length - breakLength);
                             text = CalSpace(text, out space);
                         }
                         size = fontMetrics.MeasureText(text);
-                        d = (int)Math.Ceiling((fontSize * size.Width));
+                        lineWidth = (int)Math.Ceiling((fontSize * size.Width));
                     }
                     // The loop stops only after the width reaches pageWidth, so the last character
                     // is dropped when the overshoot is more than 5 pixels. That 5-pixel slack
                     // matches the TextBlock width of pageWidth + 5.
-                    if (d > pageWidth + 5)
+                    if (lineWidth > pageWidth + 5)
                     {
                         text = text.Substring(0, text.Length - 1);
-                        flag1 = true;
+                        lineTrimmed = true;
                     }
                 }
                 WordInfo wordInfo = new WordInfo
@@ -805,12 +804,12 @@ namespace Galdalio.elleRia.BookView
 
                 // The 7-space indent added by CalSpace is not in the book, so it is subtracted.
                 // The dropped line-break characters and removed blanks are added back. Example:
-                // "\r\n  abc" has index 2 and space 2, and becomes a 10-character line; 10 - 7 + 2
-                // + 2 = 7 source characters.
-                if (flag2)
+                // "\r\n  abc" has breakLength 2 and space 2, and becomes a 10-character line;
+                // 10 - 7 + 2 + 2 = 7 source characters.
+                if (startsParagraph)
                 {
                     int i;
-                    i = text.Length - 7 + index + space;
+                    i = text.Length - 7 + breakLength + space;
                     currentNextIndex += i;
                     j += i;
                 }
@@ -836,18 +835,18 @@ namespace Galdalio.elleRia.BookView
                 ReadTxt();
                 if (CurrentTxt == "\r" || CurrentTxt == "\n")
                 {
-                    flag = true;
+                    reachesEnd = true;
                     currentNextIndex += 1;
                 }
                 if (CurrentTxt == "\r\n")
                 {
-                    flag = true;
+                    reachesEnd = true;
                     currentNextIndex += 2;
                 }
             }
             // A page is last when the end was reached inside the loop, or when the position lands
             // exactly on the character count.
-            if (flag || currentNextIndex == bookinfo.TotalCharacterCount)
+            if (reachesEnd || currentNextIndex == bookinfo.TotalCharacterCount)
             {
                 pageinfo.IsLastPage = true;
                 pageinfo.Progress = "100%";
@@ -968,26 +967,26 @@ namespace Galdalio.elleRia.BookView
             {
                 return new List<WordInfo>();
             }
-            bool flag = false;
+            bool fromBookStart = false;
             // Goes back by lineSize × lineCount × 4 bytes, which is two pages' worth of
             // characters. Example: 17 × 14 = 238 characters per page, so 952 bytes (476
             // characters) are read before the position.
-            int num = this.currentPrevIndex * 2 - this.lineSize * this.lineCount * 4;
-            if (num <= 0)
+            int startByte = this.currentPrevIndex * 2 - this.lineSize * this.lineCount * 4;
+            if (startByte <= 0)
             {
-                num = 0;
-                flag = true;
+                startByte = 0;
+                fromBookStart = true;
             }
-            string txt = (encod.GetString(this.bytes, num, this.currentPrevIndex * 2 - num));
+            string txt = (encod.GetString(this.bytes, startByte, this.currentPrevIndex * 2 - startByte));
 
             // Unless the read began at the book start, text up to the first line break is dropped.
             // Lines then start on a paragraph boundary, as they do in forward paging.
-            if (txt.Contains("\r\n") && !flag)
+            if (txt.Contains("\r\n") && !fromBookStart)
             {
                 txt = txt.Substring(txt.IndexOf("\r\n"));
 
             }
-            else if (txt.Contains("\n") && !flag)
+            else if (txt.Contains("\n") && !fromBookStart)
             {
                 txt = txt.Substring(txt.IndexOf("\n"));
             }
@@ -1001,18 +1000,18 @@ namespace Galdalio.elleRia.BookView
             while (i < txt.Length)
             {
                 k++;
-                bool flag2 = false;
-                double d = 0;   //获取第一行的字符数量
+                bool lineTrimmed = false;
+                double lineWidth = 0;   //获取第一行的字符数量
                 int space = 0;
                 var text = string.Empty;
-                var flag3 = false;
-                var v2 = this.lineSize;
-                if (txt.Length <= i + v2)
+                var reachedEnd = false;
+                var lineLength = this.lineSize;
+                if (txt.Length <= i + lineLength)
                 {
-                    v2 = txt.Length - i;//截取从最后位置截取剩下的字符
-                    flag3 = true;
+                    lineLength = txt.Length - i;//截取从最后位置截取剩下的字符
+                    reachedEnd = true;
                 }
-                text = txt.Substring(i, v2);//截取每行字符章节数量
+                text = txt.Substring(i, lineLength);//截取每行字符章节数量
                 // A lone "\r" at the end of the block ends the scan, so it never becomes a line.
                 if (text == "\r")
                 {
@@ -1020,20 +1019,20 @@ namespace Galdalio.elleRia.BookView
                 }
 
 
-                var flag4 = false;
-                var index = 0;
+                var startsParagraph = false;
+                var breakLength = 0;
                 if (text.StartsWith("\r\n"))
                 {
-                    flag4 = true;
-                    index = 2;//开始位置                    
-                    text = text.Substring(index, text.Length - index);
+                    startsParagraph = true;
+                    breakLength = 2;//开始位置                    
+                    text = text.Substring(breakLength, text.Length - breakLength);
                     text = CalSpace(text, out space);
                 }
                 else if (text.StartsWith("\n"))
                 {
-                    flag4 = true;
-                    index = 1;//开始位置                    
-                    text = text.Substring(index, text.Length - index);
+                    startsParagraph = true;
+                    breakLength = 1;//开始位置                    
+                    text = text.Substring(breakLength, text.Length - breakLength);
                     text = CalSpace(text, out space);
                 }
 
@@ -1053,27 +1052,27 @@ namespace Galdalio.elleRia.BookView
                 else
                 {
                     //重复读取一行的长度，是指向一个pageWidth
-                    if (!flag3)
+                    if (!reachedEnd)
                     {
                         var size = fontMetrics.MeasureText(text);
-                        d = (int)Math.Ceiling((fontSize * size.Width));
+                        lineWidth = (int)Math.Ceiling((fontSize * size.Width));
                         var length = lineSize;
-                        while (d < pageWidth)
+                        while (lineWidth < pageWidth)
                         {
-                            num = (int)d;
+                            int previousWidth = (int)lineWidth;
                             length++;
                             if (i + length > txt.Length)
                             {
-                                flag3 = true;
+                                reachedEnd = true;
                                 break;
                             }
                             text = txt.Substring(i, length);
                             if (text.EndsWith("\r"))
                             {
                                 text = text.Substring(0, text.LastIndexOf("\r"));
-                                if (flag4)
+                                if (startsParagraph)
                                 {
-                                    text = text.Substring(index, text.Length - index);
+                                    text = text.Substring(breakLength, text.Length - breakLength);
                                     text = CalSpace(text, out space);
                                 }
                                 break;
@@ -1081,25 +1080,25 @@ namespace Galdalio.elleRia.BookView
                             if (text.EndsWith("\n"))
                             {
                                 text = text.Substring(0, text.LastIndexOf("\n"));
-                                if (flag4)
+                                if (startsParagraph)
                                 {
-                                    text = text.Substring(index, text.Length - index);
+                                    text = text.Substring(breakLength, text.Length - breakLength);
                                     text = CalSpace(text, out space);
                                 }
                                 break;
                             }
-                            if (flag4)
+                            if (startsParagraph)
                             {
-                                text = text.Substring(index, text.Length - index);
+                                text = text.Substring(breakLength, text.Length - breakLength);
                                 text = CalSpace(text, out space);
                             }
                             size = fontMetrics.MeasureText(text);
-                            d = (int)Math.Ceiling((fontSize * size.Width));
+                            lineWidth = (int)Math.Ceiling((fontSize * size.Width));
                         }
-                        if (d > pageWidth + 5)
+                        if (lineWidth > pageWidth + 5)
                         {
                             text = text.Substring(0, text.Length - 1);
-                            flag2 = true;
+                            lineTrimmed = true;
                         }
                     }
                 }
@@ -1113,9 +1112,9 @@ namespace Galdalio.elleRia.BookView
                 };
                 // Same source-length correction as in GetPage: remove the 7-space indent, and add
                 // back the dropped break and blanks.
-                if (flag4)
+                if (startsParagraph)
                 {
-                    var i2 = text.Length - 7 + index + space;
+                    var i2 = text.Length - 7 + breakLength + space;
                     i += i2;
                 }
                 else
@@ -1189,8 +1188,7 @@ namespace Galdalio.elleRia.BookView
                 block.Height = lineHeight;
                 block.Margin = new Thickness(0, 0, 0, 0);                                   //行距设置为0，默认是行高设置的1.5倍数
                 block.Foreground = new SolidColorBrush(theme.Foreground);
-                FrameworkElement element = block;
-                stackpanel.Children.Add(element);
+                stackpanel.Children.Add(block);
             }
             // The list and pageinfo are reset for the next page. The returned panel keeps the
             // finished PageInfo through its Tag.
