@@ -271,21 +271,21 @@ namespace Galdalio.elleRia.BookView
                                 //总共已经下载的文件大小
                                 long totalDownloadedByte = fs.Length;
                                 //一次下载总的字节数
-                                byte[] by = CreateReadBuffer(totalBytes);
+                                byte[] buffer = CreateReadBuffer(totalBytes);
                                 //每次串流一次下载的字节数
-                                int osize = st.Read(by, 0, (int)by.Length);
+                                int bytesRead = st.Read(buffer, 0, buffer.Length);
                                 // Read returns 0 at end of stream, which ends the loop.
                                 // DownloadState false means pause was requested, and the loop
                                 // stops without writing the chunk.
-                                while (osize > 0)
+                                while (bytesRead > 0)
                                 {
                                     //只要下载任务没有暂停
                                     if (mBook.DownloadState)
                                     {
                                         //计算已经下载了的字节数
-                                        totalDownloadedByte = osize + totalDownloadedByte;
+                                        totalDownloadedByte = bytesRead + totalDownloadedByte;
                                         //把下载的字节数写入指定流
-                                        fs.Write(by, 0, osize);
+                                        fs.Write(buffer, 0, bytesRead);
                                         //先看是否下载完成,是就不设置下载进度，防止跟保存进度混淆
                                         if (((short)(totalDownloadedByte * 100 / totalBytes)) != 100)
                                         {
@@ -300,7 +300,7 @@ namespace Galdalio.elleRia.BookView
                                         if (mBook.DownloadState)
                                         {
                                             //从输入流再次读取
-                                            osize = st.Read(by, 0, (int)by.Length);
+                                            bytesRead = st.Read(buffer, 0, buffer.Length);
                                         }
                                         else
                                         {
@@ -337,7 +337,6 @@ namespace Galdalio.elleRia.BookView
                                         mBook.setDlPercent(100, Book.BookState.Started);
                                         BookList.AddNewTask(mBook, "remove rec", false);
                                     });
-                                    BookInfo info = new BookInfo();
                                     bio.CreateInfo(mBook.BookFileName, (int)mBook.BookId);
                                 }
                                 // The flag returns to true whatever the outcome, so the flag alone
@@ -548,19 +547,19 @@ namespace Galdalio.elleRia.BookView
                                 //总共已经下载的文件大小
                                 long totalDownloadedByte = fs.Length;
                                 //一次下载总的字节数
-                                byte[] by = CreateReadBuffer(totalBytes);
+                                byte[] buffer = CreateReadBuffer(totalBytes);
                                 //每次串流一次下载的字节数
-                                int osize = st.Read(by, 0, (int)by.Length);
+                                int bytesRead = st.Read(buffer, 0, buffer.Length);
 
-                                while (osize > 0)
+                                while (bytesRead > 0)
                                 {
                                     //只要下载任务没有暂停
                                     if (mBook.DownloadState)
                                     {
                                         //计算已经下载了的字节数
-                                        totalDownloadedByte = osize + totalDownloadedByte;
+                                        totalDownloadedByte = bytesRead + totalDownloadedByte;
                                         //把下载的字节数写入指定流
-                                        fs.Write(by, 0, osize);
+                                        fs.Write(buffer, 0, bytesRead);
                                         //先看是否下载完成,是就不设置下载进度，防止跟保存进度混淆
                                         if (((short)(totalDownloadedByte * 100 / totalBytes)) != 100)
                                         {
@@ -575,7 +574,7 @@ namespace Galdalio.elleRia.BookView
                                         if (mBook.DownloadState)
                                         {
                                             //从输入流再次读取
-                                            osize = st.Read(by, 0, (int)by.Length);
+                                            bytesRead = st.Read(buffer, 0, buffer.Length);
                                         }
                                     }
                                     else
@@ -601,7 +600,6 @@ namespace Galdalio.elleRia.BookView
                                         BookList.AddNewTask(mBook, "remove rec", false);
                                     });
                                     //启动图书信息库的记录,下完一本书存一次
-                                    BookInfo info = new BookInfo();
                                     bio.CreateInfo(mBook.BookFileName, (int)mBook.BookId);
                                 }
                                 //下载暂停，按钮显示为开始
@@ -709,14 +707,14 @@ namespace Galdalio.elleRia.BookView
                     // Deleted first because CreateNew throws if the file already exists.
                     if (isf.FileExists(coverFileName))
                         isf.DeleteFile(coverFileName);
-                    byte[] streamReader = new byte[1024];
+                    byte[] buffer = new byte[1024];
 
                     IsolatedStorageFileStream writeStream = isf.OpenFile(coverFileName, FileMode.CreateNew);
                     using (IsolatedStorageFileStream fStream = writeStream)
                     {
                         int count = 0;
-                        while ((count = stream.Read(streamReader, 0, 1024)) > 0)
-                            fStream.Write(streamReader, 0, count);                       
+                        while ((count = stream.Read(buffer, 0, 1024)) > 0)
+                            fStream.Write(buffer, 0, count);                       
                     }
                     stream.Close();
                 }
@@ -894,7 +892,6 @@ namespace Galdalio.elleRia.BookView
             {
                 if (e.Error == null)
                 {
-                    System.IO.Stream stream = e.Result;
                     this.SaveStream(e.Result, imageName);
                 }
             };
