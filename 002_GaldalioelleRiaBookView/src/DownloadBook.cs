@@ -14,7 +14,7 @@ namespace Galdalio.elleRia.BookView
 {
     public class DownloadBook
     {
-        private JsonUrl mJsonDownloadREQ;
+        private JsonUrl mJsonUrl;
         public void downJson()
         {
             try
@@ -27,7 +27,7 @@ namespace Galdalio.elleRia.BookView
                     {
                         return;
                     }
-                    if (e.Result == null || e.Result.ToString() == "" || e.Result.Length < 10)
+                    if (e.Result == null || e.Result == "" || e.Result.Length < 10)
                     {
                         return;
                     }
@@ -37,45 +37,45 @@ namespace Galdalio.elleRia.BookView
                     }
                     try
                     {
-                        mJsonDownloadREQ = JsonConvert.DeserializeObject<JsonUrl>(e.Result.ToString());
-                        if (mJsonDownloadREQ == null)
+                        mJsonUrl = JsonConvert.DeserializeObject<JsonUrl>(e.Result);
+                        if (mJsonUrl == null)
                         {
                             return;
                         }
-                        if (mJsonDownloadREQ.Data.Items.Count > 0)
+                        if (mJsonUrl.Data.Items.Count > 0)
                         {
                             IsolatedStorageSettings appSetting = IsolatedStorageSettings.ApplicationSettings;
-                            CommonHelper.sellWellUrl = mJsonDownloadREQ.Data.Items[0].Url.ToString();
+                            CommonHelper.sellWellUrl = mJsonUrl.Data.Items[0].Url.ToString();
                             if (appSetting.Contains("sellWellUrl"))
                                 appSetting.Remove("sellWellUrl");
                             appSetting.Add("sellWellUrl", CommonHelper.sellWellUrl);
 
-                            CommonHelper.WomanUrl = mJsonDownloadREQ.Data.Items[1].Url.ToString();
+                            CommonHelper.WomanUrl = mJsonUrl.Data.Items[1].Url.ToString();
                             if (appSetting.Contains("WomanUrl"))
                                 appSetting.Remove("WomanUrl");
                             appSetting.Add("WomanUrl", CommonHelper.WomanUrl);
 
-                            CommonHelper.ManUrl = mJsonDownloadREQ.Data.Items[2].Url.ToString();
+                            CommonHelper.ManUrl = mJsonUrl.Data.Items[2].Url.ToString();
                             if (appSetting.Contains("ManUrl"))
                                 appSetting.Remove("ManUrl");
                             appSetting.Add("ManUrl", CommonHelper.ManUrl);
 
-                            CommonHelper.ClassificationUrl = mJsonDownloadREQ.Data.Items[3].Url.ToString();
+                            CommonHelper.ClassificationUrl = mJsonUrl.Data.Items[3].Url.ToString();
                             if (appSetting.Contains("ClassificationUrl"))
                                 appSetting.Remove("ClassificationUrl");
                             appSetting.Add("ClassificationUrl", CommonHelper.ClassificationUrl);
 
-                            CommonHelper.RankingUrl = mJsonDownloadREQ.Data.Items[4].Url.ToString();
+                            CommonHelper.RankingUrl = mJsonUrl.Data.Items[4].Url.ToString();
                             if (appSetting.Contains("RankingUrl"))
                                 appSetting.Remove("RankingUrl");
                             appSetting.Add("RankingUrl", CommonHelper.RankingUrl);
 
-                            CommonHelper.IndividualUrl = mJsonDownloadREQ.Data.Items[5].Url.ToString();
+                            CommonHelper.IndividualUrl = mJsonUrl.Data.Items[5].Url.ToString();
                             if (appSetting.Contains("IndividualUrl"))
                                 appSetting.Remove("IndividualUrl");
                             appSetting.Add("IndividualUrl", CommonHelper.IndividualUrl);
 
-                            CommonHelper.searchUrl = mJsonDownloadREQ.Data.Items[6].Url.ToString();
+                            CommonHelper.searchUrl = mJsonUrl.Data.Items[6].Url.ToString();
                             if (appSetting.Contains("searchUrl"))
                                 appSetting.Remove("searchUrl");
                             appSetting.Add("searchUrl", CommonHelper.searchUrl);
@@ -157,12 +157,12 @@ namespace Galdalio.elleRia.BookView
                     {
                         case "login":
                             {
-                                JsonRSPLogin model1 = JsonConvert.DeserializeObject<JsonRSPLogin>(result);
+                                JsonRSPLogin loginModel = JsonConvert.DeserializeObject<JsonRSPLogin>(result);
                                 if (IsMsg)
                                 {
                                     Deployment.Current.Dispatcher.BeginInvoke(delegate()
                                     {
-                                        MessageBox.Show(model1.Data.Message);
+                                        MessageBox.Show(loginModel.Data.Message);
                                     });
                                 }
                                 UI(false);
@@ -176,7 +176,7 @@ namespace Galdalio.elleRia.BookView
                             break;
                         case "free":
                             {
-                                FreeDownCheater(result);
+                                FreeDownChapter(result);
                             }
                             break;
                         default:
@@ -274,7 +274,7 @@ namespace Galdalio.elleRia.BookView
             }
         }
 
-        private void FreeDownCheater(string content)
+        private void FreeDownChapter(string content)
         {
             FreeResult model = JsonConvert.DeserializeObject<FreeResult>(content);
             if (model.Data.Free.IsTip == "1")
@@ -329,14 +329,14 @@ namespace Galdalio.elleRia.BookView
             WebClient webClient = new WebClient();
             CurrentBookInfo.bookinfo.Client = webClient;
             webClient.OpenReadAsync(new Uri(bookUrl, UriKind.Absolute));
-            webClient.OpenReadCompleted += (sender1, e) =>
+            webClient.OpenReadCompleted += (sender, e) =>
             {
                 ebk3Open = new Ebk3Open();
                 try
                 {
-                    Stream stream1 = e.Result;
-                    byte[] bytes1 = new byte[stream1.Length];
-                    stream1.Read(bytes1, 0, bytes1.Length);
+                    Stream stream = e.Result;
+                    byte[] bytes = new byte[stream.Length];
+                    stream.Read(bytes, 0, bytes.Length);
                     if (CloseEbk != null)
                     {
                         CloseEbk();
@@ -345,7 +345,7 @@ namespace Galdalio.elleRia.BookView
                         ebk3Open.EBK3Close();
                         if (!HasChapter(templist, Chapterindex - 1))
                         {
-                            ebk3Open.EBK3AppendChap(bookName, bytes1);
+                            ebk3Open.EBK3AppendChap(bookName, bytes);
                         }
                         ebk3Open.EBK3Close();
                         if (ReloadChapterDel != null)
@@ -384,15 +384,15 @@ namespace Galdalio.elleRia.BookView
         {
             WebClient webClient = new WebClient();
             webClient.OpenReadAsync(new Uri(bookUrl, UriKind.Absolute));
-            webClient.OpenReadCompleted += (sender1, e) =>
+            webClient.OpenReadCompleted += (sender, e) =>
             {
-                Stream stream1 = e.Result;
-                byte[] bytes1 = new byte[stream1.Length];
-                stream1.Read(bytes1, 0, bytes1.Length);
+                Stream stream = e.Result;
+                byte[] bytes = new byte[stream.Length];
+                stream.Read(bytes, 0, bytes.Length);
                 try
                 {
                     Ebk3Open ebk3Open = new Ebk3Open();
-                    ebk3Open.EBK3AppendChap(bookName, bytes1);
+                    ebk3Open.EBK3AppendChap(bookName, bytes);
                     ebk3Open.EBK3Close();
                 }
                 catch (Exception ex)
@@ -451,7 +451,7 @@ namespace Galdalio.elleRia.BookView
                     try
                     {
 
-                        HttpWebRequest myrq = (HttpWebRequest)WebRequest.CreateHttp(strUrl);  //http下载
+                        HttpWebRequest myrq = WebRequest.CreateHttp(strUrl);  //http下载
                         myrq.Headers["User-Agent"] = "Mozilla/4.0 (compatible; MSIE 6.0; Windows NT 5.0; .NET CLR 1.0.3705)";
 
                         if (lTotalReceive > 0)  //支持断点续传
@@ -461,22 +461,22 @@ namespace Galdalio.elleRia.BookView
                         }
 
                         //下载封面begin
-                        string fileName2 = mBook.BookFileName.Replace(".ebk3", ".jpg");
-                        using (IsolatedStorageFile appStorage2 = IsolatedStorageFile.GetUserStoreForApplication())
+                        string coverFileName = mBook.BookFileName.Replace(".ebk3", ".jpg");
+                        using (IsolatedStorageFile appStorage = IsolatedStorageFile.GetUserStoreForApplication())
                         {
-                            if (!appStorage2.FileExists(fileName2))
+                            if (!appStorage.FileExists(coverFileName))
                             {
                                 WebClient webClient = new WebClient();
                                 mBook.WebClientCover = webClient;
-                                string url2 = null;
+                                string coverUrl = null;
 
-                                url2 = "http://mobi.ebookhost.example:15000/i/b/jpg/135180/";
-                                url2 += mBook.BookId.ToString();
-                                url2 += ".jpg";
+                                coverUrl = "http://mobi.ebookhost.example:15000/i/b/jpg/135180/";
+                                coverUrl += mBook.BookId.ToString();
+                                coverUrl += ".jpg";
 
 
                                 webClient.OpenReadCompleted += new OpenReadCompletedEventHandler(webClient_CoverDownloadCompleted);
-                                webClient.OpenReadAsync(new System.Uri(url2));
+                                webClient.OpenReadAsync(new System.Uri(coverUrl));
                             }
                             else
                             {
@@ -519,7 +519,6 @@ namespace Galdalio.elleRia.BookView
                                                 BookList.AddNewTask(mBook, "remove rec", false);  //  删去下载池中添加的旧数据
                                             });
 
-                                            BookInfo book = new BookInfo();
                                             this.bio.CreateInfo(mBook.BookFileName, (int)mBook.BookId);
                                         }
 
@@ -598,21 +597,21 @@ namespace Galdalio.elleRia.BookView
             BookDownLoad.AddTODic((int)mTBook.BookId, CurDownloadThread);      //添加到 Dircttionary中
 
             //下载封面begin
-            string fileName2 = mTBook.BookFileName.Replace(".ebk3", ".jpg");
-            using (IsolatedStorageFile appStorage2 = IsolatedStorageFile.GetUserStoreForApplication())
+            string coverFileName = mTBook.BookFileName.Replace(".ebk3", ".jpg");
+            using (IsolatedStorageFile appStorage = IsolatedStorageFile.GetUserStoreForApplication())
             {
 
-                if (!appStorage2.FileExists(fileName2))
+                if (!appStorage.FileExists(coverFileName))
                 {
                     WebClient webClient = new WebClient();
                     mTBook.WebClientCover = webClient;
-                    string url2 = null;
-                    url2 = "http://mobi.ebookhost.example:15000/i/b/jpg/135180/";
-                    url2 += mTBook.BookId.ToString();
-                    url2 += ".jpg";
+                    string coverUrl = null;
+                    coverUrl = "http://mobi.ebookhost.example:15000/i/b/jpg/135180/";
+                    coverUrl += mTBook.BookId.ToString();
+                    coverUrl += ".jpg";
 
                     webClient.OpenReadCompleted += new OpenReadCompletedEventHandler(webClient_CoverDownloadCompleted);
-                    webClient.OpenReadAsync(new System.Uri(url2));
+                    webClient.OpenReadAsync(new System.Uri(coverUrl));
                 }
                 else
                 {
@@ -654,7 +653,7 @@ namespace Galdalio.elleRia.BookView
                 mBook.setDlPercent(mBook.DownloadPercent, Book.BookState.Started);  // 将状态设为下载
                 try
                 {
-                    HttpWebRequest myrq = (HttpWebRequest)WebRequest.CreateHttp(URL);  //http下载
+                    HttpWebRequest myrq = WebRequest.CreateHttp(URL);  //http下载
                     myrq.Headers["User-Agent"] = "Mozilla/4.0 (compatible; MSIE 6.0; Windows NT 5.0; .NET CLR 1.0.3705)";
 
                     if (lTotalReceive > 0)  //支持断点续传
@@ -663,21 +662,21 @@ namespace Galdalio.elleRia.BookView
                     }
 
                     //下载封面begin
-                    string fileName2 = mBook.BookFileName.Replace(".ebk3", ".jpg");
-                    using (IsolatedStorageFile appStorage2 = IsolatedStorageFile.GetUserStoreForApplication())
+                    string coverFileName = mBook.BookFileName.Replace(".ebk3", ".jpg");
+                    using (IsolatedStorageFile appStorage = IsolatedStorageFile.GetUserStoreForApplication())
                     {
 
-                        if (!appStorage2.FileExists(fileName2))
+                        if (!appStorage.FileExists(coverFileName))
                         {
                             WebClient webClient = new WebClient();
                             mBook.WebClientCover = webClient;
-                            string url2 = null;
-                            url2 = "http://mobi.ebookhost.example:15000/i/b/jpg/135180/";
-                            url2 += mBook.BookId.ToString();
-                            url2 += ".jpg";
+                            string coverUrl = null;
+                            coverUrl = "http://mobi.ebookhost.example:15000/i/b/jpg/135180/";
+                            coverUrl += mBook.BookId.ToString();
+                            coverUrl += ".jpg";
 
                             webClient.OpenReadCompleted += new OpenReadCompletedEventHandler(webClient_CoverDownloadCompleted);
-                            webClient.OpenReadAsync(new System.Uri(url2));
+                            webClient.OpenReadAsync(new System.Uri(coverUrl));
                         }
                         else
                         {
@@ -710,7 +709,6 @@ namespace Galdalio.elleRia.BookView
                                     if (100 == ((short)(totalDownloadedByte * 100 / totalBytes)))
                                     {
                                         BookList.AddNewTask(mBook, "remove rec", false);  //  删去下载池中添加的旧数据
-                                        BookInfo book = new BookInfo();
                                         this.bio.CreateInfo(mBook.BookFileName, (int)mBook.BookId);
                                     }
                                     curDownloadSize = responseStream.Read(downBytes, 0, downBytes.Length);   //  继续读并 继续在while执行上面动作
@@ -798,20 +796,20 @@ namespace Galdalio.elleRia.BookView
                 }
                 if (!(null == tbook))
                 {
-                    string fileName2 = tbook.BookFileName.Replace(".ebk3", ".jpg");
-                    Stream stream2 = e.Result;
+                    string coverFileName = tbook.BookFileName.Replace(".ebk3", ".jpg");
+                    Stream stream = e.Result;
                     using (IsolatedStorageFile isolatedStorageFile = IsolatedStorageFile.GetUserStoreForApplication())
                     {
-                        if (isolatedStorageFile.FileExists(fileName2))
-                            isolatedStorageFile.DeleteFile(fileName2);
+                        if (isolatedStorageFile.FileExists(coverFileName))
+                            isolatedStorageFile.DeleteFile(coverFileName);
 
-                        byte[] bytes2 = new byte[1024];
-                        using (IsolatedStorageFileStream Output = isolatedStorageFile.OpenFile(fileName2,
+                        byte[] buffer = new byte[1024];
+                        using (IsolatedStorageFileStream Output = isolatedStorageFile.OpenFile(coverFileName,
                         FileMode.CreateNew))
                         {
                             int i = 0;
-                            while ((i = stream2.Read(bytes2, 0, 1024)) > 0)
-                                Output.Write(bytes2, 0, i);
+                            while ((i = stream.Read(buffer, 0, 1024)) > 0)
+                                Output.Write(buffer, 0, i);
                         }
                     }
                     tbook.LoadCover();
@@ -851,7 +849,6 @@ namespace Galdalio.elleRia.BookView
             Stream stream = e.Result;         
             byte[] bytes = new byte[stream.Length];
             stream.Read(bytes, 0, bytes.Length);
-            Ebk3Open ebk3OpenCur = new Ebk3Open();
         }
 
         private void downWebClient_DownloadChapterFinished(object sender, OpenReadCompletedEventArgs e)
