@@ -28,8 +28,8 @@ namespace Galdalio.elleRia.BookView
         private List<Border> themeborders;//图片主题的border
         private string[] themeimgs;//主题图片的数组
         private int themeindex = 0;//主题图片的索引
-        public Button button2 { get; set; }
-        public Button button3 { get; set; }
+        public Button FontMinusButton { get; set; }
+        public Button FontPlusButton { get; set; }
 
         public Brush FontColor
         {
@@ -131,10 +131,10 @@ namespace Galdalio.elleRia.BookView
                 setBean.fontindex = fontSize;
                 IsolatedStorageSettings.ApplicationSettings["set"] = setBean;
                 // After growing, the size is above 18, so the minus button can be used again.
-                button2.IsEnabled = true;
+                FontMinusButton.IsEnabled = true;
                 if (fontSize >= 40)
                 {
-                    button3.IsEnabled = false;
+                    FontPlusButton.IsEnabled = false;
                 }
             }
         }
@@ -180,10 +180,10 @@ namespace Galdalio.elleRia.BookView
                 setBean.fontindex = fontSize;
                 IsolatedStorageSettings.ApplicationSettings["set"] = setBean;
                 // After shrinking, the size is below 40, so the plus button can be used again.
-                button3.IsEnabled = true;
+                FontPlusButton.IsEnabled = true;
                 if (fontSize <= 18)
                 {
-                    button2.IsEnabled = false;
+                    FontMinusButton.IsEnabled = false;
                 }
             }
         }
@@ -302,47 +302,47 @@ namespace Galdalio.elleRia.BookView
 
             //字体大小 -
 
-            button2 = new Button();
-            button2.Height = 70;
-            button2.Width = 70;
-            button2.VerticalContentAlignment = VerticalAlignment.Center;
-            button2.Margin = new Thickness(0, 190, 0, 0);
-            button2.BorderThickness = new Thickness(1, 1, 1, 1);
-            button2.BorderBrush = new SolidColorBrush(Colors.Black);
-            button2.HorizontalAlignment = HorizontalAlignment.Left;
-            button2.VerticalAlignment = VerticalAlignment.Top;
-            button2.Click += new RoutedEventHandler(this.fontsubclick);
+            FontMinusButton = new Button();
+            FontMinusButton.Height = 70;
+            FontMinusButton.Width = 70;
+            FontMinusButton.VerticalContentAlignment = VerticalAlignment.Center;
+            FontMinusButton.Margin = new Thickness(0, 190, 0, 0);
+            FontMinusButton.BorderThickness = new Thickness(1, 1, 1, 1);
+            FontMinusButton.BorderBrush = new SolidColorBrush(Colors.Black);
+            FontMinusButton.HorizontalAlignment = HorizontalAlignment.Left;
+            FontMinusButton.VerticalAlignment = VerticalAlignment.Top;
+            FontMinusButton.Click += new RoutedEventHandler(this.fontsubclick);
             ImageBrush img2 = new ImageBrush();
             img2.ImageSource = new BitmapImage(new Uri("/Images/sub.png", System.UriKind.Relative));
-            button2.Background = img2;
-            innergrid.Children.Add(button2);
+            FontMinusButton.Background = img2;
+            innergrid.Children.Add(FontMinusButton);
 
             //字体大小 +
 
-            button3 = new Button();
-            button3.Height = 70;
-            button3.Width = 70;
-            button3.VerticalContentAlignment = VerticalAlignment.Center;
-            button3.Margin = new Thickness(80, 190, 0, 0);
-            button3.BorderThickness = new Thickness(1, 1, 1, 1);
-            button3.BorderBrush = new SolidColorBrush(Colors.Black);
-            button3.HorizontalAlignment = HorizontalAlignment.Left;
-            button3.VerticalAlignment = VerticalAlignment.Top;
-            button3.Click += new RoutedEventHandler(this.fontaddclick);
+            FontPlusButton = new Button();
+            FontPlusButton.Height = 70;
+            FontPlusButton.Width = 70;
+            FontPlusButton.VerticalContentAlignment = VerticalAlignment.Center;
+            FontPlusButton.Margin = new Thickness(80, 190, 0, 0);
+            FontPlusButton.BorderThickness = new Thickness(1, 1, 1, 1);
+            FontPlusButton.BorderBrush = new SolidColorBrush(Colors.Black);
+            FontPlusButton.HorizontalAlignment = HorizontalAlignment.Left;
+            FontPlusButton.VerticalAlignment = VerticalAlignment.Top;
+            FontPlusButton.Click += new RoutedEventHandler(this.fontaddclick);
             ImageBrush img3 = new ImageBrush();
             img3.ImageSource = new BitmapImage(new Uri("/Images/add.png", System.UriKind.Relative));
-            button3.Background = img3;
-            innergrid.Children.Add(button3);
+            FontPlusButton.Background = img3;
+            innergrid.Children.Add(FontPlusButton);
 
             // The enabled state is set once here, after both buttons exist. It matches a saved
             // size that is already at a bound.
             if (fontSize <= 18)
             {
-                button2.IsEnabled = false;
+                FontMinusButton.IsEnabled = false;
             }
             if (fontSize >= 40)
             {
-                button3.IsEnabled = false;
+                FontPlusButton.IsEnabled = false;
             }
 
             fonttext = new TextBlock();
@@ -368,38 +368,38 @@ namespace Galdalio.elleRia.BookView
 
             //亮度 - 
 
-            Button button4 = new Button();
-            button4.Height = 70;
-            button4.Width = 70;
-            button4.VerticalContentAlignment = VerticalAlignment.Center;
-            button4.Margin = new Thickness(0, 330, 0, 0);
-            button4.BorderThickness = new Thickness(1, 1, 1, 1);
-            button4.BorderBrush = new SolidColorBrush(Colors.Black);
-            button4.HorizontalAlignment = HorizontalAlignment.Left;
-            button4.VerticalAlignment = VerticalAlignment.Top;
-            button4.Click += new RoutedEventHandler(this.brightsubclick);
+            Button brightMinusButton = new Button();
+            brightMinusButton.Height = 70;
+            brightMinusButton.Width = 70;
+            brightMinusButton.VerticalContentAlignment = VerticalAlignment.Center;
+            brightMinusButton.Margin = new Thickness(0, 330, 0, 0);
+            brightMinusButton.BorderThickness = new Thickness(1, 1, 1, 1);
+            brightMinusButton.BorderBrush = new SolidColorBrush(Colors.Black);
+            brightMinusButton.HorizontalAlignment = HorizontalAlignment.Left;
+            brightMinusButton.VerticalAlignment = VerticalAlignment.Top;
+            brightMinusButton.Click += new RoutedEventHandler(this.brightsubclick);
             ImageBrush img4 = new ImageBrush();
             img4.ImageSource = new BitmapImage(new Uri("/Images/sub.png", System.UriKind.Relative));
-            button4.Background = img4;
-            innergrid.Children.Add(button4);
+            brightMinusButton.Background = img4;
+            innergrid.Children.Add(brightMinusButton);
 
 
             //亮度 +
 
-            Button button5 = new Button();
-            button5.Height = 70;
-            button5.Width = 70;
-            button5.VerticalContentAlignment = VerticalAlignment.Center;
-            button5.Margin = new Thickness(80, 330, 0, 0);
-            button5.BorderThickness = new Thickness(1, 1, 1, 1);
-            button5.BorderBrush = new SolidColorBrush(Colors.Black);
-            button5.HorizontalAlignment = HorizontalAlignment.Left;
-            button5.VerticalAlignment = VerticalAlignment.Top;
-            button5.Click += new RoutedEventHandler(this.brightaddclick);
+            Button brightPlusButton = new Button();
+            brightPlusButton.Height = 70;
+            brightPlusButton.Width = 70;
+            brightPlusButton.VerticalContentAlignment = VerticalAlignment.Center;
+            brightPlusButton.Margin = new Thickness(80, 330, 0, 0);
+            brightPlusButton.BorderThickness = new Thickness(1, 1, 1, 1);
+            brightPlusButton.BorderBrush = new SolidColorBrush(Colors.Black);
+            brightPlusButton.HorizontalAlignment = HorizontalAlignment.Left;
+            brightPlusButton.VerticalAlignment = VerticalAlignment.Top;
+            brightPlusButton.Click += new RoutedEventHandler(this.brightaddclick);
             ImageBrush img5 = new ImageBrush();
             img5.ImageSource = new BitmapImage(new Uri("/Images/add.png", System.UriKind.Relative));
-            button5.Background = img5;
-            innergrid.Children.Add(button5);
+            brightPlusButton.Background = img5;
+            innergrid.Children.Add(brightPlusButton);
 
             brighttext = new TextBlock();
             brighttext.Height = 70;
