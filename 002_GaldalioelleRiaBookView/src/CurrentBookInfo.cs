@@ -14,7 +14,7 @@ namespace Galdalio.elleRia.BookView
         /// <summary>
         /// Null until a page assigns the current book.
         /// </summary>
-        private  static BookInfo bookinfo1;
+        private  static BookInfo currentBookInfo;
         /// <summary>
         /// 这个代表着当前书籍
         /// 设置成这样，方便读取
@@ -25,11 +25,11 @@ namespace Galdalio.elleRia.BookView
         {
             get
             {
-                return bookinfo1;
+                return currentBookInfo;
             }
             set
             {
-                bookinfo1 = value;
+                currentBookInfo = value;
             }
         }
 
