@@ -431,7 +431,6 @@ namespace Galdalio.elleRia.BookView
         public bool Update(int bookTypeId)
         {
             this.BookTypeId = bookTypeId;
-            BookInfo mBookInfo = new BookInfo();
             return bio.Update(BookFileName, this.BookTypeId);
         }
         public Book(string bookName, string bookFileName, int downloadPercent)

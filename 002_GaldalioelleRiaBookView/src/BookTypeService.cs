@@ -14,10 +14,9 @@ namespace Galdalio.elleRia.BookView
     {
         public void Insert(BookType bookType)
         {
-            List<BookType> list = new List<BookType>();
             // Edits are made on the list instance held by the settings, so calling Save afterwards
             // persists them without writing the key back.
-            list = IsolatedStorageSettings.ApplicationSettings["BookType"] as List<BookType>;
+            List<BookType> list = IsolatedStorageSettings.ApplicationSettings["BookType"] as List<BookType>;
 
             // With existing IDs 0, 2 and 5 the new category gets 6; IDs removed earlier are never
             // reused.
@@ -36,8 +35,7 @@ namespace Galdalio.elleRia.BookView
                 MessageBox.Show("默认全部分类不能删。");
                 return;
             }
-            List<BookType> list = new List<BookType>();
-            list = IsolatedStorageSettings.ApplicationSettings["BookType"] as List<BookType>;
+            List<BookType> list = IsolatedStorageSettings.ApplicationSettings["BookType"] as List<BookType>;
 
             foreach (BookType bookType in list)
             {
@@ -69,8 +67,7 @@ namespace Galdalio.elleRia.BookView
 
         public void UpdateTypeNameById(BookType bookType, int id)
         {
-            List<BookType> list = new List<BookType>();
-            list = IsolatedStorageSettings.ApplicationSettings["BookType"] as List<BookType>;
+            List<BookType> list = IsolatedStorageSettings.ApplicationSettings["BookType"] as List<BookType>;
 
             foreach (BookType bt in list)
             {
@@ -85,16 +82,14 @@ namespace Galdalio.elleRia.BookView
 
         public List<BookType> GetAllBookType()
         {
-            List<BookType> list = new List<BookType>();
-            list = IsolatedStorageSettings.ApplicationSettings["BookType"] as List<BookType>;
+            List<BookType> list = IsolatedStorageSettings.ApplicationSettings["BookType"] as List<BookType>;
             return list;
         }
 
         //获取最大ID
         public int GetMaxBookTypeId()
         {
-            List<BookType> list = new List<BookType>();
-            list = IsolatedStorageSettings.ApplicationSettings["BookType"] as List<BookType>;
+            List<BookType> list = IsolatedStorageSettings.ApplicationSettings["BookType"] as List<BookType>;
             // First throws on an empty list, so at least the default category must already exist.
             return (from o in list orderby o.BookTypeID descending select o).First().BookTypeID;
         }
@@ -102,8 +97,7 @@ namespace Galdalio.elleRia.BookView
         //获取新添加的类型列表ID
         private int NewBookTypeId()
         {
-            List<BookType> list = new List<BookType>();
-            list = IsolatedStorageSettings.ApplicationSettings["BookType"] as List<BookType>;
+            List<BookType> list = IsolatedStorageSettings.ApplicationSettings["BookType"] as List<BookType>;
             return (from o in list orderby o.BookTypeID descending select o).First().BookTypeID + 1;
         }
     }

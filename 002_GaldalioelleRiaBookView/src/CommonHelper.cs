@@ -203,7 +203,7 @@ namespace Galdalio.elleRia.BookView
                                         // tries to register again.
                                         return;
                                     }
-                                    LoginName post = JsonConvert.DeserializeObject<LoginName>(e.Result.ToString());
+                                    LoginName post = JsonConvert.DeserializeObject<LoginName>(e.Result);
                                     if (post == null) return;
 
                                     rgt = post.data.registertype;
@@ -438,7 +438,6 @@ namespace Galdalio.elleRia.BookView
 
 
             //载入书籍信息
-            BookInfo bookInfo = new BookInfo();
             BookInfoOpera BookInfoOpera = new BookInfoOpera();
             // Reading progress saved earlier is reused. A book seen for the first time starts with
             // new info at offset 0.
@@ -482,7 +481,6 @@ namespace Galdalio.elleRia.BookView
         {
 
             //载入书籍信息
-            BookInfo bookInfo = new BookInfo();
             BookInfoOpera BookInfoOpera = new BookInfoOpera();
             CurrentBookInfo.bookinfo = BookInfoOpera.LoadInfo(bookFileName);
             if (CurrentBookInfo.bookinfo == null)

@@ -28,8 +28,7 @@ namespace Galdalio.elleRia.BookView
         /// </summary>
         public void Update(Theme theme,string themeId)
         {
-            List<Theme> list = new List<Theme>();
-            list = IsolatedStorageSettings.ApplicationSettings["Theme"] as List<Theme>;
+            List<Theme> list = IsolatedStorageSettings.ApplicationSettings["Theme"] as List<Theme>;
             foreach (Theme t in list)
             {
                 if (t.Guid == themeId)
@@ -49,8 +48,7 @@ namespace Galdalio.elleRia.BookView
         /// </summary>
         public void UpdataByName(Theme theme, string name)
         {
-            List<Theme> list = new List<Theme>();
-            list = IsolatedStorageSettings.ApplicationSettings["Theme"] as List<Theme>;
+            List<Theme> list = IsolatedStorageSettings.ApplicationSettings["Theme"] as List<Theme>;
             foreach (Theme t in list)
             {
                 if (t.Name == name)
@@ -69,8 +67,7 @@ namespace Galdalio.elleRia.BookView
         /// </summary>
         public void Delete(string themeId)
         {
-            List<Theme> list = new List<Theme>();
-            list = IsolatedStorageSettings.ApplicationSettings["Theme"] as List<Theme>;
+            List<Theme> list = IsolatedStorageSettings.ApplicationSettings["Theme"] as List<Theme>;
             foreach (Theme t in list)
             {
                 if (t.Guid == themeId)
@@ -101,8 +98,7 @@ namespace Galdalio.elleRia.BookView
         /// </summary>
         public Theme SelectById(string themeId)
         {
-            List<Theme> list = new List<Theme>();
-            list = IsolatedStorageSettings.ApplicationSettings["Theme"] as List<Theme>;
+            List<Theme> list = IsolatedStorageSettings.ApplicationSettings["Theme"] as List<Theme>;
             Theme theme = new Theme();
             foreach (Theme t in list)
             {
@@ -117,8 +113,7 @@ namespace Galdalio.elleRia.BookView
 
         public Theme SelectByName(string themeName)
         {
-            List<Theme> list = new List<Theme>();
-            list = IsolatedStorageSettings.ApplicationSettings["Theme"] as List<Theme>;
+            List<Theme> list = IsolatedStorageSettings.ApplicationSettings["Theme"] as List<Theme>;
             Theme theme = new Theme();
             foreach (Theme t in list)
             {
@@ -135,8 +130,7 @@ namespace Galdalio.elleRia.BookView
         /// </summary>
         public Theme GetCurrentTheme()
         {
-            List<Theme> list = new List<Theme>();
-            list = IsolatedStorageSettings.ApplicationSettings["Theme"] as List<Theme>;
+            List<Theme> list = IsolatedStorageSettings.ApplicationSettings["Theme"] as List<Theme>;
             Theme theme = new Theme();
             foreach (Theme t in list)
             {
@@ -190,8 +184,7 @@ namespace Galdalio.elleRia.BookView
         /// </summary>
         public void SetCurrentTheme(Theme theme)
         {
-            List<Theme> list = new List<Theme>();
-            list = IsolatedStorageSettings.ApplicationSettings["Theme"] as List<Theme>;
+            List<Theme> list = IsolatedStorageSettings.ApplicationSettings["Theme"] as List<Theme>;
             foreach (Theme t in list)
             {
                 if (t.Guid == theme.Guid)
