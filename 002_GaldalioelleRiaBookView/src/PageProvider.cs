@@ -52,7 +52,7 @@ namespace Galdalio.elleRia.BookView
         /// arithmetic in GetPage and GetWordInfos subtracts exactly 7 for this prefix, so the two
         /// must stay in step.
         /// </summary>
-        private string line = "       ";  //行头空格
+        private string paragraphIndent = "       ";  //行头空格
         private Size spaceSize;
 
         /// <summary>
@@ -712,7 +712,7 @@ namespace Galdalio.elleRia.BookView
                 count++;
             }
 
-            txt = line + txt;
+            txt = paragraphIndent + txt;
             spacing = count;
             return txt;
         }

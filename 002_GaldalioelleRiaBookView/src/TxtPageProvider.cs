@@ -25,7 +25,7 @@ namespace Galdalio.elleRia.BookView
         
 
 
-        private string line = "       ";
+        private string paragraphIndent = "       ";
         private const int FirstLineIndent = 3;
         private const double ParagraphSpacing = 1.0 / 3;
         private int currentNextIndex = 0;
@@ -820,7 +820,7 @@ namespace Galdalio.elleRia.BookView
                 }
                 // A line that is only the indent (an empty paragraph) still moves the position
                 // forward. It does not use up a page line.
-                if (text == line)
+                if (text == paragraphIndent)
                 {
                     k--;
                 }
@@ -1121,7 +1121,7 @@ namespace Galdalio.elleRia.BookView
                 {
                     i += text.Length;
                 }
-                if (text == line)
+                if (text == paragraphIndent)
                 {
                     k--;
                 }
@@ -1150,7 +1150,7 @@ namespace Galdalio.elleRia.BookView
                 i++;
             }
             // Every paragraph start gets the same 7-space indent, whatever indent the file had.
-            txt = line + txt;
+            txt = paragraphIndent + txt;
             spacing = i;
             return txt;
         }
