@@ -30,15 +30,15 @@ namespace Galdalio.elleRia
             fm.txtValue.Text = args.NewValue.ToString();
         }
 
-        bool dt = false;
+        bool isBlack = false;
 
         /// <summary>
         /// When true, all taps and drags are ignored.
         /// </summary>
         public bool IsBlack
         {
-            get { return dt; }
-            set { dt = value; }
+            get { return isBlack; }
+            set { isBlack = value; }
         }
 
         public BrightRegulatePopup()

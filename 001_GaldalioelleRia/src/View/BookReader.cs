@@ -32,7 +32,7 @@ namespace Galdalio.elleRia.View
         long ProtecteEyeTime;
         long LockScreenTime;
         DispatcherTimer ProtecteEyeTimeTimer;
-        bool bbbb = true;
+        bool jumpIdle = true;
         public bool isFirst = true;
         bool isSave = true;
         public BookReader()
@@ -558,23 +558,23 @@ namespace Galdalio.elleRia.View
         }
 
         /// <summary>
-        /// bbbb drops re-entrant change events: while a jump runs it is false, and an event seen
-        /// while false only resets it. The 300 ms sleep blocks the UI thread.
+        /// jumpIdle drops re-entrant change events: while a jump runs it is false, and an event
+        /// seen while false only resets it. The 300 ms sleep blocks the UI thread.
         /// </summary>
         private void JumpPage_ValueChanged(object sender, ValueChangedEventArgs e)
         {
 
-            if (bbbb)
+            if (jumpIdle)
             {
-                bbbb = false;
+                jumpIdle = false;
                 JumpOperate();
                 System.Threading.Thread.Sleep(300);
-                bbbb = true;
+                jumpIdle = true;
 
             }
             else
             {
-                bbbb = true;
+                jumpIdle = true;
             }
         }
         void JumpOperate()
@@ -619,18 +619,18 @@ namespace Galdalio.elleRia.View
         {
             Jump.IsOpen = false;
             bookViewer.Forbidden(false);
-            if (bbbb)
+            if (jumpIdle)
             {
-                bbbb = false;
+                jumpIdle = false;
                 bookViewer.SetAnimail(false);
                 JumpOperate();
                 System.Threading.Thread.Sleep(300);
-                bbbb = true;
+                jumpIdle = true;
 
             }
             else
             {
-                bbbb = true;
+                jumpIdle = true;
             }
         }
     }

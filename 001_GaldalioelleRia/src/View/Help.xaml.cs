@@ -20,7 +20,7 @@ namespace Galdalio.elleRia.View
         /// <summary>
         /// Counts pivot swipes on this page instance only; it restarts at zero on every visit.
         /// </summary>
-        private int i = 0;
+        private int swipeCount = 0;
         //滑动界面事件
         private void Pivot_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
@@ -28,8 +28,8 @@ namespace Galdalio.elleRia.View
             // once the flag exists, swipes are not counted.
             if (!IsolatedStorageSettings.ApplicationSettings.Contains("FristStart"))
             {
-                i++;
-                if (i==6)
+                swipeCount++;
+                if (swipeCount==6)
                 {
                     IsolatedStorageSettings.ApplicationSettings["FristStart"] = "FristStart";
                     IsolatedStorageSettings.ApplicationSettings.Save();

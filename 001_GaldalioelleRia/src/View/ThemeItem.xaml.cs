@@ -47,7 +47,7 @@ namespace Galdalio.elleRia.View
             new MyTransition(){TransitionValue=TransitionWay.左右滑动},
             new MyTransition(){TransitionValue=TransitionWay.上下滑动},    
         };
-        bool b = false;
+        bool uiBound = false;
 
         public ThemeItem()
         {
@@ -64,7 +64,7 @@ namespace Galdalio.elleRia.View
             // BindUI runs only on the first navigation to this page. Returning from the photo
             // chooser calls OnNavigatedTo again, and rebinding would replace the picked photo and
             // colour with the stored theme.
-            if (!b)
+            if (!uiBound)
             {
                 BindUI();
             }
@@ -73,7 +73,7 @@ namespace Galdalio.elleRia.View
         }
         private void BindUI()
         {
-            b = true;
+            uiBound = true;
             // From here on currentTheme is the reference for change detection in appbarapply_Click
             // and the source of the background, name and font size kept by UpdateCustomTheme.
             currentTheme = themeService.SelectById(themeId);

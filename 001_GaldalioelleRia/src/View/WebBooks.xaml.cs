@@ -34,7 +34,7 @@ namespace Galdalio.elleRia.View
         private IsolatedStorageSettings _appseting = null;
         private Stack<Uri> history;
         private int chapterIndex;
-        private bool b = false;
+        private bool pageOpened = false;
         private bool isDownChapter = true;
         public string WebFrom = "";
         private bool gostate = true;
@@ -62,7 +62,7 @@ namespace Galdalio.elleRia.View
                 base.OnNavigatedTo(e);
 
                 WebFrom = NavigationContext.QueryString["url"];
-                if (!b)
+                if (!pageOpened)
                 {
                     switch (WebFrom)
                     {
@@ -86,7 +86,7 @@ namespace Galdalio.elleRia.View
                     }
                 }                
 
-                b = true;
+                pageOpened = true;
             }
             catch (Exception ex)
             {
