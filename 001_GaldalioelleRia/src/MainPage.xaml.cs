@@ -267,10 +267,10 @@ namespace Galdalio.elleRia
         // 长按菜单删除
         private void MenuItemDelete_Click(object sender, RoutedEventArgs e)
         {
-            Book m = (sender as Microsoft.Phone.Controls.MenuItem).DataContext as Book;
-            string BookFileName = m.BookFileName;
-            string BookName = m.BookName;
-            string _msg = string.Format("您确定要删除　{0}　吗？", m.BookName);
+            Book book = (sender as Microsoft.Phone.Controls.MenuItem).DataContext as Book;
+            string BookFileName = book.BookFileName;
+            string BookName = book.BookName;
+            string _msg = string.Format("您确定要删除　{0}　吗？", book.BookName);
             if (MessageBoxResult.OK == MessageBox.Show(_msg, CommonHelper.MessageTile, MessageBoxButton.OKCancel))
             {
                 try
@@ -280,7 +280,7 @@ namespace Galdalio.elleRia
                     // tile removal and rebinding are queued on the dispatcher, so an exception
                     // from them is not caught by this try block; only the Remove and Loading calls
                     // are covered.
-                    BookList.DataCollection.Remove(m);
+                    BookList.DataCollection.Remove(book);
                     this.Dispatcher.BeginInvoke(() =>
                     {
                         ProFileHelp.deleteBook(BookFileName);
@@ -356,8 +356,8 @@ namespace Galdalio.elleRia
         // 查看进度
         private void MenuItemBookInfo_Click(object sender, RoutedEventArgs e)
         {
-            Book m = (sender as Microsoft.Phone.Controls.MenuItem).DataContext as Book;
-            string BookFileName = m.BookFileName;
+            Book book = (sender as Microsoft.Phone.Controls.MenuItem).DataContext as Book;
+            string BookFileName = book.BookFileName;
             this.NavigationService.Navigate(new Uri("/View/BookInfoPage.xaml?BookFileName=" + BookFileName, UriKind.RelativeOrAbsolute));
         }
 
@@ -689,15 +689,15 @@ namespace Galdalio.elleRia
         // 按类型查看图书
         private void ShowBookByTypeId_Tap(object sender, System.Windows.Input.GestureEventArgs e)
         {
-            BookTypeinfo p = ((sender as StackPanel).Tag as BookTypeinfo);
-            this.bookTypeId = p.BookTypeId;
-            if (p.BookTypeId == -1)
+            BookTypeinfo typeInfo = ((sender as StackPanel).Tag as BookTypeinfo);
+            this.bookTypeId = typeInfo.BookTypeId;
+            if (typeInfo.BookTypeId == -1)
             {
                 this.NavigationService.Navigate(new Uri("/View/AddBookTypePage.xaml", UriKind.RelativeOrAbsolute));
             }
             else
             {
-                this.BindBooksByTypeid(p.BookTypeId);
+                this.BindBooksByTypeid(typeInfo.BookTypeId);
                 this.BookTypeToBooksById();
             }
         }
@@ -888,7 +888,7 @@ namespace Galdalio.elleRia
         }
         #endregion "back key"
 
-        private void UpdateCheck(bool b)
+        private void UpdateCheck(bool isOnline)
         {
             // Copies BookList.DataCollection before the null check a few lines down, so a null
             // collection throws here rather than being skipped by that check. The copy is only a
@@ -915,7 +915,7 @@ namespace Galdalio.elleRia
 
                 foreach (var serial in serialBooks)
                 {
-                    if (b)
+                    if (isOnline)
                     {
                         string bookName = serial.FileName;
 
@@ -933,15 +933,15 @@ namespace Galdalio.elleRia
                         {
                             if (e.Error == null)
                             {
-                                string xmler = e.Result.ToString();
+                                string reply = e.Result.ToString();
                                 // Expects an XML reply whose root has a chapterCnt child. Any
                                 // other reply (a maintenance page, say) is ignored, as a failed
                                 // request is.
                                 int count;
                                 try
                                 {
-                                    string abc = XElement.Parse(xmler).Element("chapterCnt").Value;
-                                    count = int.Parse(abc);
+                                    string chapterCountText = XElement.Parse(reply).Element("chapterCnt").Value;
+                                    count = int.Parse(chapterCountText);
                                 }
                                 catch (Exception)
                                 {

@@ -112,7 +112,7 @@ namespace Galdalio.elleRia.View
         }
         BookInfoOpera bio = new BookInfoOpera();
         ObservableCollection<Book> books = new ObservableCollection<Book>(BookList.DataCollection);
-        private void UpdateCheck(bool b)
+        private void UpdateCheck(bool isOnline)
         {
             CommonHelper.Loading(this, "正在检查中...", true);
             // This local copy is taken fresh on each check and hides the field of the same name.
@@ -172,8 +172,8 @@ namespace Galdalio.elleRia.View
                                         // The book is matched by its file name against the info's
                                         // FileName, and the update flag is set on the shared shelf
                                         // object. The list filters on that flag.
-                                        Book one = BookList.DataCollection.Where(o => o.BookFileName == bookName).First();
-                                        one.UpdateImageVisibility = Visibility.Visible;
+                                        Book book = BookList.DataCollection.Where(o => o.BookFileName == bookName).First();
+                                        book.UpdateImageVisibility = Visibility.Visible;
                                     }
                                 }
                             }
