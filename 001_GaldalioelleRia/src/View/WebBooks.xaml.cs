@@ -137,8 +137,8 @@ namespace Galdalio.elleRia.View
             isDownChapter = true;
             if (historyUsr.Count == 0)
             {
-                ApplicationBarIconButton btn2 = (ApplicationBarIconButton)ApplicationBar.Buttons[0];
-                btn2.IsEnabled = false;
+                ApplicationBarIconButton backButton = (ApplicationBarIconButton)ApplicationBar.Buttons[0];
+                backButton.IsEnabled = false;
             }
             else
             {
@@ -168,15 +168,15 @@ namespace Galdalio.elleRia.View
         {
             try
             {
-                ApplicationBarIconButton btn2 = (ApplicationBarIconButton)ApplicationBar.Buttons[0];
+                ApplicationBarIconButton backButton = (ApplicationBarIconButton)ApplicationBar.Buttons[0];
                 history = GetHistory();
                 if (history != null && history.Count > 0)
                 {
-                    btn2.IsEnabled = true;
+                    backButton.IsEnabled = true;
                 }
                 else
                 {
-                    btn2.IsEnabled = false;
+                    backButton.IsEnabled = false;
                 }
             }
             catch (Exception){}
@@ -355,10 +355,10 @@ namespace Galdalio.elleRia.View
                     {
                         using (IsolatedStorageFileStream isfs = isf.OpenFile("userName.dat", FileMode.Open, FileAccess.Read))
                         {
-                            using (StreamReader r = new StreamReader(isfs))
+                            using (StreamReader reader = new StreamReader(isfs))
                             {
-                                CommonHelper.rgt = r.ReadLine();
-                                CommonHelper.LoginName = r.ReadLine();
+                                CommonHelper.rgt = reader.ReadLine();
+                                CommonHelper.LoginName = reader.ReadLine();
                             }
                         }
                     }
@@ -531,9 +531,9 @@ namespace Galdalio.elleRia.View
 
 
         
-        public void callClient_alert(string aa)
+        public void callClient_alert(string message)
         {
-            MessageBox.Show(aa);
+            MessageBox.Show(message);
         }
 
         private void DownLoad(string content)
@@ -814,11 +814,11 @@ namespace Galdalio.elleRia.View
                 Book tempBook = null;
                 if(BookList.DataCollection != null)
                 {
-                    foreach(Book boo in BookList.DataCollection)
+                    foreach(Book book in BookList.DataCollection)
                     {
-                        if(boo.WebClientCover == sender as WebClient)
+                        if(book.WebClientCover == sender as WebClient)
                         {
-                            tempBook = boo;
+                            tempBook = book;
                         }
                     }
                 }
@@ -872,8 +872,8 @@ namespace Galdalio.elleRia.View
                 case "login":
                     canvas1.Visibility = Visibility.Collapsed;
                     ProgBar.Visibility = Visibility.Collapsed;
-                    JsonRSPLogin d = JsonConvert.DeserializeObject<JsonRSPLogin>(content);
-                    MessageBox.Show(d.Data.Message);
+                    JsonRSPLogin loginReply = JsonConvert.DeserializeObject<JsonRSPLogin>(content);
+                    MessageBox.Show(loginReply.Data.Message);
                     break;
                 case "charging": ChargingDown(content); break;
                 case "free": FreeDown(content); break;
@@ -979,8 +979,8 @@ namespace Galdalio.elleRia.View
                             canvas1.Visibility = Visibility.Collapsed;
                             ProgBar.Visibility = Visibility.Collapsed;
                             isDownChapter = true;
-                            JsonRSPLogin d = JsonConvert.DeserializeObject<JsonRSPLogin>(content);
-                            MessageBox.Show(d.Data.Message);
+                            JsonRSPLogin loginReply = JsonConvert.DeserializeObject<JsonRSPLogin>(content);
+                            MessageBox.Show(loginReply.Data.Message);
                             break;
                         case "charging": ChargingDownChapter(content); break;
                         case "free": FreeDownCheater(content); break;
@@ -1259,8 +1259,8 @@ namespace Galdalio.elleRia.View
 
                     if (history.Count < 2)
                     {
-                        ApplicationBarIconButton btn2 = (ApplicationBarIconButton)ApplicationBar.Buttons[0];
-                        btn2.IsEnabled = false;
+                        ApplicationBarIconButton backButton = (ApplicationBarIconButton)ApplicationBar.Buttons[0];
+                        backButton.IsEnabled = false;
                     }
                 }
                 else
