@@ -22,7 +22,7 @@ namespace Galdalio.elleRia.View
         /// <summary>
         /// Header read from an ebk3 file; only filled for that format.
         /// </summary>
-        EBK3HeadInfoModel bookinfo = null;
+        EBK3HeadInfoModel headInfo = null;
 
         BookInfoOpera bio = new BookInfoOpera();
         protected override void OnNavigatedTo(NavigationEventArgs e)
@@ -56,12 +56,12 @@ namespace Galdalio.elleRia.View
         private void GetTxT(string BookFileName)
         { 
             // Throws if the name has no dot, since LastIndexOf returns -1.
-            string str=BookFileName.Substring(0, BookFileName.LastIndexOf("."));
+            string bookName=BookFileName.Substring(0, BookFileName.LastIndexOf("."));
             // Names of 14 characters or more are cut to 14 and get an ellipsis, e.g. a
             // 20-character name shows 14 characters plus "...".
-            this.textBlockBookName.Text = ((str.Length < 14) ? str : (str.Substring(0, 14) + "..."));
+            this.textBlockBookName.Text = ((bookName.Length < 14) ? bookName : (bookName.Substring(0, 14) + "..."));
 
-            this.txtBookName.Text = "书名：" + ((str.Length < 14) ? str : (str.Substring(0, 14) + "..."));
+            this.txtBookName.Text = "书名：" + ((bookName.Length < 14) ? bookName : (bookName.Substring(0, 14) + "..."));
             this.txtBookAuthor.Text = "作者：" + "未知";
             this.txtBookPublishers.Text = "出版商：" + "未知";
             this.txtBookPublicationDate.Text = "出版日期：" + "未知";
@@ -81,9 +81,9 @@ namespace Galdalio.elleRia.View
                 this.txtBookSize.Text = "文件大小：未识别大小。";
             }
             // Reading info for txt books is keyed by the full file name, extension included.
-            BookInfo bif = bio.LoadInfo(BookFileName);
-            if (bif != null)
-                this.txtLastRead.Text = "最近阅读时间：" + (bif.LastRead.Year==1?"您还未阅读过":bif.LastRead.ToString());
+            BookInfo bookInfo = bio.LoadInfo(BookFileName);
+            if (bookInfo != null)
+                this.txtLastRead.Text = "最近阅读时间：" + (bookInfo.LastRead.Year==1?"您还未阅读过":bookInfo.LastRead.ToString());
             else
                 this.txtLastRead.Text = "最近阅读时间：" + "未知";
             this.ImageConver.Source = new BitmapImage(new Uri("/Images/dfcover.jpg", UriKind.Relative));
@@ -95,18 +95,18 @@ namespace Galdalio.elleRia.View
         /// </summary>
         private void GetEBK(string BookFileName)
         {
-            Ebk3Open eo = new Ebk3Open();
+            Ebk3Open ebk3 = new Ebk3Open();
             // The header is read and the file closed before any fields are used.
-            bookinfo = eo.EBKBookInfo(BookFileName);
-            eo.EBK3Close();
+            headInfo = ebk3.EBKBookInfo(BookFileName);
+            ebk3.EBK3Close();
 
             string bookname = BookFileName.Substring(0, BookFileName.LastIndexOf("."));
 
             this.textBlockBookName.Text = ((bookname.Length < 14) ? bookname : (bookname.Substring(0, 14) + "..."));
             this.txtBookName.Text = "书名：" + ((bookname.Length < 14) ? bookname : (bookname.Substring(0, 14) + "..."));
             // Empty author or publisher is shown as unknown.
-            this.txtBookAuthor.Text = bookinfo.author10 == "" ? "作者：" + "未知" : "作者：" + bookinfo.author10;
-            this.txtBookPublishers.Text = "出版商：" + (bookinfo.publisher12 == "" ? "未知" : bookinfo.publisher12);
+            this.txtBookAuthor.Text = headInfo.author10 == "" ? "作者：" + "未知" : "作者：" + headInfo.author10;
+            this.txtBookPublishers.Text = "出版商：" + (headInfo.publisher12 == "" ? "未知" : headInfo.publisher12);
             this.txtBookPublicationDate.Text = "出版日期：" + "未知";
             this.txtBookISBN.Text = "ISBN：" + "未知";
             this.txtBookFormat.Text = "格式：" + BookFileName.Substring(BookFileName.LastIndexOf(".") + 1);
@@ -122,15 +122,15 @@ namespace Galdalio.elleRia.View
                 this.txtBookSize.Text = "文件大小：未识别大小。";
             }
             // Unlike txt books, reading info here is keyed by the name without its extension.
-            BookInfo bif = bio.LoadInfo(bookname);
-            if (bif != null)
-                this.txtLastRead.Text = "最近阅读时间：" + (bif.LastRead.Year == 1 ? "您还未阅读过" : bif.LastRead.ToString());
+            BookInfo bookInfo = bio.LoadInfo(bookname);
+            if (bookInfo != null)
+                this.txtLastRead.Text = "最近阅读时间：" + (bookInfo.LastRead.Year == 1 ? "您还未阅读过" : bookInfo.LastRead.ToString());
             else
                 this.txtLastRead.Text = "最近阅读时间：" + "未知";
 
             // A missing cover image falls back to the default cover.
-            BitmapImage bimg = IsolatedStorageHelper.GetImage(bookname + ".jpg");
-            this.ImageConver.Source = bimg == null ? new BitmapImage(new Uri("/Images/dfcover.jpg", UriKind.Relative)) : bimg;
+            BitmapImage cover = IsolatedStorageHelper.GetImage(bookname + ".jpg");
+            this.ImageConver.Source = cover == null ? new BitmapImage(new Uri("/Images/dfcover.jpg", UriKind.Relative)) : cover;
         }
 
     }
