@@ -145,7 +145,7 @@ namespace Galdalio.elleRia
         private void OnOkButtonClick(object sender, RoutedEventArgs args)
         {
             // Keeps the label from before the edit so SetLabel() can put it back later.
-            lbl = Bookmark.Label;
+            previousLabel = Bookmark.Label;
             // This check repeats OnLabelTextBoxTextChanged, which already keeps OK disabled for a
             // blank label.
             if (labelTextBox.Text.Trim().Length == 0)
@@ -175,14 +175,14 @@ namespace Galdalio.elleRia
             Bookmark.Label = txt;    
         }
 
-        private string lbl = "";
+        private string previousLabel = "";
         /// <summary>
         /// Restores the label saved when OK was last pressed; before any OK press it sets an empty
         /// label.
         /// </summary>
         public void SetLabel()
         {
-            Bookmark.Label = lbl;
+            Bookmark.Label = previousLabel;
         }
     }
 }

@@ -25,9 +25,9 @@ namespace Galdalio.elleRia
 
         private static void OnValuePropertyChanged(DependencyObject obj, DependencyPropertyChangedEventArgs args)
         {
-            var fm = obj as BrightRegulatePopup;
+            var popup = obj as BrightRegulatePopup;
             // Shows the raw value; Check later replaces it with the rounded one.
-            fm.txtValue.Text = args.NewValue.ToString();
+            popup.txtValue.Text = args.NewValue.ToString();
         }
 
         bool isBlack = false;

@@ -69,9 +69,9 @@ namespace Galdalio.elleRia.View
         private void textBoxBookTypeName_GotFocus(object sender, RoutedEventArgs e)
         {
             textBoxBookTypeName.BorderBrush = null;
-            ImageBrush i = new ImageBrush();
-            i.ImageSource = new BitmapImage(new Uri("/Images/textboxborder.png", UriKind.RelativeOrAbsolute));
-            textBoxBookTypeName.Background = i;
+            ImageBrush brush = new ImageBrush();
+            brush.ImageSource = new BitmapImage(new Uri("/Images/textboxborder.png", UriKind.RelativeOrAbsolute));
+            textBoxBookTypeName.Background = brush;
         }
     }
 }

@@ -43,9 +43,9 @@ namespace Galdalio.elleRia.View
                 QQ.Foreground = new SolidColorBrush(Color.FromArgb(255, 0, 0, 0));
             }
             QQ.BorderBrush = null;
-            ImageBrush i = new ImageBrush();
-            i.ImageSource = new BitmapImage(new Uri("/Images/450-80.png", UriKind.RelativeOrAbsolute));
-            QQ.Background = i;
+            ImageBrush brush = new ImageBrush();
+            brush.ImageSource = new BitmapImage(new Uri("/Images/450-80.png", UriKind.RelativeOrAbsolute));
+            QQ.Background = brush;
         }
 
         private void QQ_LostFocus(object sender, RoutedEventArgs e)
@@ -68,9 +68,9 @@ namespace Galdalio.elleRia.View
                 Tel.Foreground = new SolidColorBrush(Color.FromArgb(255, 0, 0, 0));
             }
             Tel.BorderBrush = null;
-            ImageBrush i = new ImageBrush();
-            i.ImageSource = new BitmapImage(new Uri("/Images/450-80.png", UriKind.RelativeOrAbsolute));
-            Tel.Background = i;
+            ImageBrush brush = new ImageBrush();
+            brush.ImageSource = new BitmapImage(new Uri("/Images/450-80.png", UriKind.RelativeOrAbsolute));
+            Tel.Background = brush;
         }
 
         private void Tel_LostFocus(object sender, RoutedEventArgs e)
@@ -195,9 +195,9 @@ namespace Galdalio.elleRia.View
         private void txtContent_GotFocus(object sender, RoutedEventArgs e)
         {
             txtContent.BorderBrush = null;
-            ImageBrush i = new ImageBrush();
-            i.ImageSource = new BitmapImage(new Uri("/Images/450-200.png", UriKind.RelativeOrAbsolute));
-            txtContent.Background = i;
+            ImageBrush brush = new ImageBrush();
+            brush.ImageSource = new BitmapImage(new Uri("/Images/450-200.png", UriKind.RelativeOrAbsolute));
+            txtContent.Background = brush;
         }
     }
 }

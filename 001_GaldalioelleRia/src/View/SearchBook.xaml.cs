@@ -62,8 +62,8 @@ namespace Galdalio.elleRia.View
             {
                 // The query is lazy, so Count and the ItemsSource binding each run the filter
                 // again.
-                var os = books.Where(o => o.BookName.Contains(this.textBoxKeyWord.Text.ToString()));
-                if (os.Count() != 0)
+                var matches = books.Where(o => o.BookName.Contains(this.textBoxKeyWord.Text.ToString()));
+                if (matches.Count() != 0)
                 {
                     this.textBlock2.Text = "";
                 }
@@ -71,7 +71,7 @@ namespace Galdalio.elleRia.View
                 {
                     this.textBlock2.Text = "未搜到您要的书。";
                 }
-                this.itemsControl.ItemsSource = os;
+                this.itemsControl.ItemsSource = matches;
             }
         }
         //查看图书

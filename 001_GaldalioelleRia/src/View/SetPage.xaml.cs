@@ -58,10 +58,10 @@ namespace Galdalio.elleRia.View
         private void TextBlock_Tap(object sender, System.Windows.Input.GestureEventArgs e)
         {
             // The sender is expected to be a Grid whose DataContext is a ProtecteEye; anything
-            // else gives null and fails on p.Time.
-            ProtecteEye p = ((Grid)sender).DataContext as ProtecteEye;
-            elleRia.BookView.SetService.SaveProtecteEyeTime(p.Time);
-            test.Text = "长时间阅读提醒：" + p.Show;
+            // else gives null and fails on reminder.Time.
+            ProtecteEye reminder = ((Grid)sender).DataContext as ProtecteEye;
+            elleRia.BookView.SetService.SaveProtecteEyeTime(reminder.Time);
+            test.Text = "长时间阅读提醒：" + reminder.Show;
             canvasProtecteEye.Visibility = Visibility.Collapsed;
         }
 

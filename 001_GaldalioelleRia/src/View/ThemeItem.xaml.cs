@@ -78,14 +78,14 @@ namespace Galdalio.elleRia.View
             // and the source of the background, name and font size kept by UpdateCustomTheme.
             currentTheme = themeService.SelectById(themeId);
             newColor = currentTheme.Foreground;
-            string s = currentTheme.Name;
+            string themeName = currentTheme.Name;
             // Names longer than 8 characters are cut for display, e.g. "abcdefghijk" shows as
             // "abcdefgh...".
-            if (s.Length > 8)
+            if (themeName.Length > 8)
             {
-                s = s.Substring(0, 8) + "...";
+                themeName = themeName.Substring(0, 8) + "...";
             }
-            textBlockThemeName.Text = "主题      " + s;
+            textBlockThemeName.Text = "主题      " + themeName;
             textBlockTransition.Text = currentTheme.PageTransition.ToString();
             // If no palette entry equals the stored foreground, textBlockColor keeps its previous
             // text.
@@ -99,9 +99,9 @@ namespace Galdalio.elleRia.View
             //背景
             ShowView.Source = GetBitmapImageByName(currentTheme.Background);
             // One brush is shared by the preview text and the swatch.
-            SolidColorBrush s2 = new SolidColorBrush(currentTheme.Foreground);
-            txtShow.Foreground = s2;
-            rcColor.Fill = s2;
+            SolidColorBrush foregroundBrush = new SolidColorBrush(currentTheme.Foreground);
+            txtShow.Foreground = foregroundBrush;
+            rcColor.Fill = foregroundBrush;
             txtShow.FontSize = currentTheme.FontSize;
         }
 
