@@ -31,7 +31,7 @@ namespace Galdalio.elleRia
         /// three Borders are rotated between slots on each turn, so a slot's key always means its
         /// role, never a fixed Border.
         /// </summary>
-        private Dictionary<int, Border> dic = new Dictionary<int, Border>();
+        private Dictionary<int, Border> slots = new Dictionary<int, Border>();
         private bool gestureAllowed;
         private bool gestureHadFlick;
         /// <summary>
@@ -84,9 +84,9 @@ namespace Galdalio.elleRia
         public BookViewer()
         {
             InitializeComponent();
-            dic.Add(0, zero);
-            dic.Add(1, one);
-            dic.Add(2, two);
+            slots.Add(0, zero);
+            slots.Add(1, one);
+            slots.Add(2, two);
             // Fades the whole control in from opacity 0 to 1 over 0.3 s.
             Init.Begin();
             // A failed open resets the saved position to the start of the book and closes the
@@ -139,10 +139,10 @@ namespace Galdalio.elleRia
 
         public void SetForground(Theme theme)
         {
-            Brush b = new SolidColorBrush(theme.Foreground);
-            txtBookName.Foreground = b;
-            txtPercentage.Foreground = b;
-            txtTime.Foreground = b;
+            Brush foregroundBrush = new SolidColorBrush(theme.Foreground);
+            txtBookName.Foreground = foregroundBrush;
+            txtPercentage.Foreground = foregroundBrush;
+            txtTime.Foreground = foregroundBrush;
         }
 
         /// <summary>
@@ -173,10 +173,10 @@ namespace Galdalio.elleRia
             {
                 // Move mode: only the middle slot is filled here; the neighbour slots are filled
                 // by LoadNext on a background thread that queues the work back onto the UI thread.
-                dic[1].Child = pageprovider.GetPage(bookinfo.CurrentCharacterOffset,bookinfo.CurrentChapterIndex);
-                if (dic[1].Child != null)
+                slots[1].Child = pageprovider.GetPage(bookinfo.CurrentCharacterOffset,bookinfo.CurrentChapterIndex);
+                if (slots[1].Child != null)
                 {
-                    PageInfo info = ((dic[1].Child as StackPanel).Tag as PageInfo);
+                    PageInfo info = ((slots[1].Child as StackPanel).Tag as PageInfo);
                     if (info != null)
                     {
                         txtPercentage.Text = info.Progress;
@@ -226,11 +226,11 @@ namespace Galdalio.elleRia
         /// </summary>
         public void InitListBox()
         {
-            dic[1].Child = null;
+            slots[1].Child = null;
             list = new ListBox();//简单性能原因重新初始化
             list.IsTabStop = true;
             list.Margin = new Thickness(0, 0, 0, 0);
-            dic[1].Child = list;
+            slots[1].Child = list;
         }
 
         /// <summary>
@@ -336,10 +336,10 @@ namespace Galdalio.elleRia
             {
                 if (!canAnimal)
                     return;
-                PageInfo info = (dic[1].Child as StackPanel).Tag as PageInfo;
+                PageInfo info = (slots[1].Child as StackPanel).Tag as PageInfo;
 
                 #region 检查索引下一页对象准备
-                if (dic[0].Child == null)
+                if (slots[0].Child == null)
                 {
                     // Stops at the first page of chapter 0 with a message rather than animating to
                     // an empty slot.
@@ -350,18 +350,18 @@ namespace Galdalio.elleRia
                     }
                     else 
                     {
-                        int j;
-                        // j receives the offset to page back from in the previous chapter; the
-                        // current page is then rebuilt to start where that page ends, so the two
-                        // pages meet with no gap or overlap.
-                        bool b = pageprovider.CheckDownPrev(info.ChapterIndex - 1,out j, new AllDel(this.AnimaPrev));
-                        if (b)
+                        int prevOffset;
+                        // prevOffset receives the offset to page back from in the previous
+                        // chapter; the current page is then rebuilt to start where that page ends,
+                        // so the two pages meet with no gap or overlap.
+                        bool chapterReady = pageprovider.CheckDownPrev(info.ChapterIndex - 1,out prevOffset, new AllDel(this.AnimaPrev));
+                        if (chapterReady)
                         {
-                            dic[0].Child = pageprovider.GetPrevPage(j,info.ChapterIndex);
-                            if (dic[0].Child == null)
+                            slots[0].Child = pageprovider.GetPrevPage(prevOffset,info.ChapterIndex);
+                            if (slots[0].Child == null)
                                 return;
-                            PageInfo pinfo = (dic[0].Child as StackPanel).Tag as PageInfo;
-                            dic[1].Child = pageprovider.GetPage(pinfo.EndIndex, pinfo.EndChapterIndex);
+                            PageInfo pinfo = (slots[0].Child as StackPanel).Tag as PageInfo;
+                            slots[1].Child = pageprovider.GetPage(pinfo.EndIndex, pinfo.EndChapterIndex);
                         }
                         else
                         {
@@ -376,17 +376,17 @@ namespace Galdalio.elleRia
                 // slides from -480 to 0, Children[1] (old current) slides off to 480, and
                 // Children[2] (old next) jumps at once from 480 to -480 to become the new previous
                 // slot.
-                Storyboard.SetTargetName(Prev.Children[0], dic[0].Name);
-                Storyboard.SetTargetName(Prev.Children[1], dic[1].Name);
-                Storyboard.SetTargetName(Prev.Children[2], dic[2].Name);
+                Storyboard.SetTargetName(Prev.Children[0], slots[0].Name);
+                Storyboard.SetTargetName(Prev.Children[1], slots[1].Name);
+                Storyboard.SetTargetName(Prev.Children[2], slots[2].Name);
 
                 // Rotation right: the previous page becomes current, current becomes next, and the
                 // old next Border is reused as the new previous slot.
-                Border temp = dic[2];
-                dic[2] = dic[1];
-                dic[1] = dic[0];
-                dic[0] = temp;
-                info = (dic[1].Child as StackPanel).Tag as PageInfo;
+                Border temp = slots[2];
+                slots[2] = slots[1];
+                slots[1] = slots[0];
+                slots[0] = temp;
+                info = (slots[1].Child as StackPanel).Tag as PageInfo;
                 txtPercentage.Text = info.Progress;
                 Prev.Begin();
 
@@ -419,9 +419,9 @@ namespace Galdalio.elleRia
                 if (!canAnimal)
                     return;
              
-                PageInfo info = (dic[1].Child as StackPanel).Tag as PageInfo;
+                PageInfo info = (slots[1].Child as StackPanel).Tag as PageInfo;
                 #region 检查索引下一页对象准备 
-                if (dic[2].Child == null)
+                if (slots[2].Child == null)
                 {
                     // Stops at the last page of the last chapter; TotalChapters - 1 is the index
                     // of the final chapter.
@@ -432,12 +432,12 @@ namespace Galdalio.elleRia
                     }
                     else
                     {
-                        bool b = pageprovider.CheckDownNext(info.EndChapterIndex + 1, new AllDel(this.AnimaNext));
-                        if (b)
+                        bool chapterReady = pageprovider.CheckDownNext(info.EndChapterIndex + 1, new AllDel(this.AnimaNext));
+                        if (chapterReady)
                         {
                             // The next page starts at this page's EndIndex in the following
                             // chapter.
-                            dic[2].Child = pageprovider.GetPage(info.EndIndex, info.EndChapterIndex + 1);
+                            slots[2].Child = pageprovider.GetPage(info.EndIndex, info.EndChapterIndex + 1);
                         }
                         else 
                         {
@@ -453,21 +453,21 @@ namespace Galdalio.elleRia
                 // Retargeted before rotating: Children[0] (old previous) jumps at once from -480
                 // to 480 to be reused as the next slot, Children[1] (old current) slides to -480,
                 // and Children[2] (old next) slides from 480 into view.
-                Storyboard.SetTarget(Next.Children[0], dic[0]);
-                Storyboard.SetTarget(Next.Children[1], dic[1]);
-                Storyboard.SetTarget(Next.Children[2], dic[2]);
+                Storyboard.SetTarget(Next.Children[0], slots[0]);
+                Storyboard.SetTarget(Next.Children[1], slots[1]);
+                Storyboard.SetTarget(Next.Children[2], slots[2]);
 
                 // Rotation left: current becomes previous, next becomes current, and the old
                 // previous Border is reused as the next slot.
-                Border temp = dic[0];
-                dic[0] = dic[1];
-                dic[1] = dic[2];
-                dic[2] = temp;
+                Border temp = slots[0];
+                slots[0] = slots[1];
+                slots[1] = slots[2];
+                slots[2] = temp;
                 // If the new current slot has no page, the progress and bookmark still show the
                 // page that was current before.
-                if (dic[1].Child != null)
+                if (slots[1].Child != null)
                 {
-                    info = (dic[1].Child as StackPanel).Tag as PageInfo;
+                    info = (slots[1].Child as StackPanel).Tag as PageInfo;
                 }
                 txtPercentage.Text = info.Progress;
                 Next.Begin();
@@ -491,8 +491,8 @@ namespace Galdalio.elleRia
         {
             if (CurrentTheme.PageTransition == TransitionWay.左右滑动)
             {
-                PageInfo info = (dic[1].Child as StackPanel).Tag as PageInfo;
-                dic[2].Child = pageprovider.GetPage(info.EndIndex, info.EndChapterIndex);
+                PageInfo info = (slots[1].Child as StackPanel).Tag as PageInfo;
+                slots[2].Child = pageprovider.GetPage(info.EndIndex, info.EndChapterIndex);
             }
             else if (CurrentTheme.PageTransition == TransitionWay.上下滑动)
             {
@@ -512,8 +512,8 @@ namespace Galdalio.elleRia
                     }
                     else
                     {
-                        bool b = pageprovider.CheckDownNext(FootPageinfo.EndChapterIndex + 1, new AllDel(this.SetUpNextPage2));
-                        if (b)
+                        bool chapterReady = pageprovider.CheckDownNext(FootPageinfo.EndChapterIndex + 1, new AllDel(this.SetUpNextPage2));
+                        if (chapterReady)
                         {
                             FrameworkElement fe1 = pageprovider.GetPage(FootPageinfo.EndIndex, FootPageinfo.EndChapterIndex + 1);
                             if (fe1 != null)
@@ -561,8 +561,8 @@ namespace Galdalio.elleRia
                     }
                     else
                     {
-                        bool b = pageprovider.CheckDownNext(FootPageinfo.EndChapterIndex + 1, new AllDel(this.SetUpNextPage));
-                        if (b)
+                        bool chapterReady = pageprovider.CheckDownNext(FootPageinfo.EndChapterIndex + 1, new AllDel(this.SetUpNextPage));
+                        if (chapterReady)
                         {
                             FrameworkElement fe1 = pageprovider.GetPage(FootPageinfo.EndIndex, FootPageinfo.EndChapterIndex + 1);
                             if (fe1 != null)
@@ -590,8 +590,8 @@ namespace Galdalio.elleRia
         {
             if (CurrentTheme.PageTransition == TransitionWay.左右滑动)
             {
-                PageInfo info = (dic[1].Child as StackPanel).Tag as PageInfo;
-                dic[0].Child = pageprovider.GetPrevPage(info.StartIndex, info.ChapterIndex);
+                PageInfo info = (slots[1].Child as StackPanel).Tag as PageInfo;
+                slots[0].Child = pageprovider.GetPrevPage(info.StartIndex, info.ChapterIndex);
             }
             else if (CurrentTheme.PageTransition == TransitionWay.上下滑动)
             {
@@ -622,16 +622,16 @@ namespace Galdalio.elleRia
                     }
                     else
                     {
-                        int j;
-                        bool b = pageprovider.CheckDownPrev(TopPageinfo.ChapterIndex - 1, out j, new AllDel(this.SetUpPrevPage));
-                        if (b)
+                        int prevOffset;
+                        bool chapterReady = pageprovider.CheckDownPrev(TopPageinfo.ChapterIndex - 1, out prevOffset, new AllDel(this.SetUpPrevPage));
+                        if (chapterReady)
                         {
                             // The previous chapter replaces the list, so top, foot and current
                             // page info are reset to that single page and LoadNext2 fills around
                             // it again.
                             InitListBox();
                             scrollViewer = null;
-                            FrameworkElement fe1 = pageprovider.GetPrevPage(j, TopPageinfo.ChapterIndex);
+                            FrameworkElement fe1 = pageprovider.GetPrevPage(prevOffset, TopPageinfo.ChapterIndex);
                             if (fe1 != null)
                             {
                                 list.Items.Add(fe1);
@@ -663,8 +663,8 @@ namespace Galdalio.elleRia
         {
             if (CurrentTheme.PageTransition == TransitionWay.左右滑动)
             {
-                PageInfo info = (dic[1].Child as StackPanel).Tag as PageInfo;
-                dic[0].Child = pageprovider.GetPrevPage(info.StartIndex, info.ChapterIndex);
+                PageInfo info = (slots[1].Child as StackPanel).Tag as PageInfo;
+                slots[0].Child = pageprovider.GetPrevPage(info.StartIndex, info.ChapterIndex);
             }
             else if (CurrentTheme.PageTransition == TransitionWay.上下滑动)
             {
@@ -692,8 +692,8 @@ namespace Galdalio.elleRia
         {
             if (CurrentTheme.PageTransition == TransitionWay.左右滑动)
             {
-                PageInfo info = (dic[1].Child as StackPanel).Tag as PageInfo;
-                dic[2].Child = pageprovider.GetPage(info.EndIndex, info.EndChapterIndex);
+                PageInfo info = (slots[1].Child as StackPanel).Tag as PageInfo;
+                slots[2].Child = pageprovider.GetPage(info.EndIndex, info.EndChapterIndex);
             }
             else if (CurrentTheme.PageTransition == TransitionWay.上下滑动)
             {
@@ -712,8 +712,8 @@ namespace Galdalio.elleRia
         {
             if (CurrentTheme.PageTransition == TransitionWay.左右滑动)
             {
-                PageInfo info = (dic[1].Child as StackPanel).Tag as PageInfo;
-                dic[0].Child = pageprovider.GetPrevPage(info.StartIndex, info.ChapterIndex);
+                PageInfo info = (slots[1].Child as StackPanel).Tag as PageInfo;
+                slots[0].Child = pageprovider.GetPrevPage(info.StartIndex, info.ChapterIndex);
             }
             else if (CurrentTheme.PageTransition == TransitionWay.上下滑动)
             {
@@ -804,7 +804,7 @@ namespace Galdalio.elleRia
         {
             try
             {
-                bool b = true;
+                bool canTurn = true;
                 if (!this.IsStyle)
                 {
                     Point point1 = e.GetPosition(this.LayoutRoot);
@@ -812,7 +812,7 @@ namespace Galdalio.elleRia
                     // 20, counts as a tap on the edges.
                     if (point1.X < 36 || point1.X > 444 || point1.Y < 230 || point1.Y > 350)
                     {
-                        b = this.del();
+                        canTurn = this.del();
                     }
                 }
                 gestureAllowed = viewerTouchMode == ViewerTouchMode.Reading;
@@ -821,7 +821,7 @@ namespace Galdalio.elleRia
                     return;
                 }
 
-                if (gestureAllowed && !b)
+                if (gestureAllowed && !canTurn)
                 {
                     return;
                 }
@@ -956,9 +956,9 @@ namespace Galdalio.elleRia
         {
             if (CurrentTheme.PageTransition == TransitionWay.左右滑动)
             {
-                if (dic[1].Child != null)
+                if (slots[1].Child != null)
                 {
-                    CurrentPageInfo = ((dic[1].Child as StackPanel).Tag as PageInfo);
+                    CurrentPageInfo = ((slots[1].Child as StackPanel).Tag as PageInfo);
                 }
             }
             
@@ -1033,9 +1033,9 @@ namespace Galdalio.elleRia
             pageprovider.LoadFont();
             if (CurrentTheme.PageTransition == TransitionWay.左右滑动)
             {
-                CurrentPageInfo = (dic[1].Child as StackPanel).Tag as PageInfo;
-                dic[1].Child = pageprovider.GetPage(CurrentPageInfo.StartIndex, CurrentPageInfo.ChapterIndex);
-                txtPercentage.Text = (((dic[1].Child as StackPanel).Tag) as PageInfo).Progress;           
+                CurrentPageInfo = (slots[1].Child as StackPanel).Tag as PageInfo;
+                slots[1].Child = pageprovider.GetPage(CurrentPageInfo.StartIndex, CurrentPageInfo.ChapterIndex);
+                txtPercentage.Text = (((slots[1].Child as StackPanel).Tag) as PageInfo).Progress;           
                 Thread thread = new Thread(LoadNext);
                 thread.IsBackground = true;
                 thread.Start();      
@@ -1056,14 +1056,14 @@ namespace Galdalio.elleRia
         /// <summary>
         /// 禁止为TRUE
         /// </summary>
-        /// <param name="b"></param>
-        public void Forbidden(bool b)
+        /// <param name="forbid"></param>
+        public void Forbidden(bool forbid)
         {
             if (list != null)
             {
                 Deployment.Current.Dispatcher.BeginInvoke(() =>
                 {
-                    if (b)
+                    if (forbid)
                     {
                         txtGeli.Visibility = System.Windows.Visibility.Visible;
                     }
@@ -1074,7 +1074,7 @@ namespace Galdalio.elleRia
                     }
                 });
             }
-            if (b)
+            if (forbid)
             {
                 viewerTouchMode = ViewerTouchMode.None;
             }
@@ -1096,9 +1096,9 @@ namespace Galdalio.elleRia
             FrameworkElement fe;
             if (CurrentTheme.PageTransition == TransitionWay.左右滑动)
             {
-                if (dic[1].Child != null)
+                if (slots[1].Child != null)
                 {
-                    CurrentPageInfo = (dic[1].Child as StackPanel).Tag as PageInfo;
+                    CurrentPageInfo = (slots[1].Child as StackPanel).Tag as PageInfo;
                     fe = pageprovider.GetPage(CurrentPageInfo.StartIndex, CurrentPageInfo.ChapterIndex);
                 }
                 else
@@ -1132,9 +1132,9 @@ namespace Galdalio.elleRia
             SetForground(theme);
             if (CurrentTheme.PageTransition == TransitionWay.左右滑动)
             {
-                if (dic[1].Child != null)
+                if (slots[1].Child != null)
                 {
-                    CurrentPageInfo = (dic[1].Child as StackPanel).Tag as PageInfo;
+                    CurrentPageInfo = (slots[1].Child as StackPanel).Tag as PageInfo;
                 }
                 else 
                 {
@@ -1147,8 +1147,8 @@ namespace Galdalio.elleRia
             if (theme.PageTransition == TransitionWay.左右滑动)
             {
 
-                dic[1].Child = pageprovider.GetPage(CurrentPageInfo.StartIndex, CurrentPageInfo.ChapterIndex);
-                txtPercentage.Text = (((dic[1].Child as StackPanel).Tag) as PageInfo).Progress;           
+                slots[1].Child = pageprovider.GetPage(CurrentPageInfo.StartIndex, CurrentPageInfo.ChapterIndex);
+                txtPercentage.Text = (((slots[1].Child as StackPanel).Tag) as PageInfo).Progress;           
                 Thread thread = new Thread(LoadNext);
                 thread.IsBackground = true;
                 thread.Start();
@@ -1176,9 +1176,9 @@ namespace Galdalio.elleRia
         {
             if (CurrentTheme.PageTransition == TransitionWay.左右滑动)
             {
-                if (dic[1].Child != null)//Move
+                if (slots[1].Child != null)//Move
                 {
-                    CurrentPageInfo = (dic[1].Child as StackPanel).Tag as PageInfo;
+                    CurrentPageInfo = (slots[1].Child as StackPanel).Tag as PageInfo;
                 }
 
             }
@@ -1237,8 +1237,8 @@ namespace Galdalio.elleRia
 
             if (CurrentTheme.PageTransition == TransitionWay.左右滑动)
             {
-                dic[1].Child = pageprovider.GetPage(offset, ci);
-                PageInfo info = (dic[1].Child as StackPanel).Tag as PageInfo;
+                slots[1].Child = pageprovider.GetPage(offset, ci);
+                PageInfo info = (slots[1].Child as StackPanel).Tag as PageInfo;
                 txtPercentage.Text = info.Progress;
                 isMark(info);        
                 Thread thread = new Thread(LoadNext);
@@ -1299,9 +1299,9 @@ namespace Galdalio.elleRia
         {
             if (CurrentTheme.PageTransition == TransitionWay.左右滑动)
             {
-                if (dic[1].Child != null)//Move
+                if (slots[1].Child != null)//Move
                 {
-                    CurrentPageInfo = (dic[1].Child as StackPanel).Tag as PageInfo;
+                    CurrentPageInfo = (slots[1].Child as StackPanel).Tag as PageInfo;
                 }
 
             }
@@ -1322,11 +1322,11 @@ namespace Galdalio.elleRia
         /// May be called off the UI thread, so the popup is opened or closed through the
         /// dispatcher.
         /// </summary>
-        private void SetProgress(bool b)
+        private void SetProgress(bool show)
         {
             Dispatcher.BeginInvoke(() =>
                 {
-                Progress.IsOpen = b;
+                Progress.IsOpen = show;
                 });
         }
 
@@ -1343,9 +1343,9 @@ namespace Galdalio.elleRia
                 this.Forbidden(false);
                 if (CurrentTheme.PageTransition == TransitionWay.左右滑动)
                 {
-                    if (dic[1].Child != null)//Move
+                    if (slots[1].Child != null)//Move
                     {
-                        CurrentPageInfo = (dic[1].Child as StackPanel).Tag as PageInfo;
+                        CurrentPageInfo = (slots[1].Child as StackPanel).Tag as PageInfo;
                     }
 
                 }
