@@ -90,7 +90,7 @@ namespace Galdalio.elleRia
             }
             // Track fill grows 280 px over the 10..100 range, e.g. Value 55 gives (55-10)*280/90 =
             // 140.
-            b.Width = Math.Round((Value-10) * 280 / 90);
+            fillBar.Width = Math.Round((Value-10) * 280 / 90);
             txtValue.Text = Math.Round(Value).ToString();
             // The thumb travels only 265 px (track 280 minus the 15 px thumb), so at Value 100 it
             // sits at X 265 and stays inside the track.

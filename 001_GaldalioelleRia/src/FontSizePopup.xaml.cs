@@ -69,7 +69,7 @@ namespace Galdalio.elleRia
             }
             // The bar grows 8.75 units per point above 18, reaching 280 at size 50; the thumb
             // moves 8.28125 per point, reaching 265.
-            b.Width = Math.Round((d - 18) * 8.75);
+            fillBar.Width = Math.Round((d - 18) * 8.75);
             txtValue.Text = Math.Round(d).ToString();
             HuaKuaiWeiZhi.X = Math.Round((d - 18) * 8.28125);
         }

@@ -67,7 +67,7 @@ namespace Galdalio.elleRia
             Value = d;
             // The fill bar is 2.8 units per percent, 280 wide at 100, while the thumb moves only
             // 2.65 per percent.
-            b.Width = Math.Round(d * 2.8, 2);
+            fillBar.Width = Math.Round(d * 2.8, 2);
             txtValue.Text = string.Format("{0:F2}", (d));
             HuaKuaiWeiZhi.X = Math.Round(d * 2.65, 2);
         }

@@ -18,8 +18,8 @@ namespace Galdalio.elleRia
         /// </summary>
         public double Value
         {
-            get { return b.Width; }
-            set { b.Width = value; }
+            get { return fillBar.Width; }
+            set { fillBar.Width = value; }
         }
     }
 }
