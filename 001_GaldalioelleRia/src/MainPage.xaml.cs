@@ -318,11 +318,11 @@ namespace Galdalio.elleRia
             Deployment.Current.Dispatcher.BeginInvoke(() =>
             {
                 // The thread is started from a dispatcher callback but runs in the background.
-                new System.Threading.Thread(thread) { IsBackground = true }.Start(mBook);
+                new System.Threading.Thread(RunDownload) { IsBackground = true }.Start(mBook);
             });
         }
 
-        private void thread(object o)
+        private void RunDownload(object o)
         {
             Book mBook = o as Book;
             DownloadThread thread = new DownloadThread();
@@ -566,7 +566,7 @@ namespace Galdalio.elleRia
                     }
                     else if (Visibility.Visible == mBook.bMenuStart)
                     {
-                        new System.Threading.Thread(thread) { IsBackground = true }.Start(mBook);
+                        new System.Threading.Thread(RunDownload) { IsBackground = true }.Start(mBook);
                     }
                     else
                     {

@@ -42,9 +42,9 @@ namespace Galdalio.elleRia.View
             bookmarksListBox.ItemsSource = book.Bookmarks.OrderByDescending(m => m.DateTime);
             // The thread only defers the scroll, which is posted back to the UI thread, so the
             // list can build its ScrollViewer first.
-            new Thread(BookInfos_Loaded) { IsBackground = true }.Start();
+            new Thread(ScrollToCurrentChapter) { IsBackground = true }.Start();
         }
-        void BookInfos_Loaded()
+        void ScrollToCurrentChapter()
         {
             Dispatcher.BeginInvoke(() =>
             {

@@ -279,7 +279,7 @@ namespace Galdalio.elleRia.View
                 canvas.Children.Add(tb);
 
                 canvas.Tag = item;
-                canvas.Tap += new EventHandler<System.Windows.Input.GestureEventArgs>(c_Tap);
+                canvas.Tap += new EventHandler<System.Windows.Input.GestureEventArgs>(ThemeTile_Tap);
                 AllTheme.Children.Add(canvas);
             }
         }
@@ -289,9 +289,9 @@ namespace Galdalio.elleRia.View
         /// exactly one tile looks selected. The tapped theme is previewed and saved through the
         /// theme service, but CurrentTheme changes only when the popup closes.
         /// </summary>
-        void c_Tap(object sender, System.Windows.Input.GestureEventArgs e)
+        void ThemeTile_Tap(object sender, System.Windows.Input.GestureEventArgs e)
         {
-            Canvas sl = sender as Canvas;
+            Canvas tile = sender as Canvas;
             ImageBrush imgBrush3 = new ImageBrush();
             imgBrush3.ImageSource = ts.GetBitmapImageByName("/Images/主题1.png");
             foreach (var item in AllTheme.Children)
@@ -300,19 +300,19 @@ namespace Galdalio.elleRia.View
                 c.Background = imgBrush3;
             }
 
-            Theme chChangeColor = sl.Tag as Theme;
+            Theme tappedTheme = tile.Tag as Theme;
             ImageBrush imgBrush2 = new ImageBrush();
             imgBrush2.ImageSource = ts.GetBitmapImageByName("/Images/主题2.png");
 
-            sl.Background = imgBrush2;
+            tile.Background = imgBrush2;
 
-            FrameworkElement fe = bookViewer.ChangeTheme(chChangeColor);
+            FrameworkElement fe = bookViewer.ChangeTheme(tappedTheme);
             ImageBrush imgBrush = new ImageBrush();
-            imgBrush.ImageSource = ts.GetBitmapImageByName(chChangeColor.Background);
+            imgBrush.ImageSource = ts.GetBitmapImageByName(tappedTheme.Background);
             imgBrush.Opacity = CurrentBookInfo.Brightness / 100.0;
             VisualEffect.Background = imgBrush;
             VisualEffect.Child = (fe);
-            if (chChangeColor.PageTransition == TransitionWay.左右滑动)
+            if (tappedTheme.PageTransition == TransitionWay.左右滑动)
             {
                 image1.Visibility = System.Windows.Visibility.Visible;
                 image2.Visibility = System.Windows.Visibility.Collapsed;
@@ -323,8 +323,8 @@ namespace Galdalio.elleRia.View
                 image1.Visibility = System.Windows.Visibility.Collapsed;
             }
 
-            selectTheme = chChangeColor;
-            ts.SetCurrentTheme(chChangeColor);
+            selectTheme = tappedTheme;
+            ts.SetCurrentTheme(tappedTheme);
             bookViewer.IsStyle = true;
         }
 

@@ -24,7 +24,7 @@ namespace Galdalio.elleRia.View
         /// Renames the category given by the RenameId query value, after checking the name is not
         /// empty, the category is not id 0, and no category already has the name.
         /// </summary>
-        private void appbarAddBookType_Click(object sender, EventArgs e)
+        private void appbarRename_Click(object sender, EventArgs e)
         { 
             // Throws if RenameId is missing or not an integer.
             int RenameId=int.Parse(NavigationContext.QueryString["RenameId"]);
