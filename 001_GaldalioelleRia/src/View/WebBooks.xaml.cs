@@ -983,7 +983,7 @@ namespace Galdalio.elleRia.View
                             MessageBox.Show(loginReply.Data.Message);
                             break;
                         case "charging": ChargingDownChapter(content); break;
-                        case "free": FreeDownCheater(content); break;
+                        case "free": FreeDownChapter(content); break;
                     }
                 }
                 catch (Exception ex) { }
@@ -1179,7 +1179,7 @@ namespace Galdalio.elleRia.View
             { }
         }
 
-        private void FreeDownCheater(string content)
+        private void FreeDownChapter(string content)
         {
             try
             {
@@ -1296,9 +1296,9 @@ namespace Galdalio.elleRia.View
         {
             RegisterAction jsonAction = JsonConvert.DeserializeObject<RegisterAction>(content);
             String registerurl = jsonAction.Data.CheckUrl;
-            WebClient loginClient = new WebClient();
-            loginClient.DownloadStringAsync(new Uri(registerurl));
-            loginClient.DownloadStringCompleted += new DownloadStringCompletedEventHandler(registerAction_DownloadStringCompleted);
+            WebClient registerClient = new WebClient();
+            registerClient.DownloadStringAsync(new Uri(registerurl));
+            registerClient.DownloadStringCompleted += new DownloadStringCompletedEventHandler(registerAction_DownloadStringCompleted);
         }
 
         private void registerAction_DownloadStringCompleted(object sender, DownloadStringCompletedEventArgs e)
@@ -1342,10 +1342,10 @@ namespace Galdalio.elleRia.View
             {
                 if (CommonHelper.IsLogin)
                 {
-                    WebClient collectAction = new WebClient();
+                    WebClient collectClient = new WebClient();
                     CollectAction model = JsonConvert.DeserializeObject<CollectAction>(content);
-                    collectAction.DownloadStringAsync(new Uri(model.Data.Url + CommonHelper.AddParameters));
-                    collectAction.DownloadStringCompleted += new DownloadStringCompletedEventHandler(
+                    collectClient.DownloadStringAsync(new Uri(model.Data.Url + CommonHelper.AddParameters));
+                    collectClient.DownloadStringCompleted += new DownloadStringCompletedEventHandler(
                        (object s, DownloadStringCompletedEventArgs e) =>
                        {
                            try
@@ -1538,7 +1538,7 @@ namespace Galdalio.elleRia.View
 
         private void Classification_Click(object sender, EventArgs e)
         {
-            Classification1();
+            ShowClassification();
         }
 
         private void people_Click(object sender, EventArgs e)
@@ -1548,10 +1548,10 @@ namespace Galdalio.elleRia.View
 
         private void Ranking_Click(object sender, EventArgs e)
         {
-            Ranking1();
+            ShowRanking();
         }
 
-        private void Classification1()
+        private void ShowClassification()
         {
             if (CommonHelper.ClassificationUrl != null)
                 webBrowser1.Navigate(new Uri(CommonHelper.ClassificationUrl + CommonHelper.AddParameters));
@@ -1559,7 +1559,7 @@ namespace Galdalio.elleRia.View
                 webBrowser1.Navigate(new Uri(CommonHelper.Classification + CommonHelper.AddParameters));
         }
 
-        private void Ranking1()
+        private void ShowRanking()
         {
             if (CommonHelper.RankingUrl != null)
                 webBrowser1.Navigate(new Uri(CommonHelper.RankingUrl + CommonHelper.AddParameters));
