@@ -248,30 +248,30 @@ namespace Galdalio.elleRia
             bookInfo.IsDownCharge = false;
             bookinfoopera.CreateInfo(bookInfo);
         }
-        private void CopyFromContentToStorage(string assemblyName, string dbName)
+        private void CopyFromContentToStorage(string assemblyName, string fileName)
         {
             IsolatedStorageFile storage = IsolatedStorageFile.GetUserStoreForApplication();
 
             // The pack URI points at a Books folder compiled into the assembly; GetResourceStream
             // returns null for a name that is not bundled, and the next line then throws.
-            StreamResourceInfo resourseStreamInfo = Application.GetResourceStream(new Uri("/" + assemblyName + ";component/Books/" + dbName, UriKind.Relative));
+            StreamResourceInfo resourseStreamInfo = Application.GetResourceStream(new Uri("/" + assemblyName + ";component/Books/" + fileName, UriKind.Relative));
             Stream resource_Stream = resourseStreamInfo.Stream;
 
             // OpenOrCreate does not truncate, so if a longer file with this name is already in
             // storage, its trailing bytes stay after the copied content.
-            IsolatedStorageFileStream databaseStream = new IsolatedStorageFileStream(dbName, FileMode.OpenOrCreate, FileAccess.Write, storage);
+            IsolatedStorageFileStream fileStream = new IsolatedStorageFileStream(fileName, FileMode.OpenOrCreate, FileAccess.Write, storage);
 
             try
             {
                 resource_Stream.Position = 0;
-                CopyStream(resource_Stream, databaseStream);
-                databaseStream.Flush();
+                CopyStream(resource_Stream, fileStream);
+                fileStream.Flush();
             }
             finally
             {
-                databaseStream.Close();
+                fileStream.Close();
                 resource_Stream.Close();
-                databaseStream.Dispose();
+                fileStream.Dispose();
                 storage.Dispose();
             }
                 

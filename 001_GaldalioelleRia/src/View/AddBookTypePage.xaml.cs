@@ -33,7 +33,7 @@ namespace Galdalio.elleRia.View
             {
                 BookTypeName=textBoxBookTypeName.Text.Trim(),
             };
-            BookTypeService bookServer = new BookTypeService();
+            BookTypeService bookTypeService = new BookTypeService();
             if (bookType.BookTypeName=="")
             {
                 MessageBox.Show("名字不能为空。");
@@ -51,7 +51,7 @@ namespace Galdalio.elleRia.View
                 }
                 // Insertion happens only after the whole list was checked, and the page closes
                 // only after a successful insert.
-                bookServer.Insert(bookType);
+                bookTypeService.Insert(bookType);
                 NavigationService.GoBack();
             } 
         }

@@ -7,7 +7,7 @@ namespace Galdalio.elleRia.View
     /// </summary>
     public class MyColor
     {
-                 public Brush ColorString{get;set;}
+                 public Brush ColorBrush{get;set;}
                  public Color ColorValue{get;set;}
                  public string ColorName { get; set; }
     }

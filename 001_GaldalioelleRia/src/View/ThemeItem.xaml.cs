@@ -32,15 +32,15 @@ namespace Galdalio.elleRia.View
         string[] ErrorString = { "?", "\"", "/", ".", ",", "*", "<", ">", "|" };
         List<MyColor> myColors = new List<MyColor>()
         {
-            new MyColor(){ColorName="统一",ColorString=new System.Windows.Media.SolidColorBrush(Color.FromArgb(0xFF,0x00,0x25,0x55)),ColorValue=Color.FromArgb(0xFF,0x00,0x25,0x55)},
-            new MyColor(){ColorName="经典",ColorString=new SolidColorBrush(Color.FromArgb(0xFF,0x00,0x00,0x00)),ColorValue=Color.FromArgb(0xFF,0x00,0x00,0x00)},
-            new MyColor(){ColorName="护眼",ColorString=new SolidColorBrush(Color.FromArgb(0xFF,0x0B,0x37,0x00)),ColorValue=Color.FromArgb(0xFF,0x0B,0x37,0x00)},
-            new MyColor(){ColorName="华丽",ColorString=new SolidColorBrush(Color.FromArgb(0xFF,0x55,0x2C,0x00)),ColorValue=Color.FromArgb(0xFF,0x55,0x2C,0x00)},
-            new MyColor(){ColorName="夜间",ColorString=new SolidColorBrush(Color.FromArgb(0xFF,0x66,0x63,0x58)),ColorValue=Color.FromArgb(0xFF,0x66,0x63,0x58)},
-            new MyColor(){ColorName="浅桔",ColorString=new SolidColorBrush(Color.FromArgb(0xFF,0xC4,0xAE,0x83)),ColorValue=Color.FromArgb(0xFF,0xC4,0xAE,0x83)},
-            new MyColor(){ColorName="淡灰",ColorString=new SolidColorBrush(Color.FromArgb(0xFF,0x8A,0x8A,0x8A)),ColorValue=Color.FromArgb(0xFF,0x8A,0x8A,0x8A)},
-            new MyColor(){ColorName="米黄",ColorString=new SolidColorBrush(Color.FromArgb(0xFF,0xB4,0xAF,0x8C)),ColorValue=Color.FromArgb(0xFF,0xB4,0xAF,0x8C)},
-            new MyColor(){ColorName="肉粉",ColorString=new SolidColorBrush(Color.FromArgb(0xFF,0xC8,0xAF,0xA0)),ColorValue=Color.FromArgb(0xFF,0xC8,0xAF,0xA0)}
+            new MyColor(){ColorName="统一",ColorBrush=new System.Windows.Media.SolidColorBrush(Color.FromArgb(0xFF,0x00,0x25,0x55)),ColorValue=Color.FromArgb(0xFF,0x00,0x25,0x55)},
+            new MyColor(){ColorName="经典",ColorBrush=new SolidColorBrush(Color.FromArgb(0xFF,0x00,0x00,0x00)),ColorValue=Color.FromArgb(0xFF,0x00,0x00,0x00)},
+            new MyColor(){ColorName="护眼",ColorBrush=new SolidColorBrush(Color.FromArgb(0xFF,0x0B,0x37,0x00)),ColorValue=Color.FromArgb(0xFF,0x0B,0x37,0x00)},
+            new MyColor(){ColorName="华丽",ColorBrush=new SolidColorBrush(Color.FromArgb(0xFF,0x55,0x2C,0x00)),ColorValue=Color.FromArgb(0xFF,0x55,0x2C,0x00)},
+            new MyColor(){ColorName="夜间",ColorBrush=new SolidColorBrush(Color.FromArgb(0xFF,0x66,0x63,0x58)),ColorValue=Color.FromArgb(0xFF,0x66,0x63,0x58)},
+            new MyColor(){ColorName="浅桔",ColorBrush=new SolidColorBrush(Color.FromArgb(0xFF,0xC4,0xAE,0x83)),ColorValue=Color.FromArgb(0xFF,0xC4,0xAE,0x83)},
+            new MyColor(){ColorName="淡灰",ColorBrush=new SolidColorBrush(Color.FromArgb(0xFF,0x8A,0x8A,0x8A)),ColorValue=Color.FromArgb(0xFF,0x8A,0x8A,0x8A)},
+            new MyColor(){ColorName="米黄",ColorBrush=new SolidColorBrush(Color.FromArgb(0xFF,0xB4,0xAF,0x8C)),ColorValue=Color.FromArgb(0xFF,0xB4,0xAF,0x8C)},
+            new MyColor(){ColorName="肉粉",ColorBrush=new SolidColorBrush(Color.FromArgb(0xFF,0xC8,0xAF,0xA0)),ColorValue=Color.FromArgb(0xFF,0xC8,0xAF,0xA0)}
         };
         List<MyTransition> myTransition = new List<MyTransition>()
         {
@@ -484,7 +484,7 @@ namespace Galdalio.elleRia.View
             textBlockColor.Text = newMycolor.ColorName;
             // The preview uses the palette's own brush, while the swatch gets a fresh brush built
             // from ColorValue.
-            txtShow.Foreground = newMycolor.ColorString;
+            txtShow.Foreground = newMycolor.ColorBrush;
             // The app bar is hidden while an overlay is open, so it is shown again when a choice
             // is made.
             this.ApplicationBar.IsVisible = true;
