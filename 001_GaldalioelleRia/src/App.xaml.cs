@@ -329,8 +329,8 @@ namespace Galdalio.elleRia
                     PageTransition = TransitionWay.左右滑动,
                     Background = "/Images/Background/b1.jpg",
                     Foreground = System.Windows.Media.Color.FromArgb(255, 0, 37, 85),
-                    FontSize = (Double)25,
-                    Brightness = (Double)100
+                    FontSize = 25,
+                    Brightness = 100
                 });
                 themeList.Add(new Theme
                 {
@@ -341,8 +341,8 @@ namespace Galdalio.elleRia
                     PageTransition = TransitionWay.上下滑动,
                     Background = "/Images/Background/b2.jpg",
                     Foreground = System.Windows.Media.Colors.Black,
-                    FontSize = (Double)25,
-                    Brightness = (Double)100
+                    FontSize = 25,
+                    Brightness = 100
                 });
 
                 themeList.Add(new Theme
@@ -354,8 +354,8 @@ namespace Galdalio.elleRia
                     PageTransition = TransitionWay.左右滑动,
                     Background = "/Images/Background/b3.jpg",
                     Foreground = System.Windows.Media.Color.FromArgb(255, 11, 55, 0),
-                    FontSize = (Double)25,
-                    Brightness = (Double)100
+                    FontSize = 25,
+                    Brightness = 100
                 });
                 
 
@@ -368,8 +368,8 @@ namespace Galdalio.elleRia
                     PageTransition = TransitionWay.左右滑动,
                     Background = "/Images/Background/b5.jpg",
                     Foreground = System.Windows.Media.Color.FromArgb(255, 102, 99, 88),
-                    FontSize = (Double)25,
-                    Brightness = (Double)100
+                    FontSize = 25,
+                    Brightness = 100
                 });
 
                 // The whole list is stored as one settings value, so the Theme type must be

@@ -161,7 +161,7 @@ namespace Galdalio.elleRia
             }
             else
             {
-                var point1 = e.GetPosition((UIElement)ModelSlider);
+                var point1 = e.GetPosition(ModelSlider);
                 // Tap maps X by 280/90 from the track's minimum of 10, as Check lays out the fill,
                 // e.g. X 140 gives 55.
                 Value = point1.X / (280.0 / 90.0) + 10;

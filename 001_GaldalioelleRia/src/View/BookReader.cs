@@ -579,7 +579,7 @@ namespace Galdalio.elleRia.View
         }
         void JumpOperate()
         {
-            double percent = Convert.ToDouble(JumpPage.Value);
+            double percent = JumpPage.Value;
             percent = Math.Round(percent, 2);
             int index = 0;
             // At 99.99 percent or more the jump lands half a page container before the end,

@@ -630,7 +630,7 @@ namespace Galdalio.elleRia.View
                                 {
                                     foreach (ChapterListModel model in mChapterlist)
                                     {
-                                        if (chapterIndex == (long)model.chapter_index1)
+                                        if (chapterIndex == model.chapter_index1)
                                         {
                                             toReadBook(book.BookName, chapterIndex, "本地");
                                             canvas1.Visibility = Visibility.Collapsed;
