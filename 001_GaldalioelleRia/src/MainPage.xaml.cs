@@ -933,7 +933,7 @@ namespace Galdalio.elleRia
                         {
                             if (e.Error == null)
                             {
-                                string reply = e.Result.ToString();
+                                string reply = e.Result;
                                 // Expects an XML reply whose root has a chapterCnt child. Any
                                 // other reply (a maintenance page, say) is ignored, as a failed
                                 // request is.

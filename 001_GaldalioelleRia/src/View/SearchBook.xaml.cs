@@ -41,7 +41,7 @@ namespace Galdalio.elleRia.View
             {
             // Matching is a case-sensitive substring test; an empty keyword lists every downloaded
             // book.
-            this.itemsControl.ItemsSource = books.Where(o => o.BookName.Contains(this.textBoxKeyWord.Text.ToString()));
+            this.itemsControl.ItemsSource = books.Where(o => o.BookName.Contains(this.textBoxKeyWord.Text));
             }
             base.OnNavigatedTo(e);
         }
@@ -62,7 +62,7 @@ namespace Galdalio.elleRia.View
             {
                 // The query is lazy, so Count and the ItemsSource binding each run the filter
                 // again.
-                var matches = books.Where(o => o.BookName.Contains(this.textBoxKeyWord.Text.ToString()));
+                var matches = books.Where(o => o.BookName.Contains(this.textBoxKeyWord.Text));
                 if (matches.Count() != 0)
                 {
                     this.textBlock2.Text = "";

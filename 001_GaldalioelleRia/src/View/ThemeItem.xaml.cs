@@ -181,7 +181,7 @@ namespace Galdalio.elleRia.View
                 newTheme.Name = e.Result.Trim();
                 newTheme.IsCurrent = false;
                 newTheme.ThemeType = false;
-                if (textBlockTransition.Text.ToString() == "上下滑动")
+                if (textBlockTransition.Text == "上下滑动")
                 {
                     newTheme.PageTransition = TransitionWay.上下滑动;
                 }
@@ -351,7 +351,7 @@ namespace Galdalio.elleRia.View
                             newTheme.Name = e.Result.Trim();
                             newTheme.IsCurrent = false;
                             newTheme.ThemeType = false;
-                            if (textBlockTransition.Text.ToString() == "上下滑动")
+                            if (textBlockTransition.Text == "上下滑动")
                             {
                                 newTheme.PageTransition = TransitionWay.上下滑动;
                             }
@@ -432,7 +432,7 @@ namespace Galdalio.elleRia.View
             newTheme = new Theme();
             newTheme.Name = currentTheme.Name;
             newTheme.Foreground = newColor;
-            if (textBlockTransition.Text.ToString() == "上下滑动")
+            if (textBlockTransition.Text == "上下滑动")
             {
                 newTheme.PageTransition = TransitionWay.上下滑动;
             }

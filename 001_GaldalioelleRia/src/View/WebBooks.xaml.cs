@@ -383,7 +383,7 @@ namespace Galdalio.elleRia.View
                                     return;
                                 }
 
-                                LoginName loginName = JsonConvert.DeserializeObject<LoginName>(e.Result.ToString());
+                                LoginName loginName = JsonConvert.DeserializeObject<LoginName>(e.Result);
                                 if (loginName == null) return;
                                 CommonHelper.rgt = loginName.data.registertype;
                                 CommonHelper.LoginName = loginName.data.UserName;
@@ -455,7 +455,7 @@ namespace Galdalio.elleRia.View
             {
                 if (webBrowser1.Source.AbsoluteUri != null)
                 {
-                    webBrowser1.Navigate(new Uri(webBrowser1.Source.AbsoluteUri.ToString()));
+                    webBrowser1.Navigate(new Uri(webBrowser1.Source.AbsoluteUri));
                     webBrowser1.InvokeScript("eval", "location.reload()");
                 }
             }
@@ -1310,7 +1310,7 @@ namespace Galdalio.elleRia.View
                     MessageBox.Show("网络错误，请稍候重试。");
                     return;
                 }
-                RegisterResult model = JsonConvert.DeserializeObject<RegisterResult>(e.Result.ToString());
+                RegisterResult model = JsonConvert.DeserializeObject<RegisterResult>(e.Result);
                 if (model.Data.Flag == "Y")
                 {
                     ProFileHelp.createFile("userName.dat", model.Data.registerType + "\r\n" + model.Data.UserName);
