@@ -420,7 +420,6 @@ namespace Galdalio.elleRia.View
                                     book.DownloadPercent = 100;
                                     book.UpdateImageVisibility = System.Windows.Visibility.Visible;
 
-                                    BookInfo bookinfo = new BookInfo();
                                     bio.CreateInfo(book.BookFileName, (int)book.BookId);
                                     // The list is checked again before inserting so the same file
                                     // is never added twice.

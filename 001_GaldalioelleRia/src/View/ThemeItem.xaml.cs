@@ -192,8 +192,7 @@ namespace Galdalio.elleRia.View
                 newTheme.Foreground = newColor;
                 // New themes always start at font size 25, whatever the source theme used.
                 newTheme.FontSize = 25;
-                List<Theme> ThemeList = new List<Theme>();
-                ThemeList = themeService.GetAllTheme();
+                List<Theme> ThemeList = themeService.GetAllTheme();
                 // The name was already trimmed, so an input made only of spaces ends up here.
                 if (newTheme.Name.Trim() == "")
                 {
@@ -361,8 +360,7 @@ namespace Galdalio.elleRia.View
                             }
                             newTheme.Foreground = newColor;
                             newTheme.FontSize = 25;
-                            List<Theme> ThemeList = new List<Theme>();
-                            ThemeList = themeService.GetAllTheme();
+                            List<Theme> ThemeList = themeService.GetAllTheme();
                             if (newTheme.Name.Trim() == "")
                             {
                                 MessageBox.Show("主题名字不能为空。");

@@ -723,8 +723,7 @@ namespace Galdalio.elleRia.View
                                     tempBook.BookId = (uint)int.Parse(mJsonDownloadREQ.Data.FileId);
                                     tempBook.DownloadPercent = 100;
 
-                                    BookInfo bookinfo = new BookInfo();
-                                    bookinfo = bio.CreateInfo(tempBook.BookFileName, (int)tempBook.BookId);
+                                    BookInfo bookinfo = bio.CreateInfo(tempBook.BookFileName, (int)tempBook.BookId);
 
                                     isDownChapter = false;                                    
                                     string fileName = tempBook.BookFileName.Replace(".ebk3", ".jpg");
@@ -1060,8 +1059,7 @@ namespace Galdalio.elleRia.View
                         tempBook.DownloadPercent = 100;
                         tempBook.UpdateImageVisibility = Visibility.Visible;
 
-                        BookInfo info = new BookInfo();
-                        CurrentBookInfo.bookinfo = info = bio.CreateInfo(tempBook.BookFileName, (int)tempBook.BookId);
+                        CurrentBookInfo.bookinfo = bio.CreateInfo(tempBook.BookFileName, (int)tempBook.BookId);
                         string bookflieName = CurrentBookInfo.bookinfo.FileName;
                         try
                         {
@@ -1099,8 +1097,7 @@ namespace Galdalio.elleRia.View
 
                     
 
-                    BookInfo info = new BookInfo();
-                    info = bio.CreateInfo(tempBook.BookFileName, (int)tempBook.BookId);
+                    BookInfo info = bio.CreateInfo(tempBook.BookFileName, (int)tempBook.BookId);
 
                     try
                     {
