@@ -582,8 +582,7 @@ namespace Galdalio.elleRia
                                     return false;
                                 }
                                 this.isSee = false;
-                                bool a = CommonHelper.ReadBook(mBook);
-                                return a;
+                                return CommonHelper.ReadBook(mBook);
                             }
                         }
 

@@ -57,8 +57,7 @@ namespace Galdalio.elleRia.View
                             if (!isSee)
                                 return false;
                             this.isSee = false;
-                            bool isCorr = CommonHelper.ReadBook(mBook);
-                            return isCorr;
+                            return CommonHelper.ReadBook(mBook);
                         }
                     }, (obj) =>
                     {
