@@ -1,4 +1,3 @@
-#define DEBUG
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -928,11 +927,6 @@ namespace Galdalio.elleRia
             // Hold does nothing beyond marking the event handled.
             if (!gestureAllowed)
                 return;
-            if (viewerTouchMode == ViewerTouchMode.Reading && e.OriginalSource is TextBlock)
-            {
-                var tb = e.OriginalSource as TextBlock;
-                WordInfo txt = tb.Tag as WordInfo;
-            }
             e.Handled = true;
         }
         #endregion
