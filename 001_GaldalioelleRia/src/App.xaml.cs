@@ -248,30 +248,30 @@ namespace Galdalio.elleRia
             bookInfo.IsDownCharge = false;
             bookinfoopera.CreateInfo(bookInfo);
         }
-        private void CopyFromContentToStorage(string assemblyName, string dbName)
+        private void CopyFromContentToStorage(string assemblyName, string fileName)
         {
             IsolatedStorageFile storage = IsolatedStorageFile.GetUserStoreForApplication();
 
             // The pack URI points at a Books folder compiled into the assembly; GetResourceStream
             // returns null for a name that is not bundled, and the next line then throws.
-            StreamResourceInfo resourseStreamInfo = Application.GetResourceStream(new Uri("/" + assemblyName + ";component/Books/" + dbName, UriKind.Relative));
+            StreamResourceInfo resourseStreamInfo = Application.GetResourceStream(new Uri("/" + assemblyName + ";component/Books/" + fileName, UriKind.Relative));
             Stream resource_Stream = resourseStreamInfo.Stream;
 
             // OpenOrCreate does not truncate, so if a longer file with this name is already in
             // storage, its trailing bytes stay after the copied content.
-            IsolatedStorageFileStream databaseStream = new IsolatedStorageFileStream(dbName, FileMode.OpenOrCreate, FileAccess.Write, storage);
+            IsolatedStorageFileStream fileStream = new IsolatedStorageFileStream(fileName, FileMode.OpenOrCreate, FileAccess.Write, storage);
 
             try
             {
                 resource_Stream.Position = 0;
-                CopyStream(resource_Stream, databaseStream);
-                databaseStream.Flush();
+                CopyStream(resource_Stream, fileStream);
+                fileStream.Flush();
             }
             finally
             {
-                databaseStream.Close();
+                fileStream.Close();
                 resource_Stream.Close();
-                databaseStream.Dispose();
+                fileStream.Dispose();
                 storage.Dispose();
             }
                 
@@ -329,8 +329,8 @@ namespace Galdalio.elleRia
                     PageTransition = TransitionWay.左右滑动,
                     Background = "/Images/Background/b1.jpg",
                     Foreground = System.Windows.Media.Color.FromArgb(255, 0, 37, 85),
-                    FontSize = (Double)25,
-                    Brightness = (Double)100
+                    FontSize = 25,
+                    Brightness = 100
                 });
                 themeList.Add(new Theme
                 {
@@ -341,8 +341,8 @@ namespace Galdalio.elleRia
                     PageTransition = TransitionWay.上下滑动,
                     Background = "/Images/Background/b2.jpg",
                     Foreground = System.Windows.Media.Colors.Black,
-                    FontSize = (Double)25,
-                    Brightness = (Double)100
+                    FontSize = 25,
+                    Brightness = 100
                 });
 
                 themeList.Add(new Theme
@@ -354,8 +354,8 @@ namespace Galdalio.elleRia
                     PageTransition = TransitionWay.左右滑动,
                     Background = "/Images/Background/b3.jpg",
                     Foreground = System.Windows.Media.Color.FromArgb(255, 11, 55, 0),
-                    FontSize = (Double)25,
-                    Brightness = (Double)100
+                    FontSize = 25,
+                    Brightness = 100
                 });
                 
 
@@ -368,8 +368,8 @@ namespace Galdalio.elleRia
                     PageTransition = TransitionWay.左右滑动,
                     Background = "/Images/Background/b5.jpg",
                     Foreground = System.Windows.Media.Color.FromArgb(255, 102, 99, 88),
-                    FontSize = (Double)25,
-                    Brightness = (Double)100
+                    FontSize = 25,
+                    Brightness = 100
                 });
 
                 // The whole list is stored as one settings value, so the Theme type must be

@@ -25,20 +25,20 @@ namespace Galdalio.elleRia
 
         private static void OnValuePropertyChanged(DependencyObject obj, DependencyPropertyChangedEventArgs args)
         {
-            var fm = obj as BrightRegulatePopup;
+            var popup = obj as BrightRegulatePopup;
             // Shows the raw value; Check later replaces it with the rounded one.
-            fm.txtValue.Text = args.NewValue.ToString();
+            popup.txtValue.Text = args.NewValue.ToString();
         }
 
-        bool dt = false;
+        bool isBlack = false;
 
         /// <summary>
         /// When true, all taps and drags are ignored.
         /// </summary>
         public bool IsBlack
         {
-            get { return dt; }
-            set { dt = value; }
+            get { return isBlack; }
+            set { isBlack = value; }
         }
 
         public BrightRegulatePopup()
@@ -90,7 +90,7 @@ namespace Galdalio.elleRia
             }
             // Track fill grows 280 px over the 10..100 range, e.g. Value 55 gives (55-10)*280/90 =
             // 140.
-            b.Width = Math.Round((Value-10) * 280 / 90);
+            fillBar.Width = Math.Round((Value-10) * 280 / 90);
             txtValue.Text = Math.Round(Value).ToString();
             // The thumb travels only 265 px (track 280 minus the 15 px thumb), so at Value 100 it
             // sits at X 265 and stays inside the track.
@@ -161,7 +161,7 @@ namespace Galdalio.elleRia
             }
             else
             {
-                var point1 = e.GetPosition((UIElement)ModelSlider);
+                var point1 = e.GetPosition(ModelSlider);
                 // Tap maps X by 280/90 from the track's minimum of 10, as Check lays out the fill,
                 // e.g. X 140 gives 55.
                 Value = point1.X / (280.0 / 90.0) + 10;

@@ -32,22 +32,22 @@ namespace Galdalio.elleRia.View
         string[] ErrorString = { "?", "\"", "/", ".", ",", "*", "<", ">", "|" };
         List<MyColor> myColors = new List<MyColor>()
         {
-            new MyColor(){ColorName="统一",ColorString=new System.Windows.Media.SolidColorBrush(Color.FromArgb(0xFF,0x00,0x25,0x55)),ColorValue=Color.FromArgb(0xFF,0x00,0x25,0x55)},
-            new MyColor(){ColorName="经典",ColorString=new SolidColorBrush(Color.FromArgb(0xFF,0x00,0x00,0x00)),ColorValue=Color.FromArgb(0xFF,0x00,0x00,0x00)},
-            new MyColor(){ColorName="护眼",ColorString=new SolidColorBrush(Color.FromArgb(0xFF,0x0B,0x37,0x00)),ColorValue=Color.FromArgb(0xFF,0x0B,0x37,0x00)},
-            new MyColor(){ColorName="华丽",ColorString=new SolidColorBrush(Color.FromArgb(0xFF,0x55,0x2C,0x00)),ColorValue=Color.FromArgb(0xFF,0x55,0x2C,0x00)},
-            new MyColor(){ColorName="夜间",ColorString=new SolidColorBrush(Color.FromArgb(0xFF,0x66,0x63,0x58)),ColorValue=Color.FromArgb(0xFF,0x66,0x63,0x58)},
-            new MyColor(){ColorName="浅桔",ColorString=new SolidColorBrush(Color.FromArgb(0xFF,0xC4,0xAE,0x83)),ColorValue=Color.FromArgb(0xFF,0xC4,0xAE,0x83)},
-            new MyColor(){ColorName="淡灰",ColorString=new SolidColorBrush(Color.FromArgb(0xFF,0x8A,0x8A,0x8A)),ColorValue=Color.FromArgb(0xFF,0x8A,0x8A,0x8A)},
-            new MyColor(){ColorName="米黄",ColorString=new SolidColorBrush(Color.FromArgb(0xFF,0xB4,0xAF,0x8C)),ColorValue=Color.FromArgb(0xFF,0xB4,0xAF,0x8C)},
-            new MyColor(){ColorName="肉粉",ColorString=new SolidColorBrush(Color.FromArgb(0xFF,0xC8,0xAF,0xA0)),ColorValue=Color.FromArgb(0xFF,0xC8,0xAF,0xA0)}
+            new MyColor(){ColorName="统一",ColorBrush=new System.Windows.Media.SolidColorBrush(Color.FromArgb(0xFF,0x00,0x25,0x55)),ColorValue=Color.FromArgb(0xFF,0x00,0x25,0x55)},
+            new MyColor(){ColorName="经典",ColorBrush=new SolidColorBrush(Color.FromArgb(0xFF,0x00,0x00,0x00)),ColorValue=Color.FromArgb(0xFF,0x00,0x00,0x00)},
+            new MyColor(){ColorName="护眼",ColorBrush=new SolidColorBrush(Color.FromArgb(0xFF,0x0B,0x37,0x00)),ColorValue=Color.FromArgb(0xFF,0x0B,0x37,0x00)},
+            new MyColor(){ColorName="华丽",ColorBrush=new SolidColorBrush(Color.FromArgb(0xFF,0x55,0x2C,0x00)),ColorValue=Color.FromArgb(0xFF,0x55,0x2C,0x00)},
+            new MyColor(){ColorName="夜间",ColorBrush=new SolidColorBrush(Color.FromArgb(0xFF,0x66,0x63,0x58)),ColorValue=Color.FromArgb(0xFF,0x66,0x63,0x58)},
+            new MyColor(){ColorName="浅桔",ColorBrush=new SolidColorBrush(Color.FromArgb(0xFF,0xC4,0xAE,0x83)),ColorValue=Color.FromArgb(0xFF,0xC4,0xAE,0x83)},
+            new MyColor(){ColorName="淡灰",ColorBrush=new SolidColorBrush(Color.FromArgb(0xFF,0x8A,0x8A,0x8A)),ColorValue=Color.FromArgb(0xFF,0x8A,0x8A,0x8A)},
+            new MyColor(){ColorName="米黄",ColorBrush=new SolidColorBrush(Color.FromArgb(0xFF,0xB4,0xAF,0x8C)),ColorValue=Color.FromArgb(0xFF,0xB4,0xAF,0x8C)},
+            new MyColor(){ColorName="肉粉",ColorBrush=new SolidColorBrush(Color.FromArgb(0xFF,0xC8,0xAF,0xA0)),ColorValue=Color.FromArgb(0xFF,0xC8,0xAF,0xA0)}
         };
         List<MyTransition> myTransition = new List<MyTransition>()
         {
             new MyTransition(){TransitionValue=TransitionWay.左右滑动},
             new MyTransition(){TransitionValue=TransitionWay.上下滑动},    
         };
-        bool b = false;
+        bool uiBound = false;
 
         public ThemeItem()
         {
@@ -64,7 +64,7 @@ namespace Galdalio.elleRia.View
             // BindUI runs only on the first navigation to this page. Returning from the photo
             // chooser calls OnNavigatedTo again, and rebinding would replace the picked photo and
             // colour with the stored theme.
-            if (!b)
+            if (!uiBound)
             {
                 BindUI();
             }
@@ -73,19 +73,19 @@ namespace Galdalio.elleRia.View
         }
         private void BindUI()
         {
-            b = true;
+            uiBound = true;
             // From here on currentTheme is the reference for change detection in appbarapply_Click
             // and the source of the background, name and font size kept by UpdateCustomTheme.
             currentTheme = themeService.SelectById(themeId);
             newColor = currentTheme.Foreground;
-            string s = currentTheme.Name;
+            string themeName = currentTheme.Name;
             // Names longer than 8 characters are cut for display, e.g. "abcdefghijk" shows as
             // "abcdefgh...".
-            if (s.Length > 8)
+            if (themeName.Length > 8)
             {
-                s = s.Substring(0, 8) + "...";
+                themeName = themeName.Substring(0, 8) + "...";
             }
-            textBlockThemeName.Text = "主题      " + s;
+            textBlockThemeName.Text = "主题      " + themeName;
             textBlockTransition.Text = currentTheme.PageTransition.ToString();
             // If no palette entry equals the stored foreground, textBlockColor keeps its previous
             // text.
@@ -99,9 +99,9 @@ namespace Galdalio.elleRia.View
             //背景
             ShowView.Source = GetBitmapImageByName(currentTheme.Background);
             // One brush is shared by the preview text and the swatch.
-            SolidColorBrush s2 = new SolidColorBrush(currentTheme.Foreground);
-            txtShow.Foreground = s2;
-            rcColor.Fill = s2;
+            SolidColorBrush foregroundBrush = new SolidColorBrush(currentTheme.Foreground);
+            txtShow.Foreground = foregroundBrush;
+            rcColor.Fill = foregroundBrush;
             txtShow.FontSize = currentTheme.FontSize;
         }
 
@@ -181,7 +181,7 @@ namespace Galdalio.elleRia.View
                 newTheme.Name = e.Result.Trim();
                 newTheme.IsCurrent = false;
                 newTheme.ThemeType = false;
-                if (textBlockTransition.Text.ToString() == "上下滑动")
+                if (textBlockTransition.Text == "上下滑动")
                 {
                     newTheme.PageTransition = TransitionWay.上下滑动;
                 }
@@ -192,8 +192,7 @@ namespace Galdalio.elleRia.View
                 newTheme.Foreground = newColor;
                 // New themes always start at font size 25, whatever the source theme used.
                 newTheme.FontSize = 25;
-                List<Theme> ThemeList = new List<Theme>();
-                ThemeList = themeService.GetAllTheme();
+                List<Theme> ThemeList = themeService.GetAllTheme();
                 // The name was already trimmed, so an input made only of spaces ends up here.
                 if (newTheme.Name.Trim() == "")
                 {
@@ -351,7 +350,7 @@ namespace Galdalio.elleRia.View
                             newTheme.Name = e.Result.Trim();
                             newTheme.IsCurrent = false;
                             newTheme.ThemeType = false;
-                            if (textBlockTransition.Text.ToString() == "上下滑动")
+                            if (textBlockTransition.Text == "上下滑动")
                             {
                                 newTheme.PageTransition = TransitionWay.上下滑动;
                             }
@@ -361,8 +360,7 @@ namespace Galdalio.elleRia.View
                             }
                             newTheme.Foreground = newColor;
                             newTheme.FontSize = 25;
-                            List<Theme> ThemeList = new List<Theme>();
-                            ThemeList = themeService.GetAllTheme();
+                            List<Theme> ThemeList = themeService.GetAllTheme();
                             if (newTheme.Name.Trim() == "")
                             {
                                 MessageBox.Show("主题名字不能为空。");
@@ -432,7 +430,7 @@ namespace Galdalio.elleRia.View
             newTheme = new Theme();
             newTheme.Name = currentTheme.Name;
             newTheme.Foreground = newColor;
-            if (textBlockTransition.Text.ToString() == "上下滑动")
+            if (textBlockTransition.Text == "上下滑动")
             {
                 newTheme.PageTransition = TransitionWay.上下滑动;
             }
@@ -484,7 +482,7 @@ namespace Galdalio.elleRia.View
             textBlockColor.Text = newMycolor.ColorName;
             // The preview uses the palette's own brush, while the swatch gets a fresh brush built
             // from ColorValue.
-            txtShow.Foreground = newMycolor.ColorString;
+            txtShow.Foreground = newMycolor.ColorBrush;
             // The app bar is hidden while an overlay is open, so it is shown again when a choice
             // is made.
             this.ApplicationBar.IsVisible = true;

@@ -34,7 +34,7 @@ namespace Galdalio.elleRia.View
         private IsolatedStorageSettings _appseting = null;
         private Stack<Uri> history;
         private int chapterIndex;
-        private bool b = false;
+        private bool pageOpened = false;
         private bool isDownChapter = true;
         public string WebFrom = "";
         private bool gostate = true;
@@ -62,7 +62,7 @@ namespace Galdalio.elleRia.View
                 base.OnNavigatedTo(e);
 
                 WebFrom = NavigationContext.QueryString["url"];
-                if (!b)
+                if (!pageOpened)
                 {
                     switch (WebFrom)
                     {
@@ -86,7 +86,7 @@ namespace Galdalio.elleRia.View
                     }
                 }                
 
-                b = true;
+                pageOpened = true;
             }
             catch (Exception ex)
             {
@@ -137,8 +137,8 @@ namespace Galdalio.elleRia.View
             isDownChapter = true;
             if (historyUsr.Count == 0)
             {
-                ApplicationBarIconButton btn2 = (ApplicationBarIconButton)ApplicationBar.Buttons[0];
-                btn2.IsEnabled = false;
+                ApplicationBarIconButton backButton = (ApplicationBarIconButton)ApplicationBar.Buttons[0];
+                backButton.IsEnabled = false;
             }
             else
             {
@@ -168,15 +168,15 @@ namespace Galdalio.elleRia.View
         {
             try
             {
-                ApplicationBarIconButton btn2 = (ApplicationBarIconButton)ApplicationBar.Buttons[0];
+                ApplicationBarIconButton backButton = (ApplicationBarIconButton)ApplicationBar.Buttons[0];
                 history = GetHistory();
                 if (history != null && history.Count > 0)
                 {
-                    btn2.IsEnabled = true;
+                    backButton.IsEnabled = true;
                 }
                 else
                 {
-                    btn2.IsEnabled = false;
+                    backButton.IsEnabled = false;
                 }
             }
             catch (Exception){}
@@ -355,10 +355,10 @@ namespace Galdalio.elleRia.View
                     {
                         using (IsolatedStorageFileStream isfs = isf.OpenFile("userName.dat", FileMode.Open, FileAccess.Read))
                         {
-                            using (StreamReader r = new StreamReader(isfs))
+                            using (StreamReader reader = new StreamReader(isfs))
                             {
-                                CommonHelper.rgt = r.ReadLine();
-                                CommonHelper.LoginName = r.ReadLine();
+                                CommonHelper.rgt = reader.ReadLine();
+                                CommonHelper.LoginName = reader.ReadLine();
                             }
                         }
                     }
@@ -383,7 +383,7 @@ namespace Galdalio.elleRia.View
                                     return;
                                 }
 
-                                LoginName loginName = JsonConvert.DeserializeObject<LoginName>(e.Result.ToString());
+                                LoginName loginName = JsonConvert.DeserializeObject<LoginName>(e.Result);
                                 if (loginName == null) return;
                                 CommonHelper.rgt = loginName.data.registertype;
                                 CommonHelper.LoginName = loginName.data.UserName;
@@ -455,7 +455,7 @@ namespace Galdalio.elleRia.View
             {
                 if (webBrowser1.Source.AbsoluteUri != null)
                 {
-                    webBrowser1.Navigate(new Uri(webBrowser1.Source.AbsoluteUri.ToString()));
+                    webBrowser1.Navigate(new Uri(webBrowser1.Source.AbsoluteUri));
                     webBrowser1.InvokeScript("eval", "location.reload()");
                 }
             }
@@ -531,9 +531,9 @@ namespace Galdalio.elleRia.View
 
 
         
-        public void callClient_alert(string aa)
+        public void callClient_alert(string message)
         {
-            MessageBox.Show(aa);
+            MessageBox.Show(message);
         }
 
         private void DownLoad(string content)
@@ -630,7 +630,7 @@ namespace Galdalio.elleRia.View
                                 {
                                     foreach (ChapterListModel model in mChapterlist)
                                     {
-                                        if (chapterIndex == (long)model.chapter_index1)
+                                        if (chapterIndex == model.chapter_index1)
                                         {
                                             toReadBook(book.BookName, chapterIndex, "本地");
                                             canvas1.Visibility = Visibility.Collapsed;
@@ -723,8 +723,7 @@ namespace Galdalio.elleRia.View
                                     tempBook.BookId = (uint)int.Parse(mJsonDownloadREQ.Data.FileId);
                                     tempBook.DownloadPercent = 100;
 
-                                    BookInfo bookinfo = new BookInfo();
-                                    bookinfo = bio.CreateInfo(tempBook.BookFileName, (int)tempBook.BookId);
+                                    BookInfo bookinfo = bio.CreateInfo(tempBook.BookFileName, (int)tempBook.BookId);
 
                                     isDownChapter = false;                                    
                                     string fileName = tempBook.BookFileName.Replace(".ebk3", ".jpg");
@@ -814,11 +813,11 @@ namespace Galdalio.elleRia.View
                 Book tempBook = null;
                 if(BookList.DataCollection != null)
                 {
-                    foreach(Book boo in BookList.DataCollection)
+                    foreach(Book book in BookList.DataCollection)
                     {
-                        if(boo.WebClientCover == sender as WebClient)
+                        if(book.WebClientCover == sender as WebClient)
                         {
-                            tempBook = boo;
+                            tempBook = book;
                         }
                     }
                 }
@@ -872,8 +871,8 @@ namespace Galdalio.elleRia.View
                 case "login":
                     canvas1.Visibility = Visibility.Collapsed;
                     ProgBar.Visibility = Visibility.Collapsed;
-                    JsonRSPLogin d = JsonConvert.DeserializeObject<JsonRSPLogin>(content);
-                    MessageBox.Show(d.Data.Message);
+                    JsonRSPLogin loginReply = JsonConvert.DeserializeObject<JsonRSPLogin>(content);
+                    MessageBox.Show(loginReply.Data.Message);
                     break;
                 case "charging": ChargingDown(content); break;
                 case "free": FreeDown(content); break;
@@ -979,11 +978,11 @@ namespace Galdalio.elleRia.View
                             canvas1.Visibility = Visibility.Collapsed;
                             ProgBar.Visibility = Visibility.Collapsed;
                             isDownChapter = true;
-                            JsonRSPLogin d = JsonConvert.DeserializeObject<JsonRSPLogin>(content);
-                            MessageBox.Show(d.Data.Message);
+                            JsonRSPLogin loginReply = JsonConvert.DeserializeObject<JsonRSPLogin>(content);
+                            MessageBox.Show(loginReply.Data.Message);
                             break;
                         case "charging": ChargingDownChapter(content); break;
-                        case "free": FreeDownCheater(content); break;
+                        case "free": FreeDownChapter(content); break;
                     }
                 }
                 catch (Exception ex) { }
@@ -1060,8 +1059,7 @@ namespace Galdalio.elleRia.View
                         tempBook.DownloadPercent = 100;
                         tempBook.UpdateImageVisibility = Visibility.Visible;
 
-                        BookInfo info = new BookInfo();
-                        CurrentBookInfo.bookinfo = info = bio.CreateInfo(tempBook.BookFileName, (int)tempBook.BookId);
+                        CurrentBookInfo.bookinfo = bio.CreateInfo(tempBook.BookFileName, (int)tempBook.BookId);
                         string bookflieName = CurrentBookInfo.bookinfo.FileName;
                         try
                         {
@@ -1099,8 +1097,7 @@ namespace Galdalio.elleRia.View
 
                     
 
-                    BookInfo info = new BookInfo();
-                    info = bio.CreateInfo(tempBook.BookFileName, (int)tempBook.BookId);
+                    BookInfo info = bio.CreateInfo(tempBook.BookFileName, (int)tempBook.BookId);
 
                     try
                     {
@@ -1179,7 +1176,7 @@ namespace Galdalio.elleRia.View
             { }
         }
 
-        private void FreeDownCheater(string content)
+        private void FreeDownChapter(string content)
         {
             try
             {
@@ -1259,8 +1256,8 @@ namespace Galdalio.elleRia.View
 
                     if (history.Count < 2)
                     {
-                        ApplicationBarIconButton btn2 = (ApplicationBarIconButton)ApplicationBar.Buttons[0];
-                        btn2.IsEnabled = false;
+                        ApplicationBarIconButton backButton = (ApplicationBarIconButton)ApplicationBar.Buttons[0];
+                        backButton.IsEnabled = false;
                     }
                 }
                 else
@@ -1296,9 +1293,9 @@ namespace Galdalio.elleRia.View
         {
             RegisterAction jsonAction = JsonConvert.DeserializeObject<RegisterAction>(content);
             String registerurl = jsonAction.Data.CheckUrl;
-            WebClient loginClient = new WebClient();
-            loginClient.DownloadStringAsync(new Uri(registerurl));
-            loginClient.DownloadStringCompleted += new DownloadStringCompletedEventHandler(registerAction_DownloadStringCompleted);
+            WebClient registerClient = new WebClient();
+            registerClient.DownloadStringAsync(new Uri(registerurl));
+            registerClient.DownloadStringCompleted += new DownloadStringCompletedEventHandler(registerAction_DownloadStringCompleted);
         }
 
         private void registerAction_DownloadStringCompleted(object sender, DownloadStringCompletedEventArgs e)
@@ -1310,7 +1307,7 @@ namespace Galdalio.elleRia.View
                     MessageBox.Show("网络错误，请稍候重试。");
                     return;
                 }
-                RegisterResult model = JsonConvert.DeserializeObject<RegisterResult>(e.Result.ToString());
+                RegisterResult model = JsonConvert.DeserializeObject<RegisterResult>(e.Result);
                 if (model.Data.Flag == "Y")
                 {
                     ProFileHelp.createFile("userName.dat", model.Data.registerType + "\r\n" + model.Data.UserName);
@@ -1342,10 +1339,10 @@ namespace Galdalio.elleRia.View
             {
                 if (CommonHelper.IsLogin)
                 {
-                    WebClient collectAction = new WebClient();
+                    WebClient collectClient = new WebClient();
                     CollectAction model = JsonConvert.DeserializeObject<CollectAction>(content);
-                    collectAction.DownloadStringAsync(new Uri(model.Data.Url + CommonHelper.AddParameters));
-                    collectAction.DownloadStringCompleted += new DownloadStringCompletedEventHandler(
+                    collectClient.DownloadStringAsync(new Uri(model.Data.Url + CommonHelper.AddParameters));
+                    collectClient.DownloadStringCompleted += new DownloadStringCompletedEventHandler(
                        (object s, DownloadStringCompletedEventArgs e) =>
                        {
                            try
@@ -1538,7 +1535,7 @@ namespace Galdalio.elleRia.View
 
         private void Classification_Click(object sender, EventArgs e)
         {
-            Classification1();
+            ShowClassification();
         }
 
         private void people_Click(object sender, EventArgs e)
@@ -1548,10 +1545,10 @@ namespace Galdalio.elleRia.View
 
         private void Ranking_Click(object sender, EventArgs e)
         {
-            Ranking1();
+            ShowRanking();
         }
 
-        private void Classification1()
+        private void ShowClassification()
         {
             if (CommonHelper.ClassificationUrl != null)
                 webBrowser1.Navigate(new Uri(CommonHelper.ClassificationUrl + CommonHelper.AddParameters));
@@ -1559,7 +1556,7 @@ namespace Galdalio.elleRia.View
                 webBrowser1.Navigate(new Uri(CommonHelper.Classification + CommonHelper.AddParameters));
         }
 
-        private void Ranking1()
+        private void ShowRanking()
         {
             if (CommonHelper.RankingUrl != null)
                 webBrowser1.Navigate(new Uri(CommonHelper.RankingUrl + CommonHelper.AddParameters));

@@ -32,7 +32,7 @@ namespace Galdalio.elleRia.View
         long ProtecteEyeTime;
         long LockScreenTime;
         DispatcherTimer ProtecteEyeTimeTimer;
-        bool bbbb = true;
+        bool jumpIdle = true;
         public bool isFirst = true;
         bool isSave = true;
         public BookReader()
@@ -279,7 +279,7 @@ namespace Galdalio.elleRia.View
                 canvas.Children.Add(tb);
 
                 canvas.Tag = item;
-                canvas.Tap += new EventHandler<System.Windows.Input.GestureEventArgs>(c_Tap);
+                canvas.Tap += new EventHandler<System.Windows.Input.GestureEventArgs>(ThemeTile_Tap);
                 AllTheme.Children.Add(canvas);
             }
         }
@@ -289,9 +289,9 @@ namespace Galdalio.elleRia.View
         /// exactly one tile looks selected. The tapped theme is previewed and saved through the
         /// theme service, but CurrentTheme changes only when the popup closes.
         /// </summary>
-        void c_Tap(object sender, System.Windows.Input.GestureEventArgs e)
+        void ThemeTile_Tap(object sender, System.Windows.Input.GestureEventArgs e)
         {
-            Canvas sl = sender as Canvas;
+            Canvas tile = sender as Canvas;
             ImageBrush imgBrush3 = new ImageBrush();
             imgBrush3.ImageSource = ts.GetBitmapImageByName("/Images/主题1.png");
             foreach (var item in AllTheme.Children)
@@ -300,19 +300,19 @@ namespace Galdalio.elleRia.View
                 c.Background = imgBrush3;
             }
 
-            Theme chChangeColor = sl.Tag as Theme;
+            Theme tappedTheme = tile.Tag as Theme;
             ImageBrush imgBrush2 = new ImageBrush();
             imgBrush2.ImageSource = ts.GetBitmapImageByName("/Images/主题2.png");
 
-            sl.Background = imgBrush2;
+            tile.Background = imgBrush2;
 
-            FrameworkElement fe = bookViewer.ChangeTheme(chChangeColor);
+            FrameworkElement fe = bookViewer.ChangeTheme(tappedTheme);
             ImageBrush imgBrush = new ImageBrush();
-            imgBrush.ImageSource = ts.GetBitmapImageByName(chChangeColor.Background);
+            imgBrush.ImageSource = ts.GetBitmapImageByName(tappedTheme.Background);
             imgBrush.Opacity = CurrentBookInfo.Brightness / 100.0;
             VisualEffect.Background = imgBrush;
             VisualEffect.Child = (fe);
-            if (chChangeColor.PageTransition == TransitionWay.左右滑动)
+            if (tappedTheme.PageTransition == TransitionWay.左右滑动)
             {
                 image1.Visibility = System.Windows.Visibility.Visible;
                 image2.Visibility = System.Windows.Visibility.Collapsed;
@@ -323,8 +323,8 @@ namespace Galdalio.elleRia.View
                 image1.Visibility = System.Windows.Visibility.Collapsed;
             }
 
-            selectTheme = chChangeColor;
-            ts.SetCurrentTheme(chChangeColor);
+            selectTheme = tappedTheme;
+            ts.SetCurrentTheme(tappedTheme);
             bookViewer.IsStyle = true;
         }
 
@@ -420,7 +420,6 @@ namespace Galdalio.elleRia.View
                                     book.DownloadPercent = 100;
                                     book.UpdateImageVisibility = System.Windows.Visibility.Visible;
 
-                                    BookInfo bookinfo = new BookInfo();
                                     bio.CreateInfo(book.BookFileName, (int)book.BookId);
                                     // The list is checked again before inserting so the same file
                                     // is never added twice.
@@ -558,28 +557,28 @@ namespace Galdalio.elleRia.View
         }
 
         /// <summary>
-        /// bbbb drops re-entrant change events: while a jump runs it is false, and an event seen
-        /// while false only resets it. The 300 ms sleep blocks the UI thread.
+        /// jumpIdle drops re-entrant change events: while a jump runs it is false, and an event
+        /// seen while false only resets it. The 300 ms sleep blocks the UI thread.
         /// </summary>
         private void JumpPage_ValueChanged(object sender, ValueChangedEventArgs e)
         {
 
-            if (bbbb)
+            if (jumpIdle)
             {
-                bbbb = false;
+                jumpIdle = false;
                 JumpOperate();
                 System.Threading.Thread.Sleep(300);
-                bbbb = true;
+                jumpIdle = true;
 
             }
             else
             {
-                bbbb = true;
+                jumpIdle = true;
             }
         }
         void JumpOperate()
         {
-            double percent = Convert.ToDouble(JumpPage.Value);
+            double percent = JumpPage.Value;
             percent = Math.Round(percent, 2);
             int index = 0;
             // At 99.99 percent or more the jump lands half a page container before the end,
@@ -619,18 +618,18 @@ namespace Galdalio.elleRia.View
         {
             Jump.IsOpen = false;
             bookViewer.Forbidden(false);
-            if (bbbb)
+            if (jumpIdle)
             {
-                bbbb = false;
+                jumpIdle = false;
                 bookViewer.SetAnimail(false);
                 JumpOperate();
                 System.Threading.Thread.Sleep(300);
-                bbbb = true;
+                jumpIdle = true;
 
             }
             else
             {
-                bbbb = true;
+                jumpIdle = true;
             }
         }
     }
